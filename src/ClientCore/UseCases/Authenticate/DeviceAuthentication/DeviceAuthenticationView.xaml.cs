@@ -1,0 +1,7 @@
+using System.Windows.Controls;
+
+namespace WorkSpacesClient.Windows.UseCases.Authenticate.DeviceAuthentication;
+
+public partial class DeviceAuthenticationView : UserControl
+{
+}

@@ -1,0 +1,8 @@
+using WorkSpacesClient.Common.UseCases.Authenticate.Reauthenticate;
+using WorkSpacesClient.Windows.UseCases.BaseTransitionPageUseCase;
+
+namespace WorkSpacesClient.Windows.UseCases.Authenticate.Reauthenticate;
+
+public class ReauthenticateViewModel : BaseTransitionPageViewModel<IReauthenticatePresenterInput>, IReauthenticatePresenterOutput
+{
+}

@@ -1,0 +1,8 @@
+namespace WorkSpacesClient.Windows.ipc.model;
+
+public enum ProxyType
+{
+    NoProxy,
+    SystemProxy,
+    CustomProxy
+}

@@ -1,0 +1,3 @@
+namespace WorkSpacesClient.Windows.ipc;
+
+public delegate void ServerStarted();

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using WorkSpacesClient.WindowsCommon.Infrastructure;
+
+namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.IncreaseVolumeSizeUseCase;
+public partial class IncreaseVolumeSizeView : UserControl
+{
+    public IncreaseVolumeSizeView()
+    {
+        InitializeComponent();
+    }
+
+    private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+    {
+        WindowsDevice.ExecuteUrl(e.Uri.ToString());
+        e.Handled = true;
+    }
+}

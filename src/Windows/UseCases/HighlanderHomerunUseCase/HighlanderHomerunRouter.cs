@@ -1,0 +1,64 @@
+using WorkSpacesClient.Common.Entity;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.Infrastructure.Errors;
+using WorkSpacesClient.Common.Services.Localization;
+using WorkSpacesClient.Common.Services.UrlLauncher;
+using WorkSpacesClient.Common.Services.Utilities;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.UserBehaviorService;
+using WorkSpacesClient.Common.UseCases.ErrorUseCase;
+using WorkSpacesClient.Common.UseCases.HighlanderHomerunUseCase;
+using WorkSpacesClient.Common.UseCases.HighlanderLaunchUseCase;
+using WorkSpacesClient.Windows.Infrastructure;
+using WorkSpacesClient.Windows.UseCases.ErrorUseCase;
+using WorkSpacesClient.Windows.UseCases.RegistrationUseCase;
+using WorkSpacesClient.Windows.InSession;
+using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.UseCases.HostedApplicationLaunchUseCase;
+
+namespace WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase
+{
+    public class HighlanderHomerunRouter : IHighlanderHomerunRouter
+    {
+        private readonly INavigationService _navigationService;
+        private readonly WindowsSessionFactory _windowsSessionFactory;
+
+        public HighlanderHomerunRouter(INavigationService navigationService, WindowsSessionFactory windowsSessionFactory)
+        {
+            _navigationService = navigationService;
+            _windowsSessionFactory = windowsSessionFactory;
+        }
+
+        public void NavigateToRegisterUseCase()
+        {
+            _navigationService.NavigateTo<RegistrationViewModel, RegistrationPresenter, IRegistrationPresenterInput, IRegistrationPresenterOutput>();
+        }
+
+        public void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResourceResource)
+        {
+            _windowsSessionFactory.ConstructHighlanderSession(highlanderResourceResource);
+        }
+
+        public void NavigateToHighlanderStreaming(HighlanderResourceSummary highlanderResourceSummary)
+        {
+            _windowsSessionFactory.ConstructHighlanderSession(highlanderResourceSummary);
+        }
+
+        public void NavigateToDcvStreamingUseCase(PreparedDcvResource dcvResourceResource)
+        {
+            _windowsSessionFactory.ConstructDcvSession(dcvResourceResource);
+        }
+
+        public void NavigateToDcvStreaming(DcvResourceSummary dcvResourceSummary)
+        {
+            _windowsSessionFactory.ConstructDcvSession(dcvResourceSummary);
+        }
+
+        public void NavigateToErrorUseCase(ErrorContextDto context)
+        {
+            _navigationService.NavigateTo<ErrorViewModel, ErrorPresenter, IErrorPresenterInput, IErrorPresenterOutput>(viewModelInit: (vm, p) =>
+            {
+                p.SetErrorContext(context);
+            });
+        }
+    }
+}

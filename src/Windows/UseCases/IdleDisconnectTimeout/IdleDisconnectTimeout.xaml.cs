@@ -1,0 +1,37 @@
+using System;
+using System.Windows.Controls;
+
+namespace WorkSpacesClient.Windows.UseCases.IdleDisconnectTimeout
+{
+    public partial class IdleDisconnectTimeout : UserControl, IDisposable
+    {
+        private readonly IdleDisconnectTimeoutViewModel viewModel;
+        private bool _disposed;
+
+        public IdleDisconnectTimeout()
+        {
+            InitializeComponent();
+
+            viewModel = new IdleDisconnectTimeoutViewModel();
+            DataContext = viewModel;
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!_disposed)
+            {
+                if (disposing)
+                {
+                    (viewModel as IDisposable)?.Dispose();
+                }
+                _disposed = true;
+            }
+        }
+    }
+}

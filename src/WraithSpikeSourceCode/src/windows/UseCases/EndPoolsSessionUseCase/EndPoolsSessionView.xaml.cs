@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace WorkSpacesClient.Windows.UseCases.EndPoolsSessionUseCase
+{
+    public partial class EndPoolsSessionView : UserControl
+    {
+        public EndPoolsSessionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Windows.UseCases.HelperUseCase
+{
+    public interface IHelperManager
+    {
+        void StartUpdateHelper();
+    }
+}

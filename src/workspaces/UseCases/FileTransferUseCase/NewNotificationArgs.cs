@@ -1,0 +1,7 @@
+using System;
+
+namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase;
+
+public class NewNotificationArgs : EventArgs
+{
+}
