@@ -3,12 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Autofac;
-using WorkSpacesClient.Common.Entity.Exceptions;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Infrastructure.PerformancePlugin;
 using WorkSpacesClient.Common.UseCases.CommonGateways;
-using WorkSpacesClient.Windows.ViewModel.InSession.Menu;
 
 namespace WorkSpacesClient.Windows.Infrastructure.Dialog
 {
@@ -20,7 +18,7 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
 
         public DialogService(ILifetimeScope lifetimeScope,
             ViewToViewModelMapper viewToViewModelMapper,
-            IMainWindow mainWindow)
+            IMainWindow mainWindow) : base(lifetimeScope, viewToViewModelMapper, mainWindow)
         {
             _lifetimeScope = lifetimeScope;
             _viewToViewModelMapper = viewToViewModelMapper;

@@ -44,6 +44,9 @@ public class ViewToViewModelMapper
 {
     private readonly Dictionary<Type, Type> _mappings;
 
+    /// <summary>Dialogs whose window shows no close button: they end through their own buttons.</summary>
+    public ICollection<Type> ViewsWithoutClose { get; } = new HashSet<Type> { typeof(IdleDisconnectTimeoutViewModel) };
+
     public ViewToViewModelMapper()
     {
         _mappings = new Dictionary<Type, Type>();

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.Infrastructure
+{
+    public interface IDialogService
+    {
+        void DeregisterDialog(Type presenterType);
+    }
+}

@@ -1,0 +1,94 @@
+namespace WorkSpacesClient.Common.Services.Metrics
+{
+    public enum Operation
+    {
+        ApplyFullScreenOnSelectedMonitors,
+        CITRIX_STREAMING_WORKSPACE,
+        CertificateSelectionInWebview2,
+        Cobranding,
+        CommandMenuRouter,
+        Count,
+        DCV_CONNECT,
+        DirectoryRegistration,
+        FT_CREATE_FOLDER,
+        FT_OPEN_FOLDER,
+        FT_RENAME_OBJECT,
+        GetCobrandingAssets,
+        MarchHareDisableAudioInAudio,
+        MarchHareEnableAudioInAudio,
+        SSOBringToFrontException,
+        SetSessionPeripheralsStateSettings,
+        StreamingMetricSuffix,
+        T_FILE_TRANSFER_DOWNLOAD,
+        T_FILE_TRANSFER_UPLOAD,
+        WebView2ExecuteScriptStatus,
+        WebView2Init,
+        WsAssetsCobrandingLogo
+    }
+
+    public enum MetricName
+    {
+        CmdMenuRouterAboutWorkspace,
+        CmdMenuRouterAutoLogUpload,
+        CmdMenuRouterChangeComputeType,
+        CmdMenuRouterChangeLanguage,
+        CmdMenuRouterDeviceRedirection,
+        CmdMenuRouterFileTransfer,
+        CmdMenuRouterHealthCheck,
+        CmdMenuRouterHwAcceletarion,
+        CmdMenuRouterHwSetting,
+        CmdMenuRouterIncreaseVolumeSize,
+        CmdMenuRouterPoolsSession,
+        CmdMenuRouterProxySettings,
+        CmdMenuRouterReboot,
+        CmdMenuRouterRebuild,
+        CmdMenuRouterRegister,
+        CmdMenuRouterRegistrationMgmt,
+        CmdMenuRouterSwitchRunningMode,
+        CmdMenuRouterWorkspaceInfo,
+        CobrandLogoWindowsDoesNotExist,
+        CobrandLogoWindowsExists,
+        CobrandedMetric,
+        CreateSessionAPIReturnedCrossPlatformBranding,
+        CreateSessionAPIReturnedDeviceTypeWindowsBranding,
+        CustomizationCobrandedMetric,
+        CustomizationServiceGQLResponseReceived,
+        Error,
+        MenuRouterFeedback,
+        MenuRouterOpenUserGuide,
+        PDCCobrandingResponseReceived,
+        PcaV1,
+        PcaV2,
+        PeripheralWebcamInitialConfig,
+        RegCodeSelected
+    }
+
+    public enum MetricResult
+    {
+        Exception,
+        ExceptionFailure,
+        FAILURE,
+        Failed,
+        Failure,
+        Fault,
+        SUCCESS,
+        Success
+    }
+
+    public enum Dimension
+    {
+        ErrorCode,
+        ErrorContext,
+        ErrorData,
+        ErrorMessage,
+        ErrorReason,
+        FT_ERROR,
+        GatewayType,
+        HostName,
+        IpVersion,
+        Port,
+        Protocol,
+        SettingsGroupName,
+        TryCounterNumber
+    }
+}

@@ -1,0 +1,13 @@
+namespace WorkSpacesClient.Common.UseCases.CommonInteractors
+{
+    public interface IDeviceInformationInteractor
+    {
+        string GetVendorName();
+        string GetModelNumber();
+    }
+
+    public interface IThinClient
+    {
+        bool IsThinClient();
+    }
+}

@@ -1,0 +1,26 @@
+using System.Management;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+
+namespace WorkSpacesClient.Windows.UseCases.CommonInteractors
+{
+    public partial class WmiInteractor
+    {
+        /// <summary>The property of the first instance of the WMI class, or an empty string when WMI has none.</summary>
+        public string GetPropertyFromWmiClass(string wmiClass, string property)
+        {
+            try
+            {
+                using var searcher = new ManagementObjectSearcher($"SELECT {property} FROM {wmiClass}");
+                foreach (var item in searcher.Get())
+                {
+                    return item[property]?.ToString()?.Trim() ?? string.Empty;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warning("WMI query {0}.{1} failed: {2}", wmiClass, property, ex.Message);
+            }
+            return string.Empty;
+        }
+    }
+}
