@@ -82,8 +82,8 @@ using WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase;
 using WorkSpacesClient.Windows.UseCases.StartupUseCase;
 using WorkSpacesClient.Windows.UseCases.StreamingSetttingsUseCase;
 using WorkSpacesClient.Windows.WindowManager;
-using WorkSpacesClient.WindowsCommon.CommonInteractors;
-using WorkSpacesClient.WindowsCommon.ExternalSettingsUseCase;
+using WorkSpacesClient.Windows.UseCases.CommonInteractors;
+using WorkSpacesClient.Windows.UseCases.ExternalSettingsUseCase;
 using WorkSpacesClient.WindowsCommon.Infrastructure;
 using WorkSpacesClient.Windows.ipc;
 

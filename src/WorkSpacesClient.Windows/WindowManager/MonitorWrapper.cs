@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using DcvWpf;
+using Monitor = DcvWpf.Monitor;
 
 namespace WorkSpacesClient.Windows.WindowManager
 {

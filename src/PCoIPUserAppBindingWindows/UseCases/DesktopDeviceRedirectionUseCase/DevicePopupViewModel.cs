@@ -9,7 +9,6 @@ using System.Windows.Data;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Infrastructure.Localization;
-using WorkSpacesClient.Common.Infrastructure.Safety;
 using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.DesktopDeviceRedirectionUseCase;

@@ -202,5 +202,10 @@ namespace WorkSpacesClient.Windows.InSession
 
             Log.Debug("Construct DCV Session succeeded.");
         }
+
+        public void ConstructDcvSession(DcvResourceSummary dcvResourceSummary)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -29,7 +29,6 @@ using WorkSpacesClient.Windows.InSession;
 using WorkSpacesClient.Windows.InSession.Dcv;
 using WorkSpacesClient.Windows.InSession.Keyboard;
 using WorkSpacesClient.Windows.InSession.Mouse;
-using WorkSpacesClient.Windows.InSession.Rdp;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
 using WorkSpacesClient.Windows.UseCases.ErrorDialogUseCase;
 using WorkSpacesClient.Windows.UseCases.MenuUseCase;
@@ -309,7 +308,7 @@ namespace WorkSpacesClient.Windows.WindowManager
             ExecuteOnMainThread(() =>
             {
                 _dialogService?.ShowDialog<TeamsFullscreenErrorDialogViewModel, ErrorDialogPresenter,
-                    IErrorDialogPresenterInput, IErrorDialogPresenterOutput>(coverScreen: false, (vm, presenter) =>
+                    IErrorDialogPresenterInput, IErrorDialogPresenterOutput>(isModal: false, (vm, presenter) =>
                 {
                     presenter.SetErrorContext(
                         new ErrorDialogContext(ErrorCode.FullScreenOnSelectedMonitorFail,

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using DcvWpf;
 using WorkSpacesClient.Common.Protocol;
+using Monitor = DcvWpf.Monitor;
 
 namespace WorkSpacesClient.Windows.InSession.Dcv
 {

@@ -41,7 +41,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander.Audio
                 }
             }
 
-            _waveProvider.BufferLength = bufferSize;
+            _waveProvider = new BufferedWaveProvider(_waveFormat, TimeSpan.FromSeconds((double)bufferSize / _waveFormat.AverageBytesPerSecond));
 
             _outputWaveEvent = new WaveOutEvent();
             try

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using WorkSpacesClient.Binding.Windows.Highlander;
 using WorkSpacesClient.Common.InSession.Plugins;
 using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;

@@ -14,6 +14,7 @@ using WorkSpacesClient.Windows.UseCases.RegistrationUseCase;
 using WorkSpacesClient.Windows.InSession;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.UseCases.HostedApplicationLaunchUseCase;
+using WorkSpacesClient.Common.UseCases.RegistrationUseCase;
 
 namespace WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase
 {
@@ -55,7 +56,7 @@ namespace WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase
 
         public void NavigateToErrorUseCase(ErrorContextDto context)
         {
-            _navigationService.NavigateTo<ErrorViewModel, ErrorPresenter, IErrorPresenterInput, IErrorPresenterOutput>(viewModelInit: (vm, p) =>
+            _navigationService.NavigateTo<ErrorViewModel, ErrorPresenter, IErrorPresenterInput, IErrorPresenterOutput>(action: (vm, p) =>
             {
                 p.SetErrorContext(context);
             });

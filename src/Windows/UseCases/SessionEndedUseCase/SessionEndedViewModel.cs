@@ -11,9 +11,9 @@ namespace WorkSpacesClient.Windows.UseCases.SessionEndedUseCase
             SetTitle(dto.Title);
 
             if (dto.ShouldShowSpinner) {
-                SetStatusIcon(SPINNER_ICON_NAME, isSpinner: true);
+                SetStatusIcon(SPINNER_ICON_NAME, isSpinning: true);
             } else {
-                SetStatusIcon(DISCONNECTED_ICON_NAME, isSpinner: false);
+                SetStatusIcon(DISCONNECTED_ICON_NAME, isSpinning: false);
             }
 
             SetMessage(dto.LocalizedMessage ?? string.Empty);

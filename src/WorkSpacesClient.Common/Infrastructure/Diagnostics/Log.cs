@@ -32,6 +32,20 @@ namespace WorkSpacesClient.Common.Infrastructure.Diagnostics
 
         public static void Error(string message, params object[] args) => Write("ERROR", message, args);
 
+        /// <summary>The level the protocol libraries are asked to log at.</summary>
+        public static ProtocolLogLevel GetProtocolLogLevel() => ProtocolLogLevel.Information;
+
+        /// <summary>A line the DCV library logged, at the time and level it gives; lines above the protocol level are dropped.</summary>
+        public static void DcvLog(DateTime time, ProtocolLogLevel level, string message, params object[] args)
+        {
+            if (level == ProtocolLogLevel.None || level > GetProtocolLogLevel())
+            {
+                return;
+            }
+
+            Write(time, "DCV " + level.ToString().ToUpperInvariant(), message, args);
+        }
+
         public static string Format(string message, params object[] args)
         {
             if (args == null || args.Length == 0)
@@ -66,16 +80,18 @@ namespace WorkSpacesClient.Common.Infrastructure.Diagnostics
             return builder.ToString();
         }
 
-        private static void Write(string level, string message, object[] args)
+        private static void Write(string level, string message, object[] args) => Write(DateTime.Now, level, message, args);
+
+        private static void Write(DateTime time, string level, string message, object[] args)
         {
             string line;
             try
             {
-                line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] [{Environment.CurrentManagedThreadId}] {Format(message, args)}";
+                line = $"{time:yyyy-MM-dd HH:mm:ss.fff} [{level}] [{Environment.CurrentManagedThreadId}] {Format(message, args)}";
             }
             catch (FormatException)
             {
-                line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{level}] [{Environment.CurrentManagedThreadId}] {message} {string.Join(" ", args)}";
+                line = $"{time:yyyy-MM-dd HH:mm:ss.fff} [{level}] [{Environment.CurrentManagedThreadId}] {message} {string.Join(" ", args)}";
             }
 
             var path = _logFilePath;

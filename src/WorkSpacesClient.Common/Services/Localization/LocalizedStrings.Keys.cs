@@ -6,6 +6,9 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string ADDIN_WINDOW_TITLE => LocalizationManager[nameof(ADDIN_WINDOW_TITLE)];
         public static string AMAZON_WORKSPACES_PRICING => LocalizationManager[nameof(AMAZON_WORKSPACES_PRICING)];
         public static string AUTO_LOG_UPLOAD_DIALOG_TITLE => LocalizationManager[nameof(AUTO_LOG_UPLOAD_DIALOG_TITLE)];
+        public static string AUTO_LOG_UPLOAD_ENABLE => LocalizationManager[nameof(AUTO_LOG_UPLOAD_ENABLE)];
+        public static string BACK_TO_LOGIN => LocalizationManager[nameof(BACK_TO_LOGIN)];
+        public static string BACK_TO_PIN_PAGE => LocalizationManager[nameof(BACK_TO_PIN_PAGE)];
         public static string CANCEL_BUTTON => LocalizationManager[nameof(CANCEL_BUTTON)];
         public static string CERTIFICATE_DIALOG_DESCRIPTION => LocalizationManager[nameof(CERTIFICATE_DIALOG_DESCRIPTION)];
         public static string CERTIFICATE_DIALOG_TITLE => LocalizationManager[nameof(CERTIFICATE_DIALOG_TITLE)];
@@ -17,6 +20,7 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string CHROMIUM_CREDITS => LocalizationManager[nameof(CHROMIUM_CREDITS)];
         public static string CLOSE_ADDIN_WINDOW_MESSAGE => LocalizationManager[nameof(CLOSE_ADDIN_WINDOW_MESSAGE)];
         public static string CLOSE_AMAZON_CONNECT_ADDIN_WINDOW_MESSAGE => LocalizationManager[nameof(CLOSE_AMAZON_CONNECT_ADDIN_WINDOW_MESSAGE)];
+        public static string CLOSE_BUTTON => LocalizationManager[nameof(CLOSE_BUTTON)];
         public static string CONFIRMATION_DIALOG_TITLE => LocalizationManager[nameof(CONFIRMATION_DIALOG_TITLE)];
         public static string CONNECTION_IN_PROGRESS_INTERNET => LocalizationManager[nameof(CONNECTION_IN_PROGRESS_INTERNET)];
         public static string CONNECTION_IN_PROGRESS_NETWORK => LocalizationManager[nameof(CONNECTION_IN_PROGRESS_NETWORK)];
@@ -46,6 +50,8 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string DEV_USE_REMOTE_COMBO_ITEM => LocalizationManager[nameof(DEV_USE_REMOTE_COMBO_ITEM)];
         public static string DISABLE_REMEMBER_REGISTRATION_CONFIRMATION_MESSAGE => LocalizationManager[nameof(DISABLE_REMEMBER_REGISTRATION_CONFIRMATION_MESSAGE)];
         public static string DISABLE_SAVE_REGISTRATION_TITLE => LocalizationManager[nameof(DISABLE_SAVE_REGISTRATION_TITLE)];
+        public static string DISMISS_BUTTON => LocalizationManager[nameof(DISMISS_BUTTON)];
+        public static string DONT_SAVE_BUTTON => LocalizationManager[nameof(DONT_SAVE_BUTTON)];
         public static string END_SESSION => LocalizationManager[nameof(END_SESSION)];
         public static string FILE_TRANSFER_DIALOG_FILTER => LocalizationManager[nameof(FILE_TRANSFER_DIALOG_FILTER)];
         public static string FILE_TRANSFER_DOWNLOAD_NOTIFICATION => LocalizationManager[nameof(FILE_TRANSFER_DOWNLOAD_NOTIFICATION)];
@@ -69,6 +75,7 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string FULLSCREEN_NOT_ALLOWED => LocalizationManager[nameof(FULLSCREEN_NOT_ALLOWED)];
         public static string GENERIC_ERROR => LocalizationManager[nameof(GENERIC_ERROR)];
         public static string HARDWARE_ACCELERATION_DIALOG_TITLE => LocalizationManager[nameof(HARDWARE_ACCELERATION_DIALOG_TITLE)];
+        public static string HARDWARE_ACCELERATION_ENABLE => LocalizationManager[nameof(HARDWARE_ACCELERATION_ENABLE)];
         public static string IDLE_DISCONNECT_TIMEOUT_GENERIC_MESSAGE => LocalizationManager[nameof(IDLE_DISCONNECT_TIMEOUT_GENERIC_MESSAGE)];
         public static string IDLE_DISCONNECT_TIMEOUT_SECONDS_MESSAGE => LocalizationManager[nameof(IDLE_DISCONNECT_TIMEOUT_SECONDS_MESSAGE)];
         public static string IDLE_DISCONNECT_TIMEOUT_TITLE => LocalizationManager[nameof(IDLE_DISCONNECT_TIMEOUT_TITLE)];
@@ -81,6 +88,8 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string INCREASING_YOUR_DISK_SIZE => LocalizationManager[nameof(INCREASING_YOUR_DISK_SIZE)];
         public static string IN_USE => LocalizationManager[nameof(IN_USE)];
         public static string KEEP_ME_LOGGED_IN => LocalizationManager[nameof(KEEP_ME_LOGGED_IN)];
+        public static string LANGUAGE_LABEL => LocalizationManager[nameof(LANGUAGE_LABEL)];
+        public static string LEARN_MORE => LocalizationManager[nameof(LEARN_MORE)];
         public static string MRR_ONE_WAY_DATA_SYNC => LocalizationManager[nameof(MRR_ONE_WAY_DATA_SYNC)];
         public static string NETWORK_DIALOG => LocalizationManager[nameof(NETWORK_DIALOG)];
         public static string NO_CONNECTION_INTERNET => LocalizationManager[nameof(NO_CONNECTION_INTERNET)];
@@ -98,7 +107,14 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string PROCESS_TAKE_AN_HOUR => LocalizationManager[nameof(PROCESS_TAKE_AN_HOUR)];
         public static string PROGRESS_BAR_REGISTRATIONCODE => LocalizationManager[nameof(PROGRESS_BAR_REGISTRATIONCODE)];
         public static string PROGRESS_BAR_USERNAME => LocalizationManager[nameof(PROGRESS_BAR_USERNAME)];
+        public static string PROXY_ADDRESS => LocalizationManager[nameof(PROXY_ADDRESS)];
+        public static string PROXY_CUSTOM => LocalizationManager[nameof(PROXY_CUSTOM)];
         public static string PROXY_DIALOG_TITLE => LocalizationManager[nameof(PROXY_DIALOG_TITLE)];
+        public static string PROXY_NONE => LocalizationManager[nameof(PROXY_NONE)];
+        public static string PROXY_PORT => LocalizationManager[nameof(PROXY_PORT)];
+        public static string PROXY_SYSTEM => LocalizationManager[nameof(PROXY_SYSTEM)];
+        public static string PROXY_USE_PROXY_FOR_WSP_TCP => LocalizationManager[nameof(PROXY_USE_PROXY_FOR_WSP_TCP)];
+        public static string PROXY_USE_TCP_ONLY_FOR_WSP => LocalizationManager[nameof(PROXY_USE_TCP_ONLY_FOR_WSP)];
         public static string REBOOT_WORKSPACE => LocalizationManager[nameof(REBOOT_WORKSPACE)];
         public static string REBUILDING_YOUR_WORKSPACE => LocalizationManager[nameof(REBUILDING_YOUR_WORKSPACE)];
         public static string REBUILD_SUCCEEDED => LocalizationManager[nameof(REBUILD_SUCCEEDED)];
@@ -107,21 +123,31 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string REFRESH_BUTTON => LocalizationManager[nameof(REFRESH_BUTTON)];
         public static string REGISTER_BUTTON_TEXT_CONTINUE => LocalizationManager[nameof(REGISTER_BUTTON_TEXT_CONTINUE)];
         public static string REGISTER_BUTTON_TEXT_REGISTER => LocalizationManager[nameof(REGISTER_BUTTON_TEXT_REGISTER)];
+        public static string REGISTRATION_CODE_PLACEHOLDER => LocalizationManager[nameof(REGISTRATION_CODE_PLACEHOLDER)];
+        public static string REGISTRATION_DESCRIPTION_LABEL => LocalizationManager[nameof(REGISTRATION_DESCRIPTION_LABEL)];
         public static string REGISTRATION_MANAGEMENT_DIALOG_TITLE => LocalizationManager[nameof(REGISTRATION_MANAGEMENT_DIALOG_TITLE)];
         public static string REGISTRATION_PAGE_EXISTING_REG_CODE_INTRO_MSG => LocalizationManager[nameof(REGISTRATION_PAGE_EXISTING_REG_CODE_INTRO_MSG)];
         public static string REGISTRATION_PAGE_INTRO_MSG => LocalizationManager[nameof(REGISTRATION_PAGE_INTRO_MSG)];
         public static string REMEMBER_ME_CHANGED_CONFIRMATION_MESSAGE => LocalizationManager[nameof(REMEMBER_ME_CHANGED_CONFIRMATION_MESSAGE)];
+        public static string REMOVE_BUTTON => LocalizationManager[nameof(REMOVE_BUTTON)];
         public static string REMOVE_REGISTRATION_CONFIRMATION_DIALOG_MESSAGE => LocalizationManager[nameof(REMOVE_REGISTRATION_CONFIRMATION_DIALOG_MESSAGE)];
         public static string RESTARTING_YOUR_WORKSPACE => LocalizationManager[nameof(RESTARTING_YOUR_WORKSPACE)];
         public static string RUNNING_MODE_ALWAYS_ON_DESCRIPTION => LocalizationManager[nameof(RUNNING_MODE_ALWAYS_ON_DESCRIPTION)];
         public static string RUNNING_MODE_AUTO_STOP_DESCRIPTION => LocalizationManager[nameof(RUNNING_MODE_AUTO_STOP_DESCRIPTION)];
         public static string SAVED_REGISTRATION_TITLE => LocalizationManager[nameof(SAVED_REGISTRATION_TITLE)];
+        public static string SAVE_BUTTON => LocalizationManager[nameof(SAVE_BUTTON)];
+        public static string SAVE_CHANGES_CONFIRMATION_MESSAGE => LocalizationManager[nameof(SAVE_CHANGES_CONFIRMATION_MESSAGE)];
+        public static string SAVE_REGISTRATIONS_LABEL => LocalizationManager[nameof(SAVE_REGISTRATIONS_LABEL)];
         public static string SELF_SERVICE_CHANGE_VOLUME_C_DRIVE => LocalizationManager[nameof(SELF_SERVICE_CHANGE_VOLUME_C_DRIVE)];
         public static string SELF_SERVICE_CHANGE_VOLUME_D_DRIVE => LocalizationManager[nameof(SELF_SERVICE_CHANGE_VOLUME_D_DRIVE)];
         public static string SELF_SERVICE_SWITCH_RUNNING_MODE_ERROR => LocalizationManager[nameof(SELF_SERVICE_SWITCH_RUNNING_MODE_ERROR)];
         public static string SESSION_SCRIPTS_EXECUTING => LocalizationManager[nameof(SESSION_SCRIPTS_EXECUTING)];
+        public static string SIGN_IN_BUTTON => LocalizationManager[nameof(SIGN_IN_BUTTON)];
+        public static string SMART_CARD_PIN_LABEL => LocalizationManager[nameof(SMART_CARD_PIN_LABEL)];
         public static string SSO_CONTINUE_SIGN_IN_BUTTON => LocalizationManager[nameof(SSO_CONTINUE_SIGN_IN_BUTTON)];
         public static string SSO_SIGN_IN_DESCRIPTION => LocalizationManager[nameof(SSO_SIGN_IN_DESCRIPTION)];
+        public static string STREAMING_SETTINGS_DIALOG_TITLE => LocalizationManager[nameof(STREAMING_SETTINGS_DIALOG_TITLE)];
+        public static string STREAMING_SETTINGS_HIGH_DPI_MODE => LocalizationManager[nameof(STREAMING_SETTINGS_HIGH_DPI_MODE)];
         public static string SWITCHED_TO_RUNNING_MODE => LocalizationManager[nameof(SWITCHED_TO_RUNNING_MODE)];
         public static string SWITCHING_TO_RUNNING_MODE => LocalizationManager[nameof(SWITCHING_TO_RUNNING_MODE)];
         public static string SWITCHING_YOUR_RUNNING_MODE => LocalizationManager[nameof(SWITCHING_YOUR_RUNNING_MODE)];
@@ -134,6 +160,15 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string WORKSPACE_INFO => LocalizationManager[nameof(WORKSPACE_INFO)];
         public static string WORKSPACE_STARTING_SOON_MESSAGE => LocalizationManager[nameof(WORKSPACE_STARTING_SOON_MESSAGE)];
         public static string WORKSPACE_START_MESSAGE => LocalizationManager[nameof(WORKSPACE_START_MESSAGE)];
+        public static string WS_INFO_COMPUTE_TYPE => LocalizationManager[nameof(WS_INFO_COMPUTE_TYPE)];
+        public static string WS_INFO_IP_ADDRESS => LocalizationManager[nameof(WS_INFO_IP_ADDRESS)];
+        public static string WS_INFO_PROTOCOL => LocalizationManager[nameof(WS_INFO_PROTOCOL)];
+        public static string WS_INFO_REGION => LocalizationManager[nameof(WS_INFO_REGION)];
+        public static string WS_INFO_REGISTRATION_CODE => LocalizationManager[nameof(WS_INFO_REGISTRATION_CODE)];
+        public static string WS_INFO_SESSION_IDS => LocalizationManager[nameof(WS_INFO_SESSION_IDS)];
+        public static string WS_INFO_STATUS => LocalizationManager[nameof(WS_INFO_STATUS)];
+        public static string WS_INFO_USERNAME => LocalizationManager[nameof(WS_INFO_USERNAME)];
+        public static string WS_INFO_WORKSPACE_ID => LocalizationManager[nameof(WS_INFO_WORKSPACE_ID)];
         public static string WS_INFO_WORKSPACE_NAME => LocalizationManager[nameof(WS_INFO_WORKSPACE_NAME)];
     }
 }

@@ -1,3 +1,4 @@
+using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 
 namespace WorkSpacesClient.Common.Services.Metrics
@@ -18,6 +19,12 @@ namespace WorkSpacesClient.Common.Services.Metrics
             var dimensions = string.Join(",", (extraDimensions ?? Array.Empty<KeyValuePair<Dimension, string>>())
                 .Select(d => $"{d.Key}={d.Value}"));
             Log.Info("Metric {0} {1} {2}", operation, metricResult, dimensions);
+        }
+
+        /// <summary>Why a streaming session ended: the protocol's own reason number, with the protocol library's version.</summary>
+        public static void EmitDisconnectMetric(long disconnectReason, string protocolVersion, Protocols protocol)
+        {
+            Log.Info("Metric Disconnect {0} reason={1} version={2}", protocol, disconnectReason, protocolVersion);
         }
     }
 }

@@ -54,13 +54,20 @@ namespace WorkSpacesClient.Common.Services.Metrics
         CustomizationCobrandedMetric,
         CustomizationServiceGQLResponseReceived,
         Error,
+        FramesPerSecond,
         MenuRouterFeedback,
         MenuRouterOpenUserGuide,
         PDCCobrandingResponseReceived,
         PcaV1,
         PcaV2,
         PeripheralWebcamInitialConfig,
-        RegCodeSelected
+        PrivateBytes,
+        ProcessorTime,
+        RegCodeSelected,
+        RoundTripTime,
+        SsigLatency,
+        StreamingLatency,
+        TopologySize
     }
 
     public enum MetricResult

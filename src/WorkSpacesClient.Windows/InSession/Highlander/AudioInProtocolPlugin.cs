@@ -1,14 +1,17 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using NAudio;
 using NAudio.Wave;
 using System.Windows.Interop;
 using System.Windows;
+using WorkSpacesClient.Binding.Windows.Highlander;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.InSession.Plugins;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.Services.Metrics;
+using WorkSpacesClient.Utils;
 
 namespace WorkSpacesClient.Windows.InSession.Highlander
 {

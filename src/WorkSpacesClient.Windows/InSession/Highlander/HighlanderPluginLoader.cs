@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using WorkSpacesClient.Binding.Windows.Highlander;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.InSession.Plugins;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;

@@ -2,10 +2,12 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 {
     public enum FileTransferNotificationStatus
     {
+        Initializing,
         Waiting,
         Success,
         Error,
         CanceledByUser,
-        InProgress
+        InProgress,
+        Completed
     }
 }

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.WindowsCommon.Infrastructure;
 
 namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication;

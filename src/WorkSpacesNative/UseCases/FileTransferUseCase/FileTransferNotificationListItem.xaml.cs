@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Automation.Peers;
-using WorkSpacesClient.Windows.AutomationPeers;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using System.Windows.Media;

@@ -8,12 +8,9 @@ using System.IO;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.Services.Metrics;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
-using WorkSpacesClient.Windows.UseCases.MessageBoxUseCase;
 using System.Net.NetworkInformation;
 using System.Text.Unicode;
 using System.Text.RegularExpressions;
-using WorkspacesClient.WindowsCommon.Infrastructure.Extensions;
-using static WorkSpacesClient.Windows.UseCases.FileTransferUseCase.FileTransferUseCase;
 
 namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Data;
 using WorkSpacesClient.Common.Services.Localization;
 using DcvWpf;
-using WorkSpacesClient.Common.Infrastructure.Extensions;
 using System.Windows;
 
 namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase

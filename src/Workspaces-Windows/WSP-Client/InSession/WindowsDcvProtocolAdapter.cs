@@ -48,6 +48,7 @@ using WorkSpacesClient.Windows.Utils;
 using WorkSpacesClient.Windows.WindowManager;
 using Log = WorkSpacesClient.Common.Infrastructure.Diagnostics.Log;
 using Monitor = DcvWpf.Monitor;
+using Proxy = DcvWpf.Proxy;
 using Timer = System.Timers.Timer;
 
 

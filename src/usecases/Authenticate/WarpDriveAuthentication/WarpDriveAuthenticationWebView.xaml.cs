@@ -19,6 +19,7 @@ using WorkSpacesClient.Common.UseCases.CommonGateways.HttpClientWorker;
 using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.UI.WebControl;
 using WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication;
+using WorkSpacesClient.Windows.ipc.model;
 
 namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
 {
@@ -233,7 +234,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             {
                 Window window = Window.GetWindow(this);
                 return window.WindowState == WindowState.Minimized ? WindowZLayerState.Minimized
-                       : (window.IsActive ? WindowZLayerState.Active : WindowZLayerState.Inactive);
+                       : (window.IsActive ? WindowZLayerState.Foreground : WindowZLayerState.Background);
             });
         }
 

@@ -4,6 +4,7 @@ using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.AboutWorkspaceUseCase;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
 using WorkSpacesClient.Windows.UI;
 using WorkSpacesClient.WindowsCommon.Infrastructure;

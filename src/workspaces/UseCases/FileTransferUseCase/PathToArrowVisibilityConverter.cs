@@ -18,7 +18,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			return Binding.DoNothing;
+			return System.Windows.Data.Binding.DoNothing;
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.HardwareAccelerationUseCase;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
 using WorkSpacesClient.WindowsCommon.Infrastructure;
 

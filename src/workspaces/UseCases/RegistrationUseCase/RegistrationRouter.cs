@@ -1,16 +1,12 @@
 using WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase;
 using WorkSpacesClient.Common.UseCases.RegistrationUseCase;
-using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingInSessionUseCase;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
 using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.InSession;
-using WorkSpacesClient.WindowsCommon.InSession;
-using WorkSpacesClient.WindowsCommon.UI;
 using WorkSpacesClient.Windows.UseCases.BeginPreSessionUseCase;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
-using WorkSpacesClient.Windows.Helpers;
 using WorkSpacesClient.Windows.UI;
 using System.Windows;
 using WorkSpacesClient.Common.Services.Metrics;

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Input;
-using PhotonDataChannelMessages;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.Services.Metrics;

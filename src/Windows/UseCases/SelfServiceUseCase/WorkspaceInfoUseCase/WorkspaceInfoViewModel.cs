@@ -7,6 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.SelfServiceUseCase.WorkspaceInfoUseCase;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
 using WorkSpacesClient.Windows.UI;
 using WorkSpacesClient.WindowsCommon.Infrastructure;

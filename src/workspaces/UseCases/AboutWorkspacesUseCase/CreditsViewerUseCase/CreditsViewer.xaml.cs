@@ -30,7 +30,7 @@ public partial class CreditsViewer : UserControl, ICreditViewer
 
     public async Task InitializeAsync(ProxySettings proxySettings, string appDataFolder)
     {
-        await CreditViewer.InitializeAsync(proxySettings, appDataFolder).ConfigureAwait(true);
+        await CreditViewer.InitializeAsync(new ExtendedWebView2Settings("CreditViewer", proxySettings, true, false, false, appDataFolder, false)).ConfigureAwait(true);
     }
 
     private void CoreWebView2_NewWindowRequested(object sender, NewWindowRequestedEventArgs e)

@@ -2,6 +2,7 @@ using WorkSpacesClient.Windows.UI;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using WorkSpacesClient.Common.UseCases.SelfServiceUseCase.ChangeComputeTypeUseCase;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
 using WorkSpacesClient.WindowsCommon.Infrastructure;
 using System.Windows;

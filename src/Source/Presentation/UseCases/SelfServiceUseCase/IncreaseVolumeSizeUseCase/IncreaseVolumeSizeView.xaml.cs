@@ -1,5 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.WindowsCommon.Infrastructure;
 
 namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.IncreaseVolumeSizeUseCase;

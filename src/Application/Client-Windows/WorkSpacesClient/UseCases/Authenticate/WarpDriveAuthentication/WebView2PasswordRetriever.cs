@@ -36,7 +36,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             _webView2 = webView2;
         }
 
-        public string CallbackMessageActionName => nameof(IWebView2PasswordRetriever.RetrievePassword);
+        public string CallbackMessageActionName => "RetrievePassword";
 
         public async Task<SecureString> RetrievePasswordAsync(string passwordDomElementId)
         {

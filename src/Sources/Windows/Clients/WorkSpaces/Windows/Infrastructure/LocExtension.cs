@@ -4,7 +4,7 @@ using WorkSpacesClient.Common.Services.Localization;
 
 namespace WorkSpacesClient.Windows.Infrastructure;
 
-internal class LocExtension : Binding
+internal class LocExtension : System.Windows.Data.Binding
 {
     public LocExtension()
     {

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.Entity
+{
+    /// <summary>A PCoIP workspace the broker has allocated, before its session is provisioned.</summary>
+    public class PcoipAllocatedResource
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace WorkSpacesClient.Common.Entity
+{
+    public enum ResourceType
+    {
+        WORKSPACE,
+        WORKSPACE_POOL
+    }
+}

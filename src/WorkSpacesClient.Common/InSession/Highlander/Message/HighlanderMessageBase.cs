@@ -1,0 +1,10 @@
+namespace WorkSpacesClient.Common.InSession.Highlander.Message
+{
+    /// <summary>
+    /// A message the WSP host sends over the option channel.
+    /// </summary>
+    public class HighlanderMessageBase
+    {
+        public string MessageType { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace WorkSpacesClient.Common.InSession
+{
+    public enum WorkspaceAppState
+    {
+        InSession,
+        SessionFinished,
+        Logoff
+    }
+}

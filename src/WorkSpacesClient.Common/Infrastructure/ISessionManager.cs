@@ -1,0 +1,9 @@
+using WorkSpacesClient.Common.Entity;
+
+namespace WorkSpacesClient.Common.Infrastructure
+{
+    public interface ISessionManager
+    {
+        Session CurrentSession { get; }
+    }
+}

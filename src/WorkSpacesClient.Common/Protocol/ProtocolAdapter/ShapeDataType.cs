@@ -1,0 +1,8 @@
+namespace WorkSpacesClient.Common.Protocol.ProtocolAdapter
+{
+    public enum ShapeDataType
+    {
+        KPointerCallbackInvokedShapeTypeColor,
+        KPointerCallbackInvokedShapeTypeMonochrome
+    }
+}

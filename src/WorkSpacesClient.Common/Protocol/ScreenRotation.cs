@@ -1,0 +1,10 @@
+namespace WorkSpacesClient.Common.Protocol
+{
+    public enum ScreenRotation
+    {
+        Landscape,
+        Portrait,
+        LandscapeFlipped,
+        PortraitFlipped
+    }
+}

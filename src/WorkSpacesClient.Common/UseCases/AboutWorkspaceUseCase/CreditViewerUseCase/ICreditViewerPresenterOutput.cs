@@ -1,0 +1,10 @@
+using WorkSpacesClient.Common.Infrastructure;
+
+namespace WorkSpacesClient.Common.UseCases.AboutWorkspaceUseCase.CreditViewerUseCase
+{
+    public interface ICreditViewerPresenterOutput : IPresenterOutputBase
+    {
+        Task InitializeAsync();
+        void LoadCreditPage(string creditUrl);
+    }
+}

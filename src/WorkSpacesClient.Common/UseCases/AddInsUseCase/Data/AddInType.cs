@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.AddInsUseCase.Data
+{
+    public enum AddInType
+    {
+        TELEPHONY
+    }
+}

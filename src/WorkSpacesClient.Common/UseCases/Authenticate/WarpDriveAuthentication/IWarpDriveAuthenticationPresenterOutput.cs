@@ -1,0 +1,54 @@
+using System.Net;
+using System.Security;
+using System.Security.Cryptography.X509Certificates;
+using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
+using WorkSpacesClient.Common.UseCases.CommonGateways.HttpClientWorker;
+
+namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
+{
+    /// <summary>The WarpDrive sign-in page: a web view on the directory's sign-in pages.</summary>
+    public interface IWarpDriveAuthenticationPresenterOutput : IPresenterOutputBase
+    {
+        string JSNativeCallFunction { get; }
+
+        IEnumerable<Cookie> Cookies { get; }
+
+        Task InitializeAsync(bool deleteAllCookiesWhenInitialize);
+
+        void LoadUrl(string loginUrl);
+
+        Task<string> EvaluateJavaScriptAsync(string js);
+
+        Task<SecureString> RetrievePasswordAsync(string js);
+
+        string GetOnBeforeUnloadScript();
+
+        SecureString OnCollectUserNamePasswordReturned(string requestId, string encryptedPassword);
+
+        Task<string> RetrievePageContentAsync();
+
+        void UncloakPage();
+
+        void AuthFailed(string errorMessage);
+
+        void SetRememberMeOnUi(bool adminEnabled, bool userEnabled);
+
+        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string legalTextViewer);
+
+        void ShowTimeOutError();
+
+        void LanguageChanged(object sender, EventArgs args);
+
+        void DeleteCookies();
+
+        X509Certificate2 RetrieveSmartCardCert();
+
+        void SetProxy(ProxySettings proxySettings);
+
+        void ShowConnectionAliasRegion(string regionName);
+
+        void SetClientUpdateBannerVisibility(bool isClientUpdateBannerVisible);
+    }
+}

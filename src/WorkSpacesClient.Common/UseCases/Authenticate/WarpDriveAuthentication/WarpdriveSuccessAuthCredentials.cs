@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
+{
+    /// <summary>What a successful WarpDrive sign-in hands back to the page before sign-in.</summary>
+    public class WarpdriveSuccessAuthCredentials
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.UseCases.SettingUseCase;
+
+namespace WorkSpacesClient.Common.UseCases.AutoLogUploadUseCase
+{
+    /// <summary>Shows and saves whether the client uploads its logs, with the device id the logs are filed under.</summary>
+    public class AutoLogUploadPresenter : PresenterBase<IAutoLogUploadPresenterOutput>, IAutoLogUploadPresenterInput
+    {
+        private readonly ISettingsInteractor _settingsInteractor;
+        private readonly IDevice _device;
+
+        public AutoLogUploadPresenter(ISettingsInteractor settingsInteractor, IDevice device)
+        {
+            _settingsInteractor = settingsInteractor;
+            _device = device;
+        }
+
+        public override Task BeginUseCase()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void SetAutoLogUpload(bool isAutoLogUploadEnabled)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

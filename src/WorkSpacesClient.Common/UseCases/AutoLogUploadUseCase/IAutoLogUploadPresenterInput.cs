@@ -1,0 +1,9 @@
+using WorkSpacesClient.Common.Infrastructure;
+
+namespace WorkSpacesClient.Common.UseCases.AutoLogUploadUseCase
+{
+    public interface IAutoLogUploadPresenterInput : IPresenterInputBase
+    {
+        void SetAutoLogUpload(bool isAutoLogUploadEnabled);
+    }
+}

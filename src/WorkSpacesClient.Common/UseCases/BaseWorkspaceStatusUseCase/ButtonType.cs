@@ -1,0 +1,9 @@
+namespace WorkSpacesClient.Common.UseCases.BaseWorkspaceStatusUseCase
+{
+    /// <summary>The context action button a status page shows.</summary>
+    public enum ButtonType
+    {
+        None,
+        Refresh
+    }
+}

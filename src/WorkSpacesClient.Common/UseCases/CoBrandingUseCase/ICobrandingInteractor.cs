@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.CoBrandingUseCase
+{
+    public interface ICobrandingInteractor
+    {
+        PlatformWsAssetsDto GetCachedAssets();
+    }
+}

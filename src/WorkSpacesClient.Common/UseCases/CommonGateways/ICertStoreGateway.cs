@@ -1,0 +1,6 @@
+namespace WorkSpacesClient.Common.UseCases.CommonGateways
+{
+    public interface ICertStoreGateway
+    {
+    }
+}

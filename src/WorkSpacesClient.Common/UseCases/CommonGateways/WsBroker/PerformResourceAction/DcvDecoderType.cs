@@ -1,0 +1,8 @@
+namespace WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker.PerformResourceAction
+{
+    public enum DcvDecoderType
+    {
+        Auto,
+        Software
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods
+{
+    /// <summary>One step of signing in to a registration; the authentication manager runs them in turn.</summary>
+    public abstract class BaseAuthenticationMethod
+    {
+    }
+}

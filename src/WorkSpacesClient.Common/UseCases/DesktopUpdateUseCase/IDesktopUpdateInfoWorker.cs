@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase
+{
+    public interface IDesktopUpdateInfoWorker
+    {
+        string GetAppcastFileName(string endPointRegion);
+    }
+}

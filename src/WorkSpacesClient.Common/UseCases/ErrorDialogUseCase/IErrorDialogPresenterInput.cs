@@ -1,0 +1,8 @@
+using WorkSpacesClient.Common.Infrastructure;
+
+namespace WorkSpacesClient.Common.UseCases.ErrorDialogUseCase
+{
+    public interface IErrorDialogPresenterInput : IPresenterInputBase
+    {
+    }
+}

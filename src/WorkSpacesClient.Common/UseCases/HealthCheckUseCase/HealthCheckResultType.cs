@@ -1,0 +1,14 @@
+namespace WorkSpacesClient.Common.UseCases.HealthCheckUseCase
+{
+    public enum HealthCheckResultType
+    {
+        Success,
+        InProgress,
+        Warning,
+        FailureInAGA,
+        Unavailable,
+        TcpBlocked,
+        UdpBlocked,
+        Failure
+    }
+}

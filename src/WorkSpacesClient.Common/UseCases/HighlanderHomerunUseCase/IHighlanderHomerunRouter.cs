@@ -1,0 +1,15 @@
+using WorkSpacesClient.Common.Entity;
+using WorkSpacesClient.Common.UseCases.ErrorUseCase;
+
+namespace WorkSpacesClient.Common.UseCases.HighlanderHomerunUseCase
+{
+    public interface IHighlanderHomerunRouter
+    {
+        void NavigateToRegisterUseCase();
+        void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResourceResource);
+        void NavigateToHighlanderStreaming(HighlanderResourceSummary highlanderResourceSummary);
+        void NavigateToDcvStreamingUseCase(PreparedDcvResource dcvResourceResource);
+        void NavigateToDcvStreaming(DcvResourceSummary dcvResourceSummary);
+        void NavigateToErrorUseCase(ErrorContextDto context);
+    }
+}

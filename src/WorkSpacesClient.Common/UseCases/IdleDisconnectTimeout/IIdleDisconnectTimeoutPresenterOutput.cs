@@ -1,0 +1,8 @@
+using WorkSpacesClient.Common.Infrastructure;
+
+namespace WorkSpacesClient.Common.UseCases.IdleDisconnectTimeout
+{
+    public interface IIdleDisconnectTimeoutPresenterOutput : IUiPresenterOutputBase
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace WorkSpacesClient.Common.UseCases.MenuUseCase
+{
+    public enum EnhancedBool
+    {
+        False,
+        True
+    }
+}

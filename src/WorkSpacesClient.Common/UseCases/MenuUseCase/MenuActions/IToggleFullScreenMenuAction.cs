@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.MenuUseCase.MenuActions
+{
+    public interface IToggleFullScreenMenuAction
+    {
+        void ToggleFullScreenMode();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.MenuUseCase
+{
+    public enum MenuIdentifier
+    {
+        FullScreenNotOnSelectedMonitors
+    }
+}

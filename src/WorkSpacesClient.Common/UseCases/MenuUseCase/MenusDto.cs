@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.MenuUseCase
+{
+    public class MenusDto
+    {
+        public List<MenuDto> Menu { get; set; } = new List<MenuDto>();
+    }
+}

@@ -1,0 +1,14 @@
+using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
+
+namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase.RegistrationManagementUseCase
+{
+    public interface IRegistrationManagementPresenterOutput : IPresenterOutputBase
+    {
+        void PopulateRegistrationList(IEnumerable<RegistrationPersistenceDto> RegistrationList);
+
+        void PopulateSaveRegistration(bool saveRegistration);
+
+        void ClearRegistrationData();
+    }
+}

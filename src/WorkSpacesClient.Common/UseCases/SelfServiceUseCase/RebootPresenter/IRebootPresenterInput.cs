@@ -1,0 +1,9 @@
+using WorkSpacesClient.Common.Infrastructure;
+
+namespace WorkSpacesClient.Common.UseCases.SelfServiceUseCase.RebootPresenter
+{
+    public interface IRebootPresenterInput : IPresenterInputBase
+    {
+        void Reboot();
+    }
+}

@@ -1,0 +1,9 @@
+namespace WorkSpacesClient.Common.UseCases.SessionEndedUseCase
+{
+    public interface ISessionEndedRouter
+    {
+        void NavigateToReconnect();
+        void NavigateToLogin();
+        void NavigateToRegistration();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase
+{
+    public interface ISettingPersistenceInteractor
+    {
+        Task<List<RegistrationCodePersistenceEntity>> GetRegistrationList();
+    }
+}

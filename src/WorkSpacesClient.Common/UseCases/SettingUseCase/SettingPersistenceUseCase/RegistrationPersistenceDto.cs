@@ -1,0 +1,20 @@
+namespace WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase
+{
+    /// <summary>A saved registration as the registration pages show it.</summary>
+    public class RegistrationPersistenceDto
+    {
+        public string RegistrationCode { get; set; }
+
+        public string CustomDescription { get; set; }
+
+        public string FriendlyRegionName { get; set; }
+
+        public bool RememberMeSetting { get; set; }
+
+        /// <summary>The text that names this registration in a list: its description, else its code.</summary>
+        public string CustomRegistrationData()
+        {
+            return string.IsNullOrEmpty(CustomDescription) ? RegistrationCode : CustomDescription;
+        }
+    }
+}

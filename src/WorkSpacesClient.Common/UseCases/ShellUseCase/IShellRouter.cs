@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.ShellUseCase
+{
+    public interface IShellRouter
+    {
+        void NavigateToRegisterUseCase();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.SmartCardPinUseCase
+{
+    public interface ISmartCardPinRouter
+    {
+        void NavigateToRegisterUseCase();
+    }
+}

@@ -1,0 +1,8 @@
+namespace WorkSpacesClient.Common.UseCases.StartupUseCase
+{
+    public interface IStartupRouter
+    {
+        void NavigateToRegisterUseCase();
+        void NavigateToBeginPresessionUseCase(bool newSession, StartUpConfigDto startUpConfigDto);
+    }
+}

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Windows.InSession
+{
+    public interface IUsbNotificator
+    {
+        void NotifyChanges();
+    }
+}

@@ -1,0 +1,288 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using Microsoft.Win32.SafeHandles;
+using WorkSpacesClient.Common.Entity;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.InSession;
+using WorkSpacesClient.Common.WindowManager;
+using WorkSpacesClient.Windows.InSession.Keyboard;
+using WorkSpacesClient.Windows.InSession.Mouse;
+using WorkSpacesClient.Windows.UseCases.MenuUseCase;
+using WorkSpacesClient.Windows.WindowManager;
+using DrawingRectangle = System.Drawing.Rectangle;
+using MouseButtonChanged = WorkSpacesClient.Common.Protocol.ProtocolAdapter.MouseAdapter.MouseButtonChanged;
+
+namespace WorkSpacesClient.Windows.InSession
+{
+    /// <summary>
+    /// A window that shows one screen of the workspace: the protocol draws into its image buffer (or, for DCV, into
+    /// its content control), and its keyboard and mouse input go to the workspace.
+    /// </summary>
+    public partial class SessionWindow : Window, ISessionWindow
+    {
+        private readonly MenuCoordinator _menuCoordinator;
+        private readonly WpfWindowManager _windowManager;
+        private WindowsMouseEventHandler _mouseEventHandler;
+        private IWindowsKeyboardSyncHandler _keyboardHandler;
+        private TopologyChangedHandler _topologyChangedHandler;
+        private FocusEvent _focusEvent;
+        private WriteableBitmap _bitmap;
+
+        public SessionOverlayWindow overlayWindow;
+
+        public SessionWindow(MenuCoordinator menuCoordinator,
+            WindowsMouseEventHandler mouseEventHandler,
+            IWindowsKeyboardSyncHandler keyboardHandler,
+            TopologyChangedHandler topologyChangedHandler,
+            FocusEvent focusEvent,
+            WpfWindowManager windowManager)
+        {
+            InitializeComponent();
+
+            _menuCoordinator = menuCoordinator;
+            _windowManager = windowManager;
+            UpdateWindow(mouseEventHandler, keyboardHandler, topologyChangedHandler, focusEvent);
+
+            overlayWindow = new SessionOverlayWindow { Owner = this };
+            _menuCoordinator?.RegisterWindow(this, true);
+
+            Activated += OnActivated;
+            Deactivated += OnDeactivated;
+            LocationChanged += (sender, args) => _topologyChangedHandler?.TopologyChanged(false);
+            SizeChanged += (sender, args) => _topologyChangedHandler?.TopologyChanged(false);
+            Closed += OnClosed;
+
+            PreviewKeyDown += OnKeyChanged;
+            PreviewKeyUp += OnKeyChanged;
+            SessionGrid.MouseMove += OnMouseMove;
+            SessionGrid.MouseDown += OnMouseButton;
+            SessionGrid.MouseUp += OnMouseButton;
+            SessionGrid.MouseWheel += OnMouseWheel;
+            SessionGrid.MouseLeave += (sender, args) => ReleaseMouseButtons(args);
+        }
+
+        public DrawingRectangle AgentPerceivedDimension { get; set; }
+
+        public ContentControl GetContentControl() => SessionContent;
+
+        public IntPtr GetHwnd() => new WindowInteropHelper(this).Handle;
+
+        public void UpdateWindow(WindowsMouseEventHandler mouseEventHandler,
+            IWindowsKeyboardSyncHandler keyboardHandler,
+            TopologyChangedHandler topologyChangedHandler,
+            FocusEvent focusEvent)
+        {
+            _mouseEventHandler = mouseEventHandler;
+            _keyboardHandler = keyboardHandler;
+            _topologyChangedHandler = topologyChangedHandler;
+            _focusEvent = focusEvent;
+        }
+
+        public void UpdateCursor(System.Windows.Forms.Cursor cursor)
+        {
+            SessionGrid.Cursor = CursorInteropHelper.Create(new BorrowedCursorHandle(cursor.Handle));
+        }
+
+        public void SetPosition(WindowPosition windowPosition)
+        {
+            var dpi = VisualTreeHelper.GetDpi(this);
+            var position = windowPosition.Position;
+            WindowState = WindowState.Normal;
+            Left = position.X / dpi.DpiScaleX;
+            Top = position.Y / dpi.DpiScaleY;
+            Width = position.Width / dpi.DpiScaleX;
+            Height = position.Height / dpi.DpiScaleY;
+            if (windowPosition.IsMaximized)
+            {
+                WindowState = WindowState.Maximized;
+            }
+        }
+
+        public void Redraw()
+        {
+            SessionImage.InvalidateVisual();
+        }
+
+        public void UpdateViewSize(DrawingRectangle viewSize)
+        {
+            var dpi = VisualTreeHelper.GetDpi(this);
+            SessionImage.Width = viewSize.Width / dpi.DpiScaleX;
+            SessionImage.Height = viewSize.Height / dpi.DpiScaleY;
+        }
+
+        public void ResetImageSource()
+        {
+            var size = AgentPerceivedDimension;
+            if (size.Width <= 0 || size.Height <= 0)
+            {
+                _bitmap = null;
+                SessionImage.Source = null;
+                return;
+            }
+
+            var dpi = VisualTreeHelper.GetDpi(this);
+            _bitmap = new WriteableBitmap(size.Width, size.Height, dpi.PixelsPerInchX, dpi.PixelsPerInchY, PixelFormats.Bgr32, null);
+            SessionImage.Source = _bitmap;
+        }
+
+        public IntPtr GetImageBuffer() => _bitmap?.BackBuffer ?? IntPtr.Zero;
+
+        public void RefreshScreen(DrawingRectangle? dirtyRect)
+        {
+            if (_bitmap == null)
+            {
+                return;
+            }
+
+            var full = new Int32Rect(0, 0, _bitmap.PixelWidth, _bitmap.PixelHeight);
+            var dirty = full;
+            if (dirtyRect.HasValue)
+            {
+                var rect = DrawingRectangle.Intersect(dirtyRect.Value, new DrawingRectangle(0, 0, full.Width, full.Height));
+                if (rect.IsEmpty)
+                {
+                    return;
+                }
+
+                dirty = new Int32Rect(rect.X, rect.Y, rect.Width, rect.Height);
+            }
+
+            _bitmap.Lock();
+            _bitmap.AddDirtyRect(dirty);
+            _bitmap.Unlock();
+        }
+
+        public void BeginReconnect()
+        {
+            ReconnectPanel.Visibility = Visibility.Visible;
+        }
+
+        public void EndReconnect()
+        {
+            ReconnectPanel.Visibility = Visibility.Collapsed;
+        }
+
+        public void StartTransitionView(string text)
+        {
+            TransitionText.Text = text;
+            TransitionPanel.Visibility = Visibility.Visible;
+        }
+
+        public void EndTransitionView()
+        {
+            TransitionPanel.Visibility = Visibility.Collapsed;
+            TransitionText.Text = string.Empty;
+        }
+
+        private void OnActivated(object sender, EventArgs e)
+        {
+            SessionGrid.Focus();
+            _focusEvent?.RaiseFocusChanged(true);
+            _windowManager?.HandleWindowActivated();
+        }
+
+        private void OnDeactivated(object sender, EventArgs e)
+        {
+            _focusEvent?.RaiseFocusChanged(false);
+        }
+
+        private void OnClosed(object sender, EventArgs e)
+        {
+            _menuCoordinator?.UnregisterWindow(this);
+            overlayWindow?.Close();
+            overlayWindow = null;
+        }
+
+        private void OnKeyChanged(object sender, KeyEventArgs e)
+        {
+            if (_keyboardHandler == null || _windowManager.IsMenuActive())
+            {
+                return;
+            }
+
+            if (e.Key == Key.Escape && !_keyboardHandler.ShouldBlockEscape())
+            {
+                return;
+            }
+
+            _keyboardHandler.KeyChanged(e);
+            e.Handled = true;
+        }
+
+        private void OnMouseMove(object sender, MouseEventArgs e)
+        {
+            var (x, y) = WorkspacePosition(e);
+            _mouseEventHandler?.MouseMoved(x, y, AgentPerceivedDimension);
+        }
+
+        private void OnMouseButton(object sender, MouseButtonEventArgs e)
+        {
+            var button = e.ChangedButton switch
+            {
+                MouseButton.Left => MouseButtonChanged.Left,
+                MouseButton.Middle => MouseButtonChanged.Middle,
+                MouseButton.Right => MouseButtonChanged.Right,
+                _ => MouseButtonChanged.None
+            };
+            if (button == MouseButtonChanged.None)
+            {
+                return;
+            }
+
+            if (e.ButtonState == MouseButtonState.Pressed)
+            {
+                SessionGrid.Focus();
+                SessionGrid.CaptureMouse();
+            }
+            else
+            {
+                SessionGrid.ReleaseMouseCapture();
+            }
+
+            var (x, y) = WorkspacePosition(e);
+            _mouseEventHandler?.MouseButtonStateChanged(x, y, AgentPerceivedDimension, button, e.ButtonState == MouseButtonState.Pressed);
+            e.Handled = true;
+        }
+
+        private void OnMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            var (x, y) = WorkspacePosition(e);
+            _mouseEventHandler?.MouseWheel(x, y, AgentPerceivedDimension, e.Delta);
+            e.Handled = true;
+        }
+
+        private void ReleaseMouseButtons(MouseEventArgs e)
+        {
+            if (SessionGrid.IsMouseCaptured)
+            {
+                return;
+            }
+
+            var (x, y) = WorkspacePosition(e);
+            _mouseEventHandler?.ReleaseButtons(x, y, AgentPerceivedDimension);
+        }
+
+        private (int x, int y) WorkspacePosition(MouseEventArgs e)
+        {
+            var point = e.GetPosition(SessionImage);
+            var dpi = VisualTreeHelper.GetDpi(this);
+            return ((int)Math.Round(point.X * dpi.DpiScaleX), (int)Math.Round(point.Y * dpi.DpiScaleY));
+        }
+
+        /// <summary>A cursor handle WPF may use but must not destroy: the WinForms cursor keeps owning it.</summary>
+        private sealed class BorrowedCursorHandle : SafeHandleZeroOrMinusOneIsInvalid
+        {
+            public BorrowedCursorHandle(IntPtr handle) : base(false)
+            {
+                SetHandle(handle);
+            }
+
+            protected override bool ReleaseHandle() => true;
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging.Abstractions;
+using Thrift;
+using Thrift.Protocol;
+using Thrift.Server;
+using Thrift.Transport;
+using Thrift.Transport.Server;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Windows.ipc.model;
+
+namespace WorkSpacesClient.Windows.ipc;
+
+/// <summary>
+/// Serves <see cref="SSOAuthenticationService"/> on a local named pipe, so that the client instance the identity
+/// provider's redirect starts can hand the sign-in answer to the instance that waits for it.
+/// </summary>
+public class SSOAuthenticationServer
+{
+    private readonly string _pipeName;
+    private readonly SSOAuthenticationService.IAsync _handler;
+    private readonly CancellationTokenSource _cancellationTokenSource = new();
+    private TSimpleAsyncServer _server;
+
+    public SSOAuthenticationServer(string pipeName, SSOAuthenticationService.IAsync handler)
+    {
+        _pipeName = pipeName;
+        _handler = handler;
+    }
+
+    public event ServerStarted ServerStarted;
+
+    /// <summary>Listens on the pipe and serves callers, off the calling thread, until <see cref="Stop"/>.</summary>
+    public async Task Start()
+    {
+        var transport = new TNamedPipeServerTransport(_pipeName, new TConfiguration(), NamedPipeServerFlags.OnlyLocalClients, 1);
+        _server = new TSimpleAsyncServer(new SSOAuthenticationService.AsyncProcessor(_handler), transport,
+            new TBinaryProtocol.Factory(), new TBinaryProtocol.Factory(), NullLoggerFactory.Instance);
+        _server.SetEventHandler(new ServeEventHandler(() => ServerStarted?.Invoke()));
+        Log.Info("Starting SSO authentication server on pipe {0}", _pipeName);
+        await Task.Run(() => _server.ServeAsync(_cancellationTokenSource.Token)).ConfigureAwait(false);
+    }
+
+    public void Stop()
+    {
+        _cancellationTokenSource.Cancel();
+        _server?.Stop();
+    }
+
+    private sealed class ServeEventHandler : ITServerEventHandler
+    {
+        private readonly Action _onServing;
+
+        public ServeEventHandler(Action onServing)
+        {
+            _onServing = onServing;
+        }
+
+        public Task PreServeAsync(CancellationToken cancellationToken)
+        {
+            _onServing();
+            return Task.CompletedTask;
+        }
+
+        public Task<object> CreateContextAsync(TProtocol input, TProtocol output, CancellationToken cancellationToken)
+        {
+            return Task.FromResult<object>(null);
+        }
+
+        public Task DeleteContextAsync(object serverContext, TProtocol input, TProtocol output, CancellationToken cancellationToken)
+        {
+            return Task.CompletedTask;
+        }
+
+        public Task ProcessContextAsync(object serverContext, TTransport transport, CancellationToken cancellationToken)
+        {
+            return Task.CompletedTask;
+        }
+    }
+}

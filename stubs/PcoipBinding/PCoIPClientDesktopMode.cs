@@ -1,0 +1,9 @@
+// Stand-in for the PCoIP client SDK binding (SWIG-generated C# wrapper of the native PCoIP client core).
+namespace WorkSpacesClient.Binding.Windows.PCoIP
+{
+    public enum PCoIPClientDesktopMode
+    {
+        PCOIP_CLIENT_DESKTOP_MODE_SINGLE_MONITOR,
+        PCOIP_CLIENT_DESKTOP_MODE_MULTIMONITOR
+    }
+}
