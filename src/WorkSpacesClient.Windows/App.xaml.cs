@@ -27,7 +27,9 @@ namespace WorkSpacesClient.Windows
             shellViewModel.SetPresenter(shellPresenter);
             shellPresenter.SetInput(shellViewModel);
             mainWindow.DataContext = shellViewModel;
-            mainWindow.RegisterWindow((MenuCoordinator)_bootstrap.GetContainer().Resolve<IMenuPresenterOutput>());
+            var menuCoordinator = (MenuCoordinator)_bootstrap.GetContainer().Resolve<IMenuPresenterOutput>();
+            ((MenuPresenter)_bootstrap.GetContainer().Resolve<IMenuPresenterInput>()).SetInput(menuCoordinator);
+            mainWindow.RegisterWindow(menuCoordinator);
 
             _bootstrap.GetCliGateway().SetArguments(e.Args);
             var uri = e.Args.FirstOrDefault(arg => arg.StartsWith(UriScheme, StringComparison.OrdinalIgnoreCase));

@@ -263,7 +263,7 @@ public class WindowsBootstrap : BaseBootstrap
        #endregion
        
        builder.RegisterType<UsbDevicesWatcher>().As<IUsbDevicesWatcher>().SingleInstance().ExternallyOwned();
-       builder.RegisterType<UsbNotificator>().SingleInstance();
+       builder.RegisterType<UsbNotificator>().AsSelf().As<IUsbNotificator>().SingleInstance();
 
        builder.Register<IMainWindow>(context => _mainWindow);
        

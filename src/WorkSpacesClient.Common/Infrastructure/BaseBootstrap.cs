@@ -5,20 +5,20 @@ using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.InSession.Highlander;
 using WorkSpacesClient.Common.InSession.Highlander.Message;
 using WorkSpacesClient.Common.Protocol;
+using WorkSpacesClient.Common.Infrastructure.Events;
 using WorkSpacesClient.Common.Services.Storage;
-using WorkSpacesClient.Common.UseCases.AboutWorkspaceUseCase;
-using WorkSpacesClient.Common.UseCases.AboutWorkspaceUseCase.CreditViewerUseCase;
+using WorkSpacesClient.Common.UseCases.Authenticate;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
+using WorkSpacesClient.Common.UseCases.CommonInteractors;
+using WorkSpacesClient.Common.UseCases.SettingUseCase;
+using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
+using WorkSpacesClient.Common.UseCases.StartupUseCase;
+using WorkSpacesClient.Common.UseCases.UriSchemeUseCase;
 using WorkSpacesClient.Common.UseCases.AddInsUseCase;
-using WorkSpacesClient.Common.UseCases.AutoLogUploadUseCase;
-using WorkSpacesClient.Common.UseCases.ChangeLanguageUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.Tracker;
-using WorkSpacesClient.Common.UseCases.HardwareAccelerationUseCase;
-using WorkSpacesClient.Common.UseCases.HealthCheckUseCase;
-using WorkSpacesClient.Common.UseCases.IdleDisconnectTimeout;
 using WorkSpacesClient.Common.UseCases.MenuUseCase;
-using WorkSpacesClient.Common.UseCases.ProxyUseCase;
 using WorkSpacesClient.Common.UseCases.SendFeedbackUseCase;
-using WorkSpacesClient.Common.UseCases.StreamingSettingsUseCase;
 
 namespace WorkSpacesClient.Common.Infrastructure
 {
@@ -44,31 +44,43 @@ namespace WorkSpacesClient.Common.Infrastructure
 
         private static void RegisterCommon(ContainerBuilder builder)
         {
+            // Presenters: the navigation and dialog services resolve them by type and dispose them.
+            builder.RegisterAssemblyTypes(typeof(BaseBootstrap).Assembly)
+                .Where(type => typeof(PresenterBase).IsAssignableFrom(type) && type != typeof(MenuPresenter))
+                .AsSelf()
+                .ExternallyOwned();
+            builder.RegisterType<StartupPresenter>().ExternallyOwned();
+            builder.RegisterType<MenuPresenter>().As<IMenuPresenterInput>().SingleInstance();
+
+            builder.RegisterType<UriSchemeGateway>().SingleInstance();
+            builder.RegisterType<CliGateway>().SingleInstance();
             builder.RegisterType<NavigatingEvent>().SingleInstance();
-            builder.RegisterType<FileWorker>().As<IFile>().SingleInstance();
-            builder.RegisterGeneric(typeof(FileStorageProvider<>)).As(typeof(IPersistenceProvider<>));
+            builder.RegisterType<RegistrationEvent>().As<IRegistrationEvent>().SingleInstance();
             builder.RegisterType<HostConnectedEvent>().SingleInstance();
-            builder.RegisterType<HighlanderMessageParser>().As<IHighlanderMessageParser<HighlanderMessageBase>>();
-            builder.RegisterType<StateManager>().As<IStateManager>().SingleInstance();
             builder.RegisterType<FocusEvent>().SingleInstance();
             builder.RegisterType<DisconnectEvent>().SingleInstance();
-            builder.RegisterType<ProtocolManager>().SingleInstance();
-            builder.RegisterType<InSessionMetricTracker>().As<IInSessionMetricTracker>();
-            builder.RegisterType<InSessionInteractor>().SingleInstance();
+
+            builder.RegisterType<FileWorker>().As<IFile>().SingleInstance();
+            builder.RegisterGeneric(typeof(FileStorageProvider<>)).As(typeof(IPersistenceProvider<>));
+            builder.RegisterType<SettingsInteractor>().As<ISettingsInteractor>().SingleInstance();
+            builder.RegisterType<SettingPersistenceInteractor>().As<ISettingPersistenceInteractor>().SingleInstance();
+            builder.RegisterType<InstanceSettingsInteractor>().As<IInstanceSettingsInteractor>().SingleInstance();
+
+            builder.RegisterType<SessionManager>().As<ISessionManager>().SingleInstance();
+            builder.RegisterType<AuthenticateManager>().As<IAuthenticateManager>().SingleInstance();
+            builder.RegisterType<StateManager>().As<IStateManager>().SingleInstance();
+            builder.RegisterType<CobrandingInteractor>().As<ICobrandingInteractor>().SingleInstance();
+            builder.RegisterType<ClientCustomizationCache>().SingleInstance();
             builder.RegisterType<MenuInteractor>().SingleInstance();
-            builder.RegisterType<MenuPresenter>().As<IMenuPresenterInput>().SingleInstance();
             builder.RegisterType<SendFeedbackInteractor>();
             builder.RegisterType<AddInsManagerNotifier>().As<IAddInsManagerNotifier>().SingleInstance();
-            builder.RegisterType<ProxyPresenter>();
-            builder.RegisterType<HardwareAccelerationPresenter>();
-            builder.RegisterType<ChangeLanguagePresenter>();
-            builder.RegisterType<AutoLogUploadPresenter>();
-            builder.RegisterType<HealthCheckPresenter>();
-            builder.RegisterType<AboutWorkspacePresenter>();
-            builder.RegisterType<CreditViewerPresenter>();
-            builder.RegisterType<StreamingSettingsPresenter>();
-            builder.RegisterType<IdleDisconnectTimeoutPresenter>();
             builder.RegisterType<ConnectAttemptTracker>().SingleInstance();
+
+            builder.RegisterType<ProtocolManager>().SingleInstance();
+            builder.RegisterType<InSessionInteractor>().SingleInstance();
+            builder.RegisterType<InSessionMetricTracker>().As<IInSessionMetricTracker>();
+            builder.RegisterType<HighlanderMessageParser>().As<IHighlanderMessageParser<HighlanderMessageBase>>();
+            builder.RegisterType<WspGAChecker>().As<IWspGAChecker>().SingleInstance();
         }
 
         public void Dispose()

@@ -101,7 +101,14 @@ namespace WorkSpacesClient.Common.Infrastructure.Diagnostics
             }
             lock (FileLock)
             {
-                File.AppendAllText(path, line + Environment.NewLine);
+                try
+                {
+                    File.AppendAllText(path, line + Environment.NewLine);
+                }
+                catch (IOException)
+                {
+                    // A line that cannot be written (the folder is gone, the disk is full) is lost, not fatal.
+                }
             }
         }
     }

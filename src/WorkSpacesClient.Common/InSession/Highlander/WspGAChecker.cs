@@ -1,0 +1,6 @@
+namespace WorkSpacesClient.Common.InSession.Highlander
+{
+    public class WspGAChecker : IWspGAChecker
+    {
+    }
+}

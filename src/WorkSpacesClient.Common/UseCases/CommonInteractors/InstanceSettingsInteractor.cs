@@ -1,0 +1,6 @@
+namespace WorkSpacesClient.Common.UseCases.CommonInteractors
+{
+    public class InstanceSettingsInteractor : IInstanceSettingsInteractor
+    {
+    }
+}
