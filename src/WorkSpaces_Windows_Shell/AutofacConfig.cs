@@ -304,6 +304,8 @@ public class WindowsBootstrap : BaseBootstrap
        builder.RegisterType<global::InSession.WSE.WSEClientPropertiesFactory>().As<global::InSession.WSE.IWSEClientPropertiesFactory>().SingleInstance();
        builder.RegisterType<AutoLogUploadViewModel>().SingleInstance();
        builder.RegisterType<IdleDisconnectTimeoutViewModel>();
+
+       builder.RegisterType<WorkSpacesServices.WorkSpacesServicesStandIn>().AsImplementedInterfaces().SingleInstance();
    }
 
    public StartupPresenter GetStartupPresenter() => _container.Resolve<StartupPresenter>();
