@@ -37,6 +37,12 @@ namespace WorkSpacesClient.Windows
             {
                 _bootstrap.GetUriSchemeGateway().SetUri(uri);
             }
+            var link = _bootstrap.GetUriSchemeGateway().GetStartUpConfig();
+            if (link?.AuthState != null && _bootstrap.GetContainer().Resolve<ipc.SSOAuthenticationClient>().HandOver(link.AuthCode, link.AuthState, link.AuthProvider))
+            {
+                Shutdown();
+                return;
+            }
 
             MainWindow = mainWindow;
             mainWindow.Show();

@@ -3,6 +3,9 @@ namespace DcvWpf
 {
     internal sealed class DcvConnection : IDcvConnection
     {
+        /// <summary>How long the workspace keeps a session whose client dropped (the server's reconnect policy).</summary>
+        internal const int ReconnectTimeoutSeconds = 1200;
+
         private readonly object _sync = new object();
         private readonly CustomComponent[] _customComponents;
         private bool _isConnected;
@@ -60,6 +63,8 @@ namespace DcvWpf
             }
 
             Info.StartClock();
+            Info.ServerExtensionData = "{\"reconnectInfo\":{\"reconnectEnabled\":true,\"reconnectTimeout\":" +
+                ReconnectTimeoutSeconds + ",\"reconnectToken\":\"" + Guid.NewGuid().ToString("N") + "\"}}";
             ((LocalFileStorage)FileStorage).SetAvailable(true);
             foreach (var component in _customComponents)
             {
@@ -96,6 +101,7 @@ namespace DcvWpf
         {
             Info.FirstFrameShown();
             ((AudioComponent)Audio).SetAvailable(true);
+            ((WebcamComponent)Webcam).ChannelUp();
         }
 
         internal void EnsureConnected()

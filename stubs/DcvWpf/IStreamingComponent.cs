@@ -22,8 +22,9 @@ namespace DcvWpf
     }
 
     /// <summary>
-    /// Webcam redirection. The devices are the local webcams the library found (none here: the stand-in has no
-    /// capture backend); one device at a time can be attached, which starts its stream.
+    /// Webcam redirection. The devices are the local webcams the library found: the stand-in has no capture backend,
+    /// so webcams are plugged in and out through Plug/Unplug (as the hardware would). The channel comes up with the
+    /// first frame; one device at a time can be attached, which starts its stream.
     /// </summary>
     internal sealed class WebcamComponent : IStreamingComponent
     {
@@ -46,14 +47,17 @@ namespace DcvWpf
             get
             {
                 _connection.EnsureConnected();
-                return _devices.ToArray();
+                lock (_devices)
+                {
+                    return _devices.ToArray();
+                }
             }
         }
 
         public Task AttachAsync(IStreamingDevice device)
         {
             _connection.EnsureConnected();
-            if (device == null || !_devices.Any(d => d.DeviceID == device.DeviceID))
+            if (device == null || !Devices.Any(d => d.DeviceID == device.DeviceID))
             {
                 return Task.FromException(new ArgumentException("Unknown device.", nameof(device)));
             }
@@ -81,6 +85,41 @@ namespace DcvWpf
             SetStatus(StreamingStatus.Available);
         }
 
+        internal void Plug(uint deviceId, string deviceName)
+        {
+            lock (_devices)
+            {
+                _devices.RemoveAll(d => d.DeviceID == deviceId);
+                _devices.Add(new StreamingDevice(deviceId, deviceName));
+            }
+            Dcv.Log(LogLevel.Info, "DCV:webcam", "Webcam {0} ({1}) plugged in", deviceName, deviceId);
+            OnPropertyChanged(nameof(Devices));
+        }
+
+        /// <summary>The list change is reported first; a removed device still shared afterwards stops streaming.</summary>
+        internal void Unplug(uint deviceId)
+        {
+            lock (_devices)
+            {
+                if (_devices.RemoveAll(d => d.DeviceID == deviceId) == 0)
+                {
+                    return;
+                }
+            }
+            Dcv.Log(LogLevel.Info, "DCV:webcam", "Webcam {0} unplugged", deviceId);
+            OnPropertyChanged(nameof(Devices));
+            if (_attached?.DeviceID == deviceId)
+            {
+                _attached = null;
+                SetStatus(StreamingStatus.Available);
+            }
+        }
+
+        internal void ChannelUp() => OnPropertyChanged(nameof(Devices));
+
+        private void OnPropertyChanged(string propertyName) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
         private void SetStatus(StreamingStatus status)
         {
             if (_currentStatus == status)
@@ -90,7 +129,9 @@ namespace DcvWpf
 
             _currentStatus = status;
             Dcv.Log(LogLevel.Info, "DCV:webcam", "Webcam status {0}", status);
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CurrentStatus)));
+            OnPropertyChanged(nameof(CurrentStatus));
         }
+
+        private sealed record StreamingDevice(uint DeviceID, string DeviceName) : IStreamingDevice;
     }
 }

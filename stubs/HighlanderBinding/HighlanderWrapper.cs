@@ -1,8 +1,12 @@
 // Stands in for the SWIG module class of the WSP (Highlander) client SDK: an in-process host that keeps the
 // session state it is told and raises the registered callbacks as the SDK would (connected, host ready,
-// network connected, screen layout, disconnected), on its own thread and in order.
+// network connected, screen layout, its first frame into the client's buffers, the option channel's policies,
+// disconnected), on its own thread and in order. Its policies are the `name=value` lines of the connection's
+// configuration file, else the plain host's own set.
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.Text.Json;
+using WorkSpacesClient.Common.InSession.Highlander.Message;
 
 namespace WorkSpacesClient.Binding.Windows.Highlander
 {
@@ -12,9 +16,17 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
         public const int HOST_STATE_CODE_READY = 1;
         public const int CONTENT_LOST = 2;
         public const int CONTENT_DISCONNECTED_ERROR = 3;
+        public const int NOTIFICATION_OPTION_CHANNEL = 1;
 
         private const int DisconnectedByClient = 0;
         private const int NotConnected = -1;
+        private const string ControlSchemeChannelOption = "control_scheme_channel";
+        private const uint DesktopColor = 0xFF3A6EA5;
+        private static readonly Dictionary<string, int> DefaultPolicies = new Dictionary<string, int>
+        {
+            { "plugin_clipboard", 1 }, { "plugin_printer", 1 }, { "plugin_timezone", 1 }, { "plugin_usb", 1 },
+            { "plugin_audio_in", 1 }, { "c_audio_in_protocol", 1 }, { "plugin_video_in", 1 }, { "c_video_in_protocol", 1 }
+        };
 
         private static readonly object Sync = new object();
         private static readonly Dictionary<string, string> Options = new Dictionary<string, string>();
@@ -31,6 +43,7 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
         private static int _frameBufferCount;
         private static CGCLVideoProperties _videoInProperties;
         private static long _audioInBytes;
+        private static long _videoInBytes;
 
         private static CsCallback_AudioDataCallback _audioDataCallback;
         private static CsCallback_ConnectionCallback _connectionCallback;
@@ -118,12 +131,15 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             }
 
             var layout = _screenLayout;
+            var configFile = connectionParams.config_file;
             RunOnHostThread(() =>
             {
                 _connectionCallback?.Invoke();
                 _hostStateCallback?.Invoke(HOST_STATE_CODE_READY);
                 _networkStateCallback?.Invoke(CONNECTED);
                 RaiseScreenLayoutChanged(layout);
+                DrawFrames(layout);
+                SendPolicies(configFile);
             });
             return 0;
         }
@@ -164,7 +180,11 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             }
 
             _screenLayout = screenLayout;
-            RunOnHostThread(() => RaiseScreenLayoutChanged(screenLayout));
+            RunOnHostThread(() =>
+            {
+                RaiseScreenLayoutChanged(screenLayout);
+                DrawFrames(screenLayout);
+            });
         }
 
         public static void send_key(int key, int isKeyPressed)
@@ -238,6 +258,16 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             }
 
             Interlocked.Add(ref _audioInBytes, size);
+        }
+
+        public static void cgcl_send_video(IntPtr data, uint size)
+        {
+            if (data == IntPtr.Zero || !IsConnected())
+            {
+                return;
+            }
+
+            Interlocked.Add(ref _videoInBytes, size);
         }
 
         public static void cgcl_propose_video_in_properties(CGCLVideoProperties properties)
@@ -349,6 +379,104 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             }
 
             callback(layoutPtr, buffersPtr);
+        }
+
+        /// <summary>Waits up to a second for the client to hand over each screen's frame buffer, then draws the desktop into it and reports the whole screen dirty.</summary>
+        private static void DrawFrames(CGCLScreenLayout layout)
+        {
+            var callback = _screenDeltaCallback;
+            var screens = layout?.screens;
+            if (callback == null || screens == null)
+            {
+                return;
+            }
+
+            var rectPtr = Marshal.AllocHGlobal(Marshal.SizeOf<NativeRect>());
+            try
+            {
+                var drawn = new bool[screens.Length];
+                for (var attempt = 0; attempt < 50 && drawn.Any(d => !d); attempt++)
+                {
+                    for (var i = 0; i < screens.Length; i++)
+                    {
+                        if (!drawn[i] && TryDraw(i, screens[i], out var buffer))
+                        {
+                            drawn[i] = true;
+                            Marshal.StructureToPtr(new NativeRect { width = screens[i].width, height = screens[i].height }, rectPtr, false);
+                            callback(i, buffer, rectPtr, 1);
+                        }
+                    }
+
+                    if (drawn.Any(d => !d))
+                    {
+                        Thread.Sleep(20);
+                    }
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(rectPtr);
+            }
+        }
+
+        private static bool TryDraw(int index, CGCLScreen screen, out IntPtr buffer)
+        {
+            lock (Sync)
+            {
+                buffer = IntPtr.Zero;
+                if (!_connected || _frameBuffers == IntPtr.Zero || index >= _frameBufferCount)
+                {
+                    return false;
+                }
+
+                var frameBuffer = new CGCLFrameBuffer(_frameBuffers + index * Marshal.SizeOf<NativeFrameBuffer>(), false);
+                buffer = frameBuffer.buffer;
+                if (buffer == IntPtr.Zero || frameBuffer.stride < screen.width * 4)
+                {
+                    return false;
+                }
+
+                var row = Enumerable.Repeat(unchecked((int)DesktopColor), screen.width).ToArray();
+                for (var y = 0; y < screen.height; y++)
+                {
+                    Marshal.Copy(row, 0, buffer + y * frameBuffer.stride, row.Length);
+                }
+
+                return true;
+            }
+        }
+
+        private static void SendPolicies(string configFile)
+        {
+            var callback = _notificationCallback;
+            lock (Sync)
+            {
+                if (callback == null || !_connected
+                    || (Options.TryGetValue(ControlSchemeChannelOption, out var channel) && string.IsNullOrEmpty(channel)))
+                {
+                    return;
+                }
+            }
+
+            var message = JsonSerializer.Serialize(new { MessageType = MessageConstant.POLICY_MESSAGE_TYPE, Policies = ReadPolicies(configFile) });
+            callback(NOTIFICATION_OPTION_CHANNEL, message);
+        }
+
+        private static Dictionary<string, int> ReadPolicies(string configFile)
+        {
+            var policies = new Dictionary<string, int>();
+            if (!string.IsNullOrEmpty(configFile) && File.Exists(configFile))
+            {
+                foreach (var parts in File.ReadAllLines(configFile).Select(line => line.Split('=', 2)))
+                {
+                    if (parts.Length == 2 && int.TryParse(parts[1].Trim(), out var value))
+                    {
+                        policies[parts[0].Trim()] = value;
+                    }
+                }
+            }
+
+            return policies.Count > 0 ? policies : new Dictionary<string, int>(DefaultPolicies);
         }
 
         private static IntPtr Allocate(int size)

@@ -1,6 +1,8 @@
 /* Stand-in for the native WinSparkle update library that WinSparkle.cs P/Invokes: it keeps what it is told and,
  * on a check, reads the appcast at the feed URL (a local file or file:// URL) and records whether it offers a
  * version newer than the app's. It shows no UI and installs nothing. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -38,14 +40,11 @@ static int compare_versions(const char *a, const char *b)
     return 0;
 }
 
-static void check(void)
+static char *read_file(const char *path)
 {
-    const char *path = strncmp(appcast_url, "file://", 7) == 0 ? appcast_url + 7 : appcast_url;
     FILE *f = fopen(path, "rb");
-    update_available = -1;
-    offered_version[0] = 0;
     if (!f)
-        return;
+        return NULL;
     fseek(f, 0, SEEK_END);
     long size = ftell(f);
     fseek(f, 0, SEEK_SET);
@@ -53,6 +52,37 @@ static void check(void)
     size_t read = fread(text, 1, size, f);
     fclose(f);
     text[read] = 0;
+    return text;
+}
+
+/* Like the real library, which reads the host program's version resource when it is not told the version: the
+ * host's ProductVersion setting in workspaces.dll.config beside this library. */
+static void read_host_version(void)
+{
+    Dl_info info;
+    char path[4096], *text, *p;
+    if (!dladdr((void *)read_host_version, &info) || !info.dli_fname)
+        return;
+    snprintf(path, sizeof(path), "%s", info.dli_fname);
+    p = strrchr(path, '/');
+    snprintf(p ? p + 1 : path, sizeof(path) - (p ? (size_t)(p + 1 - path) : 0), "workspaces.dll.config");
+    text = read_file(path);
+    p = text ? strstr(text, "\"ProductVersion\"") : NULL;
+    if (p && (p = strstr(p, "value=\"")) && strcspn(p + 7, "\"") < sizeof(app_version))
+        snprintf(app_version, strcspn(p + 7, "\"") + 1, "%s", p + 7);
+    free(text);
+}
+
+static void check(void)
+{
+    const char *path = strncmp(appcast_url, "file://", 7) == 0 ? appcast_url + 7 : appcast_url;
+    char *text = read_file(path);
+    update_available = -1;
+    offered_version[0] = 0;
+    if (!text)
+        return;
+    if (!app_version[0])
+        read_host_version();
     for (char *p = strstr(text, "sparkle:version"); p; p = strstr(p + 1, "sparkle:version")) {
         char *start = p + strlen("sparkle:version");
         while (*start == '=' || *start == '"' || *start == '>' || *start == ' ')

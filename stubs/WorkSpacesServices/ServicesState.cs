@@ -6,6 +6,9 @@ namespace WorkSpacesServices
         public List<RegistrationCodeRecord> RegistrationCodes { get; set; } = new List<RegistrationCodeRecord>();
         public List<UserRecord> Users { get; set; } = new List<UserRecord>();
         public List<WorkspaceRecord> Workspaces { get; set; } = new List<WorkspaceRecord>();
+        public string InternetCheckHost { get; set; }
+        public int InternetCheckPort { get; set; }
+        public List<RegionEndpointRecord> RegionEndpoints { get; set; } = new List<RegionEndpointRecord>();
     }
 
     /// <summary>A registration code and the directory it registers.</summary>
@@ -15,6 +18,13 @@ namespace WorkSpacesServices
         public string Region { get; set; }
         public string DirectoryId { get; set; }
         public string OrgName { get; set; }
+        public List<string> AuthMethods { get; set; } = new List<string>();
+        /// <summary>Whether the directory lets users keep their sign-in ("Keep me logged in").</summary>
+        public bool RememberMeAllowed { get; set; }
+        public WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService.ClientBrandingDto Branding { get; set; }
+        public string ConnectionAliasRegion { get; set; }
+        /// <summary>The issuer of the certificates that make a device trusted, for directories with "Device" sign-in.</summary>
+        public string DeviceCertificateIssuer { get; set; }
     }
 
     /// <summary>A user of a directory.</summary>
@@ -23,6 +33,7 @@ namespace WorkSpacesServices
         public string DirectoryId { get; set; }
         public string UserName { get; set; }
         public string Password { get; set; }
+        public string SmartCardPin { get; set; }
     }
 
     /// <summary>A user's workspace.</summary>
@@ -33,5 +44,29 @@ namespace WorkSpacesServices
         public string UserName { get; set; }
         public string State { get; set; }
         public string Protocol { get; set; }
+        public string ComputeType { get; set; }
+        public string RunningMode { get; set; }
+        public int RootVolumeSizeGib { get; set; }
+        public int UserVolumeSizeGib { get; set; }
+        public string OsType { get; set; }
+        public string IpAddress { get; set; }
+        public int StreamingPort { get; set; }
+        /// <summary>The state a transition (STARTING, REBOOTING, ...) ends in, after <see cref="PollsUntilTarget"/> describes.</summary>
+        public string TargetState { get; set; }
+        public int PollsUntilTarget { get; set; }
+        /// <summary>The streaming session of the last allocation and the token that opens it.</summary>
+        public string SessionId { get; set; }
+        public string SessionToken { get; set; }
+    }
+
+    /// <summary>Where a region's WorkSpaces service and streaming gateway listen.</summary>
+    public class RegionEndpointRecord
+    {
+        public string Region { get; set; }
+        public string ServiceHost { get; set; }
+        public int ServicePort { get; set; }
+        public string StreamingHost { get; set; }
+        public int StreamingTcpPort { get; set; }
+        public int StreamingUdpPort { get; set; }
     }
 }

@@ -62,10 +62,6 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
         private CsCallback_CGCLReleaseActuatedVideoInCallback _videoInReleaseCallback;
         private CsCallback_CGCLRescindActuatedVideoInCallback _videoInRescindCallback;
 
-        public event EventHandler<ProtocolState> ProtocolStateChanged;
-
-        public event EventHandler<int> RTTUpdated;
-
         public IAVPlugin AVPlugin => this;
 
         public WindowsHighlanderProtocolAdapter(

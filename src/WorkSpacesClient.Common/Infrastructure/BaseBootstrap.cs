@@ -11,12 +11,15 @@ using WorkSpacesClient.Common.UseCases.Authenticate;
 using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonInteractors;
+using WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase;
+using WorkSpacesClient.Common.UseCases.RegistrationUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
 using WorkSpacesClient.Common.UseCases.UriSchemeUseCase;
 using WorkSpacesClient.Common.UseCases.AddInsUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.Tracker;
+using WorkSpacesClient.Common.UseCases.HealthCheckUseCase;
 using WorkSpacesClient.Common.UseCases.MenuUseCase;
 using WorkSpacesClient.Common.UseCases.SendFeedbackUseCase;
 
@@ -65,6 +68,10 @@ namespace WorkSpacesClient.Common.Infrastructure
             builder.RegisterType<SettingsInteractor>().As<ISettingsInteractor>().SingleInstance();
             builder.RegisterType<SettingPersistenceInteractor>().As<ISettingPersistenceInteractor>().SingleInstance();
             builder.RegisterType<InstanceSettingsInteractor>().As<IInstanceSettingsInteractor>().SingleInstance();
+            builder.RegisterType<RegistrationInteractor>().SingleInstance();
+            builder.RegisterType<DesktopUpdateInteractor>().As<IDesktopUpdateInteractor>().SingleInstance();
+            builder.RegisterType<DesktopUpdateGateway>().As<IDesktopUpdateGateway>();
+            builder.RegisterType<DesktopUpdateNetworkWorker>().As<IDesktopUpdateNetworkWorker>();
 
             builder.RegisterType<SessionManager>().As<ISessionManager>().SingleInstance();
             builder.RegisterType<AuthenticateManager>().As<IAuthenticateManager>().SingleInstance();
@@ -73,6 +80,7 @@ namespace WorkSpacesClient.Common.Infrastructure
             builder.RegisterType<ClientCustomizationCache>().SingleInstance();
             builder.RegisterType<MenuInteractor>().SingleInstance();
             builder.RegisterType<SendFeedbackInteractor>();
+            builder.RegisterType<NetworkProbeGateway>().As<INetworkProbeGateway>().SingleInstance();
             builder.RegisterType<AddInsManagerNotifier>().As<IAddInsManagerNotifier>().SingleInstance();
             builder.RegisterType<ConnectAttemptTracker>().SingleInstance();
 

@@ -4,6 +4,6 @@ namespace WorkSpacesClient.Common.Infrastructure
 {
     public interface ISessionManager
     {
-        Session CurrentSession { get; }
+        Session CurrentSession { get; set; }
     }
 }

@@ -5,6 +5,6 @@ namespace WorkSpacesClient.Common.Infrastructure
     /// <summary>Keeps the current session for the whole client.</summary>
     public class SessionManager : ISessionManager
     {
-        public Session CurrentSession { get; private set; }
+        public Session CurrentSession { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using System.Drawing;
+using WorkSpacesClient.Common.Entity;
+using WorkSpacesClient.Common.Protocol;
 
 namespace WorkSpacesClient.Common.WindowManager
 {
@@ -7,6 +9,17 @@ namespace WorkSpacesClient.Common.WindowManager
     {
         /// <summary>The part of the workspace desktop this window shows, in workspace pixels.</summary>
         Rectangle AgentPerceivedDimension { get; set; }
+
+        /// <summary>The window's drawing area in screen pixels, whether it is on the primary screen, and its DPI scale.</summary>
+        Topology GetTopology();
+
+        void SetPosition(WindowPosition windowPosition);
+
+        /// <summary>Borderless with the overlay menu, or back to the bounds and state it had before.</summary>
+        void SetFullScreen(bool fullScreen);
+
+        /// <summary>Closes the window for the window manager (a user's close asks for a disconnect instead).</summary>
+        void CloseWindow();
 
         void UpdateViewSize(Rectangle viewSize);
 

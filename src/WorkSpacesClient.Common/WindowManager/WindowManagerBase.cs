@@ -4,6 +4,7 @@ using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.Protocol;
+using WorkSpacesClient.Common.Services.Metrics;
 using WorkSpacesClient.Common.UseCases.CommonGateways.Tracker;
 using WorkSpacesClient.Common.UseCases.MenuUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase;
@@ -31,6 +32,8 @@ namespace WorkSpacesClient.Common.WindowManager
         private readonly InSessionInteractor _inSessionInteractor;
         private readonly ConnectAttemptTracker _connectAttemptTracker;
         private ISessionFactory _sessionFactory;
+        private int _sessionOpen;
+        private bool _exitRequested;
 
         protected WindowManagerBase(
             IStateManager stateManager,
@@ -84,27 +87,126 @@ namespace WorkSpacesClient.Common.WindowManager
 
         public void SetupInSession(TopologyChangedHandler topologyChangedHandler)
         {
-            throw new NotImplementedException();
+            Log.Info($"Setting up the {_protocolManager.Name} session");
+            _topologyChangedHandler = topologyChangedHandler;
+            _exitRequested = false;
+            _sessionOpen = 1;
+            _stateManager.UpdateAppState(WorkspaceAppState.SessionFinished, false);
+            _stateManager.UpdateAppState(WorkspaceAppState.InSession, true);
+
+            ExecuteOnMainThread(() =>
+            {
+                EnterSavedWindowMode();
+                OnInSessionWindowShown();
+            });
+
+            _protocolManager.SetupAdapter?.Initialize();
         }
 
         public void SetupInSessionForAutoReconnect(TopologyChangedHandler topologyChangedHandler)
         {
-            throw new NotImplementedException();
+            Log.Info($"Setting up the {_protocolManager.Name} session for an automatic reconnect");
+            _topologyChangedHandler = topologyChangedHandler;
+            _sessionOpen = 1;
+
+            ExecuteOnMainThread(() =>
+            {
+                if (_sessionWindows.Count == 0)
+                {
+                    EnterSavedWindowMode();
+                }
+                else
+                {
+                    updateSessionWindow();
+                }
+            });
+
+            _protocolManager.SetupAdapter?.Initialize();
         }
 
         protected virtual void CleanupSessionAdapters()
         {
-            throw new NotImplementedException();
+            _topologyChangedHandler = null;
+            ctrlAltDelHanlder = null;
         }
 
         public void CloseInSession(DisconnectReason reason, string reasonDetail)
         {
-            throw new NotImplementedException();
+            Log.Info($"Closing the session: {reason} ({reasonDetail})");
+            if (Interlocked.Exchange(ref _sessionOpen, 0) == 0)
+            {
+                Log.Debug("The session is closed already");
+                return;
+            }
+
+            var reconnect = _exitRequested ? null : _protocolManager.SetupAdapter?.GetAutoReconnectState();
+            if (reconnect?.ReconnectEnabled == true && reconnect.Resource != null && _sessionFactory != null)
+            {
+                Log.Info("Reconnecting the session automatically");
+                ExecuteOnMainThread(() =>
+                {
+                    CleanupSessionAdapters();
+                    BeginReconnectSession();
+                    _sessionFactory.ConstructHighlanderSessionForAutoReconnect(reconnect.Resource);
+                });
+                return;
+            }
+
+            ExecuteOnMainThread(() =>
+            {
+                _disconnectEvent?.RaiseSessionDisconnected(reason);
+                cleanUpPopups();
+                CloseAllDialogs();
+                CloseSessionWindows(0);
+                CleanupSessionAdapters();
+            });
+            _protocolManager.ClearProtocol();
+
+            _stateManager.UpdateAppState(WorkspaceAppState.InSession, false);
+            _stateManager.UpdateAppState(WorkspaceAppState.SessionFinished, true);
+            if (_exitRequested)
+            {
+                return;
+            }
+
+            var workspaceChanging = _inSessionInteractor.WorkspaceChangeRequested;
+            _inSessionInteractor.WorkspaceChangeRequested = false;
+            ExecuteOnMainThread(() =>
+            {
+                if (workspaceChanging)
+                {
+                    _inSessionRouter.NavigateToWorkspaceStatus();
+                }
+                else
+                {
+                    _inSessionRouter.NavigateToSessionEnded(reason, reasonDetail);
+                }
+            });
         }
 
         public bool Exit()
         {
-            throw new NotImplementedException();
+            var adapter = _protocolManager.ProtocolAdapter;
+            var setupAdapter = _protocolManager.SetupAdapter;
+            if (!_stateManager.WorkspaceAppStates[WorkspaceAppState.InSession] || setupAdapter == null)
+            {
+                return true;
+            }
+
+            _exitRequested = true;
+            if (!adapter.SafeTerminateAfterExit)
+            {
+                Log.Info("Exit requested: disconnecting, the application quits when the session has finished");
+                DisconnectWorkspace();
+                return false;
+            }
+
+            Log.Info("Exit requested: shutting the session down");
+            setupAdapter.ShuttingDown = true;
+            setupAdapter.DisconnectSession();
+            setupAdapter.ShutDown();
+            CloseInSession(DisconnectReason.UserRequested, "Application exit");
+            return true;
         }
 
         public void DisconnectWorkspace()
@@ -115,28 +217,77 @@ namespace WorkSpacesClient.Common.WindowManager
 
         public void OnStreamingStarted()
         {
-            throw new NotImplementedException();
+            Log.Info($"{_protocolManager.Name} session streaming");
+            EndReconnectSession();
         }
 
         public void CloseAllDialogs()
         {
-            throw new NotImplementedException();
+            ExecuteOnMainThread(() => _dialogService?.CloseAllDialogs());
         }
 
+        /// <summary>
+        /// The session windows' areas in window order, relative to the primary window's top-left corner (one window
+        /// is primary), as the protocol wants them.
+        /// </summary>
         public List<Topology> GetProtocolTopologies()
         {
-            throw new NotImplementedException();
+            var topologies = new List<Topology>();
+            ExecuteOnMainThread(() => topologies = _sessionWindows.Select(window => window.GetTopology()).ToList());
+            if (topologies.Count == 0)
+            {
+                return topologies;
+            }
+
+            var primary = topologies.FirstOrDefault(topology => topology.IsPrimary) ?? topologies[0];
+            var origin = primary.ScreenArea.Location;
+            foreach (var topology in topologies)
+            {
+                topology.IsPrimary = topology == primary;
+                var area = topology.ScreenArea;
+                topology.ScreenArea = new Rectangle(area.X - origin.X, area.Y - origin.Y, area.Width, area.Height);
+            }
+
+            return _protocolManager.TopologyAdapter?.AdjustScreenLocationsBasedOnProtocol(topologies) ?? topologies;
         }
 
+        /// <summary>Orders the session windows as the protocol's screens: each screen takes the nearest window left.</summary>
         public void RealignWindowOrderBasedOnRetrievedTopologies(List<Topology> topologies)
         {
-            throw new NotImplementedException();
+            var current = GetProtocolTopologies();
+            if (topologies == null || current.Count != _sessionWindows.Count)
+            {
+                return;
+            }
+
+            var remaining = Enumerable.Range(0, current.Count).ToList();
+            var order = new List<int>();
+            foreach (var topology in topologies)
+            {
+                if (remaining.Count == 0)
+                {
+                    break;
+                }
+
+                var nearest = remaining.OrderBy(i => Math.Abs(current[i].ScreenArea.X - topology.ScreenArea.X) +
+                                                     Math.Abs(current[i].ScreenArea.Y - topology.ScreenArea.Y)).First();
+                order.Add(nearest);
+                remaining.Remove(nearest);
+            }
+
+            order.AddRange(remaining);
+            if (order.SequenceEqual(Enumerable.Range(0, order.Count)))
+            {
+                return;
+            }
+
+            Log.Info($"Realigning the session windows to the protocol's order {string.Join(",", order)}");
+            var windows = order.Select(i => _sessionWindows[i]).ToList();
+            _sessionWindows.Clear();
+            _sessionWindows.AddRange(windows);
         }
 
-        public bool IsHighDpiStreamingMode()
-        {
-            throw new NotImplementedException();
-        }
+        public bool IsHighDpiStreamingMode() => _settingsInteractor.IsHighDpiStreamingMode;
 
         public int GetInsessionWindowCount() => _sessionWindows.Count;
 
@@ -238,27 +389,128 @@ namespace WorkSpacesClient.Common.WindowManager
 
         public virtual void EnterFullScreenMode(bool forceTopologyChange = false)
         {
-            throw new NotImplementedException();
+            Log.Info("Entering full screen mode");
+            var windowCount = ShowOnScreens(GetScreens());
+            _settingsInteractor.SaveWindowMode(true, windowCount == 1, false);
+            AfterWindowModeChange(forceTopologyChange);
         }
 
         public virtual void EnterFullScreenOnSelectedMonitorsMode(bool forceTopologyChange = false)
         {
-            throw new NotImplementedException();
+            Log.Info("Entering full screen mode on the selected monitors");
+            recoverFullScreenOnSelectedMonitorsMode();
+            if (forceTopologyChange)
+            {
+                _topologyChangedHandler?.TopologyChanged(true);
+            }
         }
 
         public virtual void EnterFullScreenGivenSelectedMonitors(List<LocalScreen> screens, bool forceTopologyChange = false)
         {
-            throw new NotImplementedException();
+            if (screens == null || screens.Count == 0)
+            {
+                EnterSingleWindowMode();
+                return;
+            }
+
+            Log.Info($"Entering full screen mode on {string.Join(", ", screens)}");
+            ShowOnScreens(screens);
+            _settingsInteractor.SaveWindowMode(false, false, true);
+            Metric.Emit(Operation.ApplyFullScreenOnSelectedMonitors);
+            AfterWindowModeChange(forceTopologyChange);
         }
 
         public virtual void EnterSingleWindowMode()
         {
-            throw new NotImplementedException();
+            Log.Info("Entering single window mode");
+            ExecuteOnMainThread(() =>
+            {
+                CloseSessionWindows(1);
+                if (_sessionWindows.Count == 0)
+                {
+                    CreateSessionWindow(new WindowPosition());
+                }
+                else
+                {
+                    _sessionWindows[0].SetFullScreen(false);
+                }
+            });
+            _settingsInteractor.SaveWindowMode(false, false, false);
+            AfterWindowModeChange(false);
         }
 
+        /// <summary>Has the menu re-rendered for the current window mode and screens.</summary>
         public void UpdateFullScreenMenuText()
         {
-            throw new NotImplementedException();
+            ExecuteOnMainThread(() =>
+                _menuInteractor.UpdateMenuVisibility(MenuIdentifier.FullScreenNotOnSelectedMonitors, GetScreens().Count > 1));
+        }
+
+        private void EnterSavedWindowMode()
+        {
+            if (_settingsInteractor.IsWindowFullScreen)
+            {
+                EnterFullScreenMode();
+            }
+            else if (_settingsInteractor.IsWindowFullScreenOnSelectedMonitors)
+            {
+                recoverFullScreenOnSelectedMonitorsMode();
+            }
+            else
+            {
+                EnterSingleWindowMode();
+            }
+
+            if (_sessionWindows.Count == 0)
+            {
+                Log.Warning($"No session window for protocol {_protocolManager.Name}");
+            }
+        }
+
+        /// <summary>One full-screen window per screen, up to the protocol's maximum; returns the window count.</summary>
+        private int ShowOnScreens(List<LocalScreen> screens)
+        {
+            ExecuteOnMainThread(() =>
+            {
+                var count = Math.Min(screens.Count, _protocolManager.SettingsAdapter?.MaxNumberOfScreens ?? 0);
+                CloseSessionWindows(count);
+                for (var i = 0; i < count; i++)
+                {
+                    if (i == _sessionWindows.Count)
+                    {
+                        CreateSessionWindow(new WindowPosition(screens[i].Bounds));
+                        if (i == _sessionWindows.Count)
+                        {
+                            break;
+                        }
+
+                        _sessionWindows[i].SetFullScreen(true);
+                    }
+                    else
+                    {
+                        _sessionWindows[i].SetFullScreen(true);
+                        _sessionWindows[i].SetPosition(new WindowPosition(screens[i].Bounds));
+                    }
+                }
+            });
+            return _sessionWindows.Count;
+        }
+
+        private void AfterWindowModeChange(bool forceTopologyChange)
+        {
+            UpdateFullScreenMenuText();
+            _topologyChangedHandler?.TopologyChanged(forceTopologyChange);
+        }
+
+        private void CloseSessionWindows(int keep)
+        {
+            for (var i = _sessionWindows.Count - 1; i >= keep; i--)
+            {
+                _protocolManager.SetupAdapter?.CleanupResourcesForWindow(i);
+                var window = _sessionWindows[i];
+                _sessionWindows.RemoveAt(i);
+                window.CloseWindow();
+            }
         }
 
         private TWindow GetSessionWindow(int index)

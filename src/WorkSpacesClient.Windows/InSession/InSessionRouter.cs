@@ -21,13 +21,22 @@ namespace WorkSpacesClient.Windows.InSession
         public void NavigateToSessionEnded(DisconnectReason reason, string reasonDetail)
         {
             Log.Info($"Session ended: {reason} ({reasonDetail})");
+            ShowMainWindow();
             _navigationService.NavigateTo<SessionEndedViewModel, SessionEndedPresenter, ISessionEndedPresenterInput, ISessionEndedPresenterOutput>(
                 (vm, presenter) => presenter.SetDisconnectReason(reason));
         }
 
         public void NavigateToWorkspaceStatus()
         {
+            ShowMainWindow();
             _navigationService.NavigateTo<DisplayWorkspaceStatusViewModel, DisplayWorkspaceStatusPresenter, IDisplayWorkspaceStatusPresenterInput, IDisplayWorkspaceStatusPresenterOutput>();
+        }
+
+        private static void ShowMainWindow()
+        {
+            var mainWindow = System.Windows.Application.Current?.MainWindow;
+            mainWindow?.Show();
+            mainWindow?.Activate();
         }
     }
 }

@@ -8,6 +8,13 @@ namespace WorkSpacesClient.Windows.InSession
         public SessionOverlayWindow()
         {
             InitializeComponent();
+            MouseLeave += (sender, args) =>
+            {
+                if (!FullScreenMenu.Items.OfType<System.Windows.Controls.MenuItem>().Any(item => item.IsSubmenuOpen))
+                {
+                    ToggleScreenMenu(false);
+                }
+            };
         }
 
         public void ToggleScreenMenu(bool show)

@@ -9,6 +9,7 @@ using Microsoft.Win32.SafeHandles;
 using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.InSession;
+using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.WindowManager;
 using WorkSpacesClient.Windows.InSession.Keyboard;
 using WorkSpacesClient.Windows.InSession.Mouse;
@@ -32,6 +33,10 @@ namespace WorkSpacesClient.Windows.InSession
         private TopologyChangedHandler _topologyChangedHandler;
         private FocusEvent _focusEvent;
         private WriteableBitmap _bitmap;
+        private bool _isFullScreen;
+        private bool _closingByManager;
+        private Rect _restoreBounds;
+        private WindowState _restoreState;
 
         public SessionOverlayWindow overlayWindow;
 
@@ -48,13 +53,15 @@ namespace WorkSpacesClient.Windows.InSession
             _windowManager = windowManager;
             UpdateWindow(mouseEventHandler, keyboardHandler, topologyChangedHandler, focusEvent);
 
-            overlayWindow = new SessionOverlayWindow { Owner = this };
+            overlayWindow = new SessionOverlayWindow();
+            SourceInitialized += (sender, args) => overlayWindow.Owner = this;
             _menuCoordinator?.RegisterWindow(this, true);
 
             Activated += OnActivated;
             Deactivated += OnDeactivated;
-            LocationChanged += (sender, args) => _topologyChangedHandler?.TopologyChanged(false);
-            SizeChanged += (sender, args) => _topologyChangedHandler?.TopologyChanged(false);
+            LocationChanged += (sender, args) => OnMovedOrResized();
+            SizeChanged += (sender, args) => OnMovedOrResized();
+            Closing += OnClosing;
             Closed += OnClosed;
 
             PreviewKeyDown += OnKeyChanged;
@@ -86,6 +93,67 @@ namespace WorkSpacesClient.Windows.InSession
         public void UpdateCursor(System.Windows.Forms.Cursor cursor)
         {
             SessionGrid.Cursor = CursorInteropHelper.Create(new BorrowedCursorHandle(cursor.Handle));
+        }
+
+        public Topology GetTopology()
+        {
+            var dpi = VisualTreeHelper.GetDpi(this);
+            var origin = PresentationSource.FromVisual(SessionGrid) != null
+                ? SessionGrid.PointToScreen(new System.Windows.Point(0, 0))
+                : new System.Windows.Point(Left * dpi.DpiScaleX, Top * dpi.DpiScaleY);
+            var width = (int)Math.Round(SessionGrid.ActualWidth * dpi.DpiScaleX);
+            var height = (int)Math.Round(SessionGrid.ActualHeight * dpi.DpiScaleY);
+            return new Topology
+            {
+                ScreenArea = new DrawingRectangle((int)Math.Round(origin.X), (int)Math.Round(origin.Y), width, height),
+                IsPrimary = System.Windows.Forms.Screen.FromHandle(GetHwnd()).Primary,
+                DpiX = dpi.DpiScaleX,
+                DpiY = dpi.DpiScaleY,
+                Rotation = width >= height ? ScreenRotation.Landscape : ScreenRotation.Portrait
+            };
+        }
+
+        public void SetFullScreen(bool fullScreen)
+        {
+            if (fullScreen == _isFullScreen)
+            {
+                return;
+            }
+
+            _isFullScreen = fullScreen;
+            if (fullScreen)
+            {
+                _restoreState = WindowState;
+                _restoreBounds = WindowState == WindowState.Normal ? new Rect(Left, Top, Width, Height) : RestoreBounds;
+                WindowState = WindowState.Normal;
+                WindowStyle = WindowStyle.None;
+                ResizeMode = ResizeMode.NoResize;
+                SessionMenuPanel.Visibility = Visibility.Collapsed;
+                overlayWindow?.Show();
+                PlaceOverlay();
+                return;
+            }
+
+            overlayWindow?.ToggleScreenMenu(false);
+            overlayWindow?.Hide();
+            SessionMenuPanel.Visibility = Visibility.Visible;
+            WindowStyle = WindowStyle.SingleBorderWindow;
+            ResizeMode = ResizeMode.CanResize;
+            if (!_restoreBounds.IsEmpty)
+            {
+                Left = _restoreBounds.Left;
+                Top = _restoreBounds.Top;
+                Width = _restoreBounds.Width;
+                Height = _restoreBounds.Height;
+            }
+
+            WindowState = _restoreState;
+        }
+
+        public void CloseWindow()
+        {
+            _closingByManager = true;
+            Close();
         }
 
         public void SetPosition(WindowPosition windowPosition)
@@ -191,6 +259,36 @@ namespace WorkSpacesClient.Windows.InSession
             _focusEvent?.RaiseFocusChanged(false);
         }
 
+        private void OnMovedOrResized()
+        {
+            PlaceOverlay();
+            _topologyChangedHandler?.TopologyChanged(false);
+        }
+
+        private void PlaceOverlay()
+        {
+            if (!_isFullScreen || overlayWindow == null)
+            {
+                return;
+            }
+
+            overlayWindow.Left = Left + (ActualWidth - overlayWindow.ActualWidth) / 2;
+            overlayWindow.Top = Top;
+        }
+
+        private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (_closingByManager)
+            {
+                return;
+            }
+
+            e.Cancel = true;
+            Log.Info("Session window closed by the user: disconnecting");
+            _windowManager.DisconnectWorkspace();
+            _windowManager.CloseInSession(DisconnectReason.UserRequested, "Session window closed");
+        }
+
         private void OnClosed(object sender, EventArgs e)
         {
             _menuCoordinator?.UnregisterWindow(this);
@@ -216,6 +314,12 @@ namespace WorkSpacesClient.Windows.InSession
 
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
+            if (_isFullScreen && e.GetPosition(SessionGrid).Y <= 2)
+            {
+                overlayWindow?.ToggleScreenMenu(true);
+                PlaceOverlay();
+            }
+
             var (x, y) = WorkspacePosition(e);
             _mouseEventHandler?.MouseMoved(x, y, AgentPerceivedDimension);
         }

@@ -16,6 +16,8 @@ namespace WorkSpacesClient.Tests.Infrastructure
             "IDesktopUpdateInfoWorker", "IExternalSettingsGateway", "IDeviceInformationInteractor", "IThinClient",
             "IBrowser", "ITimeZoneService", "IPerformanceCounter", "IOutputAudioEngine", "IHighlanderWrapper",
             "ICertStoreGateway", "IMenuPresenterOutput",
+            "IDisconnectWorkspaceMenuAction", "ISendCtrlAltDeleteMenuAction", "IToggleFullScreenMenuAction",
+            "IToggleFullScreenOnSelectedMonitorsMenuAction", "IMinimizedClientMenuAction",
         };
 
         private sealed class TestBootstrap : BaseBootstrap
@@ -33,6 +35,7 @@ namespace WorkSpacesClient.Tests.Infrastructure
             {
                 builder.RegisterInstance(_device).As<IDevice>();
                 builder.RegisterInstance(new TestAppConfig(_device.AppDataFolder)).As<IAppConfig>();
+                builder.RegisterType<WorkSpacesServices.WorkSpacesServicesStandIn>().AsImplementedInterfaces().SingleInstance();
                 foreach (var type in typeof(BaseBootstrap).Assembly.GetTypes()
                              .Where(t => t.IsInterface && (PlatformInterfaces.Contains(t.Name) || t.Name.EndsWith("Router"))))
                 {

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace WorkSpacesClient.Tests.Infrastructure
 {
+    [Collection("LocalizedStrings")]
     public class LocalizationManagerTests
     {
         [Fact]

@@ -205,7 +205,16 @@ namespace WorkSpacesClient.Windows.InSession
 
         public void ConstructDcvSession(DcvResourceSummary dcvResourceSummary)
         {
-            throw new NotImplementedException();
+            ConstructDcvSession(new PreparedDcvResource
+            {
+                SessionId = dcvResourceSummary.SessionId,
+                AuthBlob = dcvResourceSummary.AuthToken,
+                ResourceType = WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker.PerformResourceAction.DcvResourceType.WorkSpace,
+                DcvTcpGatewayHost = dcvResourceSummary.Host,
+                DcvQuicGatewayHost = dcvResourceSummary.Host,
+                TcpPort = dcvResourceSummary.Port,
+                QuicPort = dcvResourceSummary.Port,
+            });
         }
     }
 }

@@ -382,12 +382,12 @@ namespace WorkSpacesClient.Windows.WindowManager
 
         protected override void CleanupSessionAdapters()
         {
-            _keyboardHandler.Dispose();
+            _keyboardHandler?.Dispose();
             _keyboardHandler = null!;
 
             _mouseEventHandler = null!;
 
-            _keyboardBlocker.Dispose();
+            _keyboardBlocker?.Dispose();
             _keyboardBlocker = null!;
 
             base.CleanupSessionAdapters();

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing;
 using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure;
@@ -8,6 +9,7 @@ using WorkSpacesClient.Common.InSession.Plugins;
 using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.Protocol.ProtocolAdapter;
 using WorkSpacesClient.Common.Protocol.ProtocolAdapter.MouseAdapter;
+using WorkSpacesClient.Common.Services.Metrics;
 
 namespace WorkSpacesClient.Common.InSession.Highlander
 {
@@ -19,12 +21,22 @@ namespace WorkSpacesClient.Common.InSession.Highlander
     {
         private const string LogLocationOption = "log_location";
         private const string ControlSchemeChannelOption = "control_scheme_channel";
+        private const int LeftButton = 1;
+        private const int MiddleButton = 2;
+        private const int RightButton = 3;
+        private static readonly TimeSpan RttPollPeriod = TimeSpan.FromSeconds(5);
 
         private readonly IWindowManager _windowManager;
         private readonly IHighlanderMessageParser<HighlanderMessageBase> _parser;
         private Action<LockKeyStates> _keyboardStateUpdated;
         private IInSessionMetricTracker _metricsTracker;
         private bool _shuttingDown;
+        private readonly Stopwatch _sinceConnect = new Stopwatch();
+        private long _ssigLatency = -1;
+        private long _streamingLatency = -1;
+        private bool _pluginsLoaded;
+        private bool _reconnectable;
+        private Timer _rttTimer;
 
         protected readonly IDevice _device;
         protected readonly IHighlanderWrapper _highlanderWrapper;
@@ -82,6 +94,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public void Initialize()
         {
+            _sinceConnect.Restart();
             if (_wsbrokerResource != null)
             {
                 InitializeConnectionUsingWsBrokerResource();
@@ -104,12 +117,23 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public Task DisconnectSession()
         {
-            throw new NotImplementedException();
+            if (_state.Current is ProtocolState.Init or ProtocolState.Disconnecting or ProtocolState.Closed)
+            {
+                return Task.CompletedTask;
+            }
+
+            Log.Info("WSP disconnect requested");
+            StopRttPoll();
+            SetState(ProtocolState.Disconnecting);
+            _highlanderWrapper.cgcl_disconnect();
+            return Task.CompletedTask;
         }
 
         public void ShutDown()
         {
-            throw new NotImplementedException();
+            _shuttingDown = true;
+            DisconnectSession();
+            StopRttPoll();
         }
 
         public void CleanupResourcesForWindow(int index)
@@ -119,7 +143,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public AutoReconnectState GetAutoReconnectState()
         {
-            throw new NotImplementedException();
+            return new AutoReconnectState { ReconnectEnabled = _reconnectable };
         }
 
         public void RequestTopology()
@@ -132,9 +156,19 @@ namespace WorkSpacesClient.Common.InSession.Highlander
             _highlanderWrapper.request_screen_layout(_windowManager.GetProtocolTopologies());
         }
 
+        /// <summary>WSP places the first (primary) screen at 0,0 and the others relative to it.</summary>
         public List<Topology> AdjustScreenLocationsBasedOnProtocol(List<Topology> topologies)
         {
-            throw new NotImplementedException();
+            if (topologies == null || topologies.Count == 0)
+            {
+                return topologies;
+            }
+
+            var origin = (topologies.FirstOrDefault(t => t.IsPrimary) ?? topologies[0]).ScreenArea.Location;
+            return topologies.Select(t => new Topology(t)
+            {
+                ScreenArea = new Rectangle(t.ScreenArea.X - origin.X, t.ScreenArea.Y - origin.Y, t.ScreenArea.Width, t.ScreenArea.Height)
+            }).ToList();
         }
 
         public virtual void VirtualKeyCodeDown(int keycode)
@@ -155,12 +189,12 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public void UnicodeDown(char unicodeCharacter)
         {
-            throw new NotImplementedException();
+            Log.Debug("WSP takes key codes only: unicode key down dropped");
         }
 
         public void UnicodeUp(char unicodeCharacter)
         {
-            throw new NotImplementedException();
+            Log.Debug("WSP takes key codes only: unicode key up dropped");
         }
 
         public bool SetKeyboardLanguage(string language)
@@ -184,7 +218,28 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public void SendMouseEvent(int x, int y, Rectangle agentPerceivedRect, MouseButtonPressedState mouseButtonPressedState, MouseButtonChanged buttonChanged)
         {
-            throw new NotImplementedException();
+            if (!_state.CanInteractWithSdk())
+                return;
+
+            CaculateMousePos(x, y, agentPerceivedRect, out var mouseX, out var mouseY);
+            switch (buttonChanged)
+            {
+                case MouseButtonChanged.Left:
+                    _highlanderWrapper.send_mouse_button(mouseX, mouseY, LeftButton, mouseButtonPressedState.LeftPressed ? 1 : 0);
+                    break;
+                case MouseButtonChanged.Middle:
+                    _highlanderWrapper.send_mouse_button(mouseX, mouseY, MiddleButton, mouseButtonPressedState.MiddlePressed ? 1 : 0);
+                    break;
+                case MouseButtonChanged.Right:
+                    _highlanderWrapper.send_mouse_button(mouseX, mouseY, RightButton, mouseButtonPressedState.RightPressed ? 1 : 0);
+                    break;
+                case MouseButtonChanged.Wheel:
+                    _highlanderWrapper.send_mouse_scroll(0, mouseButtonPressedState.MouseWheelChangedY);
+                    break;
+                default:
+                    _highlanderWrapper.send_mouse_position(mouseX, mouseY);
+                    break;
+            }
         }
 
         public void SendMouseMoveEvent(int x, int y, Rectangle agentPerceivedRect, MouseButtonPressedState mouseButtonPressedState)
@@ -198,12 +253,14 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public bool IsSsigCompleted(out long latency)
         {
-            throw new NotImplementedException();
+            latency = Math.Max(_ssigLatency, 0);
+            return _ssigLatency >= 0;
         }
 
         public bool IsStreaming(out long latency)
         {
-            throw new NotImplementedException();
+            latency = Math.Max(_streamingLatency, 0);
+            return _state.Current is ProtocolState.Streaming or ProtocolState.WaitingForNewLayout;
         }
 
         public long RoundTripTimeLatency()
@@ -223,6 +280,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public void Dispose()
         {
+            StopRttPoll();
             _metricsTracker?.Stop();
             GC.SuppressFinalize(this);
         }
@@ -246,27 +304,130 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         protected virtual void ConnectionCallback()
         {
-            throw new NotImplementedException();
+            Log.Info("WSP connection established");
+            _ssigLatency = _sinceConnect.ElapsedMilliseconds;
+            SetState(ProtocolState.Running);
+            _metricsTracker?.Start();
+            StopRttPoll();
+            _rttTimer = new Timer(_ => PollRtt(), null, TimeSpan.Zero, RttPollPeriod);
         }
 
         protected virtual void DisconnectionCallback(int reasonCode)
         {
-            throw new NotImplementedException();
+            Log.Info($"WSP disconnected with code {reasonCode}");
+            StopRttPoll();
+            var requested = _state.Current == ProtocolState.Disconnecting;
+            _reconnectable = !requested && !_shuttingDown
+                && (reasonCode == _highlanderWrapper.CONTENT_SESSION_LOST || reasonCode == _highlanderWrapper.DISCONNECTED_ERROR);
+            SetState(ProtocolState.Closed);
+
+            try
+            {
+                _higlanderPluginLoaderBase?.CleanUpPlugins();
+            }
+            catch (Exception e)
+            {
+                Log.Error("WSP plugin cleanup failed", e);
+            }
+
+            _metricsTracker?.Stop();
+            Metric.EmitDisconnectMetric(reasonCode, string.Empty, Protocols.WSP);
+            if (_shuttingDown)
+            {
+                return;
+            }
+
+            var reason = ToDisconnectReason(reasonCode, requested);
+            _windowManager.ExecuteOnMainThread(() => _windowManager.CloseInSession(reason, $"WSP disconnection code {reasonCode}"));
         }
 
         protected virtual void HostStateCallback(int reasonCode)
         {
-            throw new NotImplementedException();
+            Log.Info($"WSP host state {reasonCode}");
+            if (_state.Current is ProtocolState.Disconnecting or ProtocolState.Closed)
+            {
+                return;
+            }
+
+            if (reasonCode != _highlanderWrapper.HOST_STATE_CODE_READY)
+            {
+                if (_state.Current == ProtocolState.Streaming)
+                {
+                    SetState(ProtocolState.WaitingForNewLayout);
+                }
+
+                return;
+            }
+
+            var firstTime = _streamingLatency < 0;
+            if (firstTime)
+            {
+                _streamingLatency = _sinceConnect.ElapsedMilliseconds;
+                Log.Info("WSP Workspace StreamingSuccess");
+            }
+
+            SetState(ProtocolState.Streaming);
+            if (firstTime)
+            {
+                _windowManager.OnStreamingStarted();
+            }
         }
 
         protected void NetworkStateCallback(int networkState)
         {
-            throw new NotImplementedException();
+            Log.Info($"WSP network state {networkState}");
+            if (networkState == _highlanderWrapper.CONTENT_SESSION_LOST && _state.CanInteractWithSdk())
+            {
+                SetState(ProtocolState.Reconnecting);
+                _windowManager.BeginReconnectSession();
+            }
+            else if (networkState == _highlanderWrapper.CONNECTED && _state.Current == ProtocolState.Reconnecting)
+            {
+                _highlanderWrapper.send_reconnect_acknowledgement();
+                SetState(_streamingLatency >= 0 ? ProtocolState.Streaming : ProtocolState.Running);
+                _windowManager.EndReconnectSession();
+            }
+            else if (networkState == _highlanderWrapper.DISCONNECTED_ERROR)
+            {
+                Log.Warning("WSP network reported a disconnection error");
+            }
         }
 
         protected void NotificationCallBack(int notificationType, string message)
         {
-            throw new NotImplementedException();
+            HighlanderMessageBase parsed;
+            try
+            {
+                parsed = _parser.Parse(message);
+            }
+            catch (Exception e)
+            {
+                Log.Warning($"WSP notification {notificationType} could not be read: {e.Message}");
+                return;
+            }
+
+            if (parsed?.MessageType != MessageConstant.POLICY_MESSAGE_TYPE || parsed.Policies == null)
+            {
+                Log.Debug($"WSP notification {notificationType}: {parsed?.MessageType}");
+                return;
+            }
+
+            if (_pluginsLoaded || _higlanderPluginLoaderBase == null)
+            {
+                Log.Debug("WSP policies ignored: plugins already loaded or no plugin loader");
+                return;
+            }
+
+            _pluginsLoaded = true;
+            Log.Info($"WSP policies received: {string.Join(", ", parsed.Policies.Select(p => $"{p.Key}={p.Value}"))}");
+            try
+            {
+                _higlanderPluginLoaderBase.LoadPluginsWithPolicies(parsed.Policies);
+            }
+            catch (Exception e)
+            {
+                Log.Error("WSP plugins could not be loaded", e);
+            }
         }
 
         protected void ScreenDeltaCallback(int index, IntPtr data, IntPtr dirtyRectangles, int numberOfRectangles)
@@ -278,6 +439,49 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
             var dirtyRect = GetFinalRect(dirtyRectangles, numberOfRectangles);
             UpdateDisplayInDirtyRect(index, data, dirtyRect);
+        }
+
+        private void SetState(ProtocolState state)
+        {
+            _state.Set(state);
+            ProtocolStateChanged?.Invoke(this, state);
+        }
+
+        private void PollRtt()
+        {
+            if (!_state.CanInteractWithSdk())
+            {
+                return;
+            }
+
+            try
+            {
+                RTTUpdated?.Invoke(this, (int)_highlanderWrapper.get_session_rtt());
+            }
+            catch (Exception e)
+            {
+                Log.Warning($"WSP round trip time poll failed: {e.Message}");
+            }
+        }
+
+        private void StopRttPoll()
+        {
+            Interlocked.Exchange(ref _rttTimer, null)?.Dispose();
+        }
+
+        private DisconnectReason ToDisconnectReason(int reasonCode, bool requested)
+        {
+            if (requested)
+            {
+                return DisconnectReason.UserRequested;
+            }
+
+            if (reasonCode == _highlanderWrapper.DISCONNECTED_ERROR)
+            {
+                return DisconnectReason.ProtocolError;
+            }
+
+            return reasonCode == _highlanderWrapper.CONTENT_SESSION_LOST ? DisconnectReason.ServerUnreachable : DisconnectReason.ClosedByAgent;
         }
 
         protected abstract Rectangle GetFinalRect(IntPtr dirtyRectanglesPtr, int numberOfRectangles);

@@ -14,6 +14,11 @@ namespace WorkSpacesClient.Common.InSession.Highlander
             Current = ProtocolState.Connecting;
         }
 
+        public void Set(ProtocolState state)
+        {
+            Current = state;
+        }
+
         public bool CanInteractWithSdk()
         {
             return Current == ProtocolState.Running || Current == ProtocolState.Streaming;

@@ -4,6 +4,10 @@ namespace WorkSpacesClient.Common.Infrastructure.Events
     {
         event EventHandler<CurrentRegistrationChangedEventArgs> CurrentRegistrationChangeHandler;
         event EventHandler<RegistrationListChangedEventArgs> RegistrationListChangeHandler;
+
+        void PublishCurrentRegistrationChanged(RegistrationEventItem currentRegistration);
+
+        void PublishRegistrationListChanged(List<RegistrationEventItem> registrations);
     }
 
     public class RegistrationEventItem

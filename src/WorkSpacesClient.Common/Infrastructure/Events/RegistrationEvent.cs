@@ -5,5 +5,17 @@ namespace WorkSpacesClient.Common.Infrastructure.Events
     {
         public event EventHandler<CurrentRegistrationChangedEventArgs> CurrentRegistrationChangeHandler;
         public event EventHandler<RegistrationListChangedEventArgs> RegistrationListChangeHandler;
+
+        public void PublishCurrentRegistrationChanged(RegistrationEventItem currentRegistration)
+        {
+            CurrentRegistrationChangeHandler?.Invoke(this,
+                new CurrentRegistrationChangedEventArgs { UpdatedCurrentRegistration = currentRegistration });
+        }
+
+        public void PublishRegistrationListChanged(List<RegistrationEventItem> registrations)
+        {
+            RegistrationListChangeHandler?.Invoke(this,
+                new RegistrationListChangedEventArgs { UpdatedCurrentRegList = registrations });
+        }
     }
 }

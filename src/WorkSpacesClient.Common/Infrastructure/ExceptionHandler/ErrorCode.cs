@@ -12,6 +12,16 @@ namespace WorkSpacesClient.Common.Infrastructure.ExceptionHandler
         RCU_EMBEDDED_ADDIN_CNT_LAUNCH,
         WebView2InitFailed,
         WebView2InitOperationAborted,
-        WebView2NotInstalled
+        WebView2NotInstalled,
+        AuthenticationFailed,
+        AuthenticationExpired,
+        NetworkUnavailable,
+        WorkspaceNotFound,
+        WorkspaceUnavailable,
+        WorkspaceStartFailed,
+        WorkspaceAllocationFailed,
+        SessionProvisionFailed,
+        SmartCardAuthenticationFailed,
+        HomerunLaunchFailed
     }
 }

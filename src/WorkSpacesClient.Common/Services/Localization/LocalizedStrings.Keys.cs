@@ -2,6 +2,10 @@ namespace WorkSpacesClient.Common.Services.Localization
 {
     public static partial class LocalizedStrings
     {
+        public static string ABOUT_DOWNLOAD_CLIENT => LocalizationManager[nameof(ABOUT_DOWNLOAD_CLIENT)];
+        public static string ABOUT_OWNER => LocalizationManager[nameof(ABOUT_OWNER)];
+        public static string ABOUT_TERMS_AND_CONDITIONS => LocalizationManager[nameof(ABOUT_TERMS_AND_CONDITIONS)];
+        public static string ABOUT_VERSION => LocalizationManager[nameof(ABOUT_VERSION)];
         public static string ABOUT_WORKSPACE_DIALOG_TITLE => LocalizationManager[nameof(ABOUT_WORKSPACE_DIALOG_TITLE)];
         public static string ADDIN_WINDOW_TITLE => LocalizationManager[nameof(ADDIN_WINDOW_TITLE)];
         public static string AMAZON_WORKSPACES_PRICING => LocalizationManager[nameof(AMAZON_WORKSPACES_PRICING)];
@@ -22,6 +26,9 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string CLOSE_AMAZON_CONNECT_ADDIN_WINDOW_MESSAGE => LocalizationManager[nameof(CLOSE_AMAZON_CONNECT_ADDIN_WINDOW_MESSAGE)];
         public static string CLOSE_BUTTON => LocalizationManager[nameof(CLOSE_BUTTON)];
         public static string CONFIRMATION_DIALOG_TITLE => LocalizationManager[nameof(CONFIRMATION_DIALOG_TITLE)];
+        public static string CONNECTING_TO_WORKSPACE => LocalizationManager[nameof(CONNECTING_TO_WORKSPACE)];
+        public static string CONNECTION_FAILED_MESSAGE => LocalizationManager[nameof(CONNECTION_FAILED_MESSAGE)];
+        public static string CONNECTION_FAILED_TITLE => LocalizationManager[nameof(CONNECTION_FAILED_TITLE)];
         public static string CONNECTION_IN_PROGRESS_INTERNET => LocalizationManager[nameof(CONNECTION_IN_PROGRESS_INTERNET)];
         public static string CONNECTION_IN_PROGRESS_NETWORK => LocalizationManager[nameof(CONNECTION_IN_PROGRESS_NETWORK)];
         public static string CONNECTION_IN_PROGRESS_ROUND_TRIP_TIME => LocalizationManager[nameof(CONNECTION_IN_PROGRESS_ROUND_TRIP_TIME)];
@@ -74,6 +81,7 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string FILE_TRANSFER_UPLOAD_SELECT => LocalizationManager[nameof(FILE_TRANSFER_UPLOAD_SELECT)];
         public static string FULLSCREEN_NOT_ALLOWED => LocalizationManager[nameof(FULLSCREEN_NOT_ALLOWED)];
         public static string GENERIC_ERROR => LocalizationManager[nameof(GENERIC_ERROR)];
+        public static string GENERIC_ERROR_MESSAGE => LocalizationManager[nameof(GENERIC_ERROR_MESSAGE)];
         public static string HARDWARE_ACCELERATION_DIALOG_TITLE => LocalizationManager[nameof(HARDWARE_ACCELERATION_DIALOG_TITLE)];
         public static string HARDWARE_ACCELERATION_ENABLE => LocalizationManager[nameof(HARDWARE_ACCELERATION_ENABLE)];
         public static string IDLE_DISCONNECT_TIMEOUT_GENERIC_MESSAGE => LocalizationManager[nameof(IDLE_DISCONNECT_TIMEOUT_GENERIC_MESSAGE)];
@@ -101,8 +109,12 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string NO_CONNECTION_UDP => LocalizationManager[nameof(NO_CONNECTION_UDP)];
         public static string NO_CONNECTION_WARNING_ROUND_TRIP_TIME => LocalizationManager[nameof(NO_CONNECTION_WARNING_ROUND_TRIP_TIME)];
         public static string NO_CONNECTION_WORKSPACES => LocalizationManager[nameof(NO_CONNECTION_WORKSPACES)];
+        public static string NO_NETWORK_MESSAGE => LocalizationManager[nameof(NO_NETWORK_MESSAGE)];
+        public static string NO_NETWORK_TITLE => LocalizationManager[nameof(NO_NETWORK_TITLE)];
         public static string NO_REGISTRATION_TITLE => LocalizationManager[nameof(NO_REGISTRATION_TITLE)];
         public static string NO_USB_DEVICES_DETECTED => LocalizationManager[nameof(NO_USB_DEVICES_DETECTED)];
+        public static string NO_WORKSPACE_MESSAGE => LocalizationManager[nameof(NO_WORKSPACE_MESSAGE)];
+        public static string NO_WORKSPACE_TITLE => LocalizationManager[nameof(NO_WORKSPACE_TITLE)];
         public static string POOLS_INFO_ID => LocalizationManager[nameof(POOLS_INFO_ID)];
         public static string PROCESS_TAKE_AN_HOUR => LocalizationManager[nameof(PROCESS_TAKE_AN_HOUR)];
         public static string PROGRESS_BAR_REGISTRATIONCODE => LocalizationManager[nameof(PROGRESS_BAR_REGISTRATIONCODE)];
@@ -123,11 +135,14 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string REFRESH_BUTTON => LocalizationManager[nameof(REFRESH_BUTTON)];
         public static string REGISTER_BUTTON_TEXT_CONTINUE => LocalizationManager[nameof(REGISTER_BUTTON_TEXT_CONTINUE)];
         public static string REGISTER_BUTTON_TEXT_REGISTER => LocalizationManager[nameof(REGISTER_BUTTON_TEXT_REGISTER)];
+        public static string REGISTRATION_CODE_INVALID => LocalizationManager[nameof(REGISTRATION_CODE_INVALID)];
         public static string REGISTRATION_CODE_PLACEHOLDER => LocalizationManager[nameof(REGISTRATION_CODE_PLACEHOLDER)];
         public static string REGISTRATION_DESCRIPTION_LABEL => LocalizationManager[nameof(REGISTRATION_DESCRIPTION_LABEL)];
         public static string REGISTRATION_MANAGEMENT_DIALOG_TITLE => LocalizationManager[nameof(REGISTRATION_MANAGEMENT_DIALOG_TITLE)];
+        public static string REGISTRATION_PAGE_ALIAS_INTRO_MSG => LocalizationManager[nameof(REGISTRATION_PAGE_ALIAS_INTRO_MSG)];
         public static string REGISTRATION_PAGE_EXISTING_REG_CODE_INTRO_MSG => LocalizationManager[nameof(REGISTRATION_PAGE_EXISTING_REG_CODE_INTRO_MSG)];
         public static string REGISTRATION_PAGE_INTRO_MSG => LocalizationManager[nameof(REGISTRATION_PAGE_INTRO_MSG)];
+        public static string REGISTRATION_SERVICE_UNAVAILABLE => LocalizationManager[nameof(REGISTRATION_SERVICE_UNAVAILABLE)];
         public static string REMEMBER_ME_CHANGED_CONFIRMATION_MESSAGE => LocalizationManager[nameof(REMEMBER_ME_CHANGED_CONFIRMATION_MESSAGE)];
         public static string REMOVE_BUTTON => LocalizationManager[nameof(REMOVE_BUTTON)];
         public static string REMOVE_REGISTRATION_CONFIRMATION_DIALOG_MESSAGE => LocalizationManager[nameof(REMOVE_REGISTRATION_CONFIRMATION_DIALOG_MESSAGE)];
@@ -141,11 +156,26 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string SELF_SERVICE_CHANGE_VOLUME_C_DRIVE => LocalizationManager[nameof(SELF_SERVICE_CHANGE_VOLUME_C_DRIVE)];
         public static string SELF_SERVICE_CHANGE_VOLUME_D_DRIVE => LocalizationManager[nameof(SELF_SERVICE_CHANGE_VOLUME_D_DRIVE)];
         public static string SELF_SERVICE_SWITCH_RUNNING_MODE_ERROR => LocalizationManager[nameof(SELF_SERVICE_SWITCH_RUNNING_MODE_ERROR)];
+        public static string SESSION_ENDED_AGENT_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_AGENT_MESSAGE)];
+        public static string SESSION_ENDED_IDLE_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_IDLE_MESSAGE)];
+        public static string SESSION_ENDED_LAYOUT_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_LAYOUT_MESSAGE)];
+        public static string SESSION_ENDED_NETWORK_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_NETWORK_MESSAGE)];
+        public static string SESSION_ENDED_NOT_FOUND_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_NOT_FOUND_MESSAGE)];
+        public static string SESSION_ENDED_PROTOCOL_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_PROTOCOL_MESSAGE)];
+        public static string SESSION_ENDED_TITLE => LocalizationManager[nameof(SESSION_ENDED_TITLE)];
+        public static string SESSION_ENDED_USER_MESSAGE => LocalizationManager[nameof(SESSION_ENDED_USER_MESSAGE)];
         public static string SESSION_SCRIPTS_EXECUTING => LocalizationManager[nameof(SESSION_SCRIPTS_EXECUTING)];
         public static string SIGN_IN_BUTTON => LocalizationManager[nameof(SIGN_IN_BUTTON)];
+        public static string SIGN_IN_EXPIRED_MESSAGE => LocalizationManager[nameof(SIGN_IN_EXPIRED_MESSAGE)];
+        public static string SIGN_IN_EXPIRED_TITLE => LocalizationManager[nameof(SIGN_IN_EXPIRED_TITLE)];
+        public static string SIGN_IN_FAILED_MESSAGE => LocalizationManager[nameof(SIGN_IN_FAILED_MESSAGE)];
+        public static string SIGN_IN_FAILED_TITLE => LocalizationManager[nameof(SIGN_IN_FAILED_TITLE)];
         public static string SMART_CARD_PIN_LABEL => LocalizationManager[nameof(SMART_CARD_PIN_LABEL)];
+        public static string SMART_CARD_SIGN_IN_FAILED_MESSAGE => LocalizationManager[nameof(SMART_CARD_SIGN_IN_FAILED_MESSAGE)];
+        public static string SMART_CARD_SIGN_IN_FAILED_TITLE => LocalizationManager[nameof(SMART_CARD_SIGN_IN_FAILED_TITLE)];
         public static string SSO_CONTINUE_SIGN_IN_BUTTON => LocalizationManager[nameof(SSO_CONTINUE_SIGN_IN_BUTTON)];
         public static string SSO_SIGN_IN_DESCRIPTION => LocalizationManager[nameof(SSO_SIGN_IN_DESCRIPTION)];
+        public static string STARTING_YOUR_WORKSPACE => LocalizationManager[nameof(STARTING_YOUR_WORKSPACE)];
         public static string STREAMING_SETTINGS_DIALOG_TITLE => LocalizationManager[nameof(STREAMING_SETTINGS_DIALOG_TITLE)];
         public static string STREAMING_SETTINGS_HIGH_DPI_MODE => LocalizationManager[nameof(STREAMING_SETTINGS_HIGH_DPI_MODE)];
         public static string SWITCHED_TO_RUNNING_MODE => LocalizationManager[nameof(SWITCHED_TO_RUNNING_MODE)];
@@ -159,7 +189,11 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string USER_PROFILE_LOADING => LocalizationManager[nameof(USER_PROFILE_LOADING)];
         public static string WORKSPACE_INFO => LocalizationManager[nameof(WORKSPACE_INFO)];
         public static string WORKSPACE_STARTING_SOON_MESSAGE => LocalizationManager[nameof(WORKSPACE_STARTING_SOON_MESSAGE)];
+        public static string WORKSPACE_START_FAILED_MESSAGE => LocalizationManager[nameof(WORKSPACE_START_FAILED_MESSAGE)];
+        public static string WORKSPACE_START_FAILED_TITLE => LocalizationManager[nameof(WORKSPACE_START_FAILED_TITLE)];
         public static string WORKSPACE_START_MESSAGE => LocalizationManager[nameof(WORKSPACE_START_MESSAGE)];
+        public static string WORKSPACE_UNAVAILABLE_MESSAGE => LocalizationManager[nameof(WORKSPACE_UNAVAILABLE_MESSAGE)];
+        public static string WORKSPACE_UNAVAILABLE_TITLE => LocalizationManager[nameof(WORKSPACE_UNAVAILABLE_TITLE)];
         public static string WS_INFO_COMPUTE_TYPE => LocalizationManager[nameof(WS_INFO_COMPUTE_TYPE)];
         public static string WS_INFO_IP_ADDRESS => LocalizationManager[nameof(WS_INFO_IP_ADDRESS)];
         public static string WS_INFO_PROTOCOL => LocalizationManager[nameof(WS_INFO_PROTOCOL)];

@@ -6,6 +6,8 @@ namespace WorkSpacesClient.Common.UseCases.AutoLogUploadUseCase
     /// <summary>Shows and saves whether the client uploads its logs, with the device id the logs are filed under.</summary>
     public class AutoLogUploadPresenter : PresenterBase<IAutoLogUploadPresenterOutput>, IAutoLogUploadPresenterInput
     {
+        public const string HelpUrl = "https://docs.example/workspaces/userguide/diagnostic-log-upload.html";
+
         private readonly ISettingsInteractor _settingsInteractor;
         private readonly IDevice _device;
 
@@ -17,12 +19,13 @@ namespace WorkSpacesClient.Common.UseCases.AutoLogUploadUseCase
 
         public override Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            Output?.SetAutoLogUploadProperties(_settingsInteractor.IsAutoLogUploadEnabled, HelpUrl, _device.GetDeviceUUID());
+            return Task.CompletedTask;
         }
 
         public void SetAutoLogUpload(bool isAutoLogUploadEnabled)
         {
-            throw new NotImplementedException();
+            _settingsInteractor.SaveAutoLogUpload(isAutoLogUploadEnabled);
         }
     }
 }

@@ -1,5 +1,10 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
 using WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService;
+using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
 
@@ -10,12 +15,15 @@ namespace WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase
     {
         private readonly IBeginPreSessionRouter _router;
         private readonly ISettingPersistenceInteractor _settingPersistenceInteractor;
+        private readonly IRegistrationGateway _registrationGateway;
         private WarpdriveSuccessAuthCredentials _warpDriveAuthInfo;
 
-        public BeginPreSessionPresenter(IBeginPreSessionRouter router, ISettingPersistenceInteractor settingPersistenceInteractor)
+        public BeginPreSessionPresenter(IBeginPreSessionRouter router, ISettingPersistenceInteractor settingPersistenceInteractor,
+            IRegistrationGateway registrationGateway)
         {
             _router = router;
             _settingPersistenceInteractor = settingPersistenceInteractor;
+            _registrationGateway = registrationGateway;
         }
 
         public StartUpConfigDto StartUpConfigDto { get; set; }
@@ -25,9 +33,53 @@ namespace WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase
             _warpDriveAuthInfo = warpDriveAuthInfo;
         }
 
-        public override Task BeginUseCase()
+        public override async Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            var config = StartUpConfigDto ?? new StartUpConfigDto();
+            try
+            {
+                if (string.IsNullOrEmpty(config.RegistrationCode))
+                {
+                    config.RegistrationCode = (await _settingPersistenceInteractor.GetCurrentRegistration().ConfigureAwait(true))?.RegistrationCode;
+                }
+                if (string.IsNullOrEmpty(config.RegistrationCode))
+                {
+                    Log.Info("No current registration; back to registration");
+                    _router.NavigateToRegisterUseCase();
+                    return;
+                }
+
+                var directory = await _registrationGateway.LookupRegistrationCodeAsync(config.RegistrationCode).ConfigureAwait(true);
+                var methods = directory.AuthMethods.Select(ToMethod).Where(method => method != null).ToList();
+                Log.Info("Registration {0} signs in with: {1}", config.RegistrationCode, string.Join(", ", directory.AuthMethods));
+                _router.NavigateToAuthenticationUseCase(methods, config);
+            }
+            catch (RegistrationException ex) when (!ex.IsRetryable)
+            {
+                Log.Warning("Registration {0} refused: {1}", config.RegistrationCode, ex.Message);
+                _router.NavigateToRegisterUseCase();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Unable to read the sign-in methods: {0}", ex.Message);
+                _router.NavigateToErrorUseCase(new ErrorContextDto(ErrorCode.NetworkUnavailable));
+            }
+        }
+
+        private BaseAuthenticationMethod ToMethod(string name)
+        {
+            switch (name?.ToUpperInvariant())
+            {
+                case "WARPDRIVE":
+                    return new WarpDriveAuthenticationMethod { Credentials = _warpDriveAuthInfo };
+                case "SSO":
+                    return new SSOAuthenticationMethod();
+                case "DEVICE":
+                    return new DeviceAuthenticationMethod();
+                default:
+                    Log.Warning("Unknown sign-in method {0}", name);
+                    return null;
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.SettingUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.ChangeLanguageUseCase
@@ -15,12 +16,20 @@ namespace WorkSpacesClient.Common.UseCases.ChangeLanguageUseCase
 
         public override Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            var manager = LocalizedStrings.LocalizationManager;
+            Output?.Populate(manager.CurrentLocale, manager.AvailableLanguages.ToList());
+            return Task.CompletedTask;
         }
 
         public void SetNewLocale(string locale)
         {
-            throw new NotImplementedException();
+            var manager = LocalizedStrings.LocalizationManager;
+            if (manager.AvailableLanguages.Any(language => language.Locale == locale))
+            {
+                _settingsInteractor.SaveLocale(locale);
+                manager.SetLocale(locale);
+            }
+            Output?.CloseWindow();
         }
     }
 }

@@ -2,6 +2,7 @@ namespace WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase
 {
     public interface IDesktopUpdateGateway
     {
-        void RefreshFeed(string updateUrl, string region);
+        /// <summary>Hands the region's appcast to the update worker and returns the newest version it offers (null if none).</summary>
+        Task<string> RefreshFeed(string updateUrl, string region);
     }
 }

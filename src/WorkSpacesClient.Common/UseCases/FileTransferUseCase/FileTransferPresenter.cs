@@ -15,7 +15,8 @@ namespace WorkSpacesClient.Common.UseCases.FileTransferUseCase
 
         public override Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            Output?.Initialize(_protocolManager.ProtocolAdapter);
+            return Task.CompletedTask;
         }
     }
 }

@@ -6,6 +6,8 @@ namespace WorkSpacesClient.Common.UseCases.HardwareAccelerationUseCase
     /// <summary>Shows and saves whether streaming decodes video in hardware.</summary>
     public class HardwareAccelerationPresenter : PresenterBase<IHardwareAccelerationPresenterOutput>, IHardwareAccelerationPresenterInput
     {
+        public const string HelpUrl = "https://docs.example/workspaces/userguide/hardware-acceleration.html";
+
         private readonly ISettingsInteractor _settingsInteractor;
 
         public HardwareAccelerationPresenter(ISettingsInteractor settingsInteractor)
@@ -15,12 +17,13 @@ namespace WorkSpacesClient.Common.UseCases.HardwareAccelerationUseCase
 
         public override Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            Output?.SetData(_settingsInteractor.IsHardwareAccelerationEnabled, HelpUrl);
+            return Task.CompletedTask;
         }
 
         public void SetData(bool isHwAccEnabled)
         {
-            throw new NotImplementedException();
+            _settingsInteractor.SaveHardwareAcceleration(isHwAccEnabled);
         }
     }
 }

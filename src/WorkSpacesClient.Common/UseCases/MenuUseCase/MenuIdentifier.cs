@@ -2,6 +2,36 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
 {
     public enum MenuIdentifier
     {
-        FullScreenNotOnSelectedMonitors
+        FullScreenNotOnSelectedMonitors,
+        Separator,
+        SessionMenu,
+        WorkSpaceMenu,
+        SettingsMenu,
+        SupportMenu,
+        Disconnect,
+        SendCtrlAltDelete,
+        FullScreen,
+        Minimize,
+        DeviceRedirection,
+        FileTransfer,
+        EndPoolsSession,
+        WorkspaceInfo,
+        Reboot,
+        Rebuild,
+        ChangeComputeType,
+        SwitchRunningMode,
+        IncreaseVolumeSize,
+        Register,
+        ManageRegistrations,
+        ProxySettings,
+        HardwareAcceleration,
+        StreamingSettings,
+        ChangeLanguage,
+        AutoLogUpload,
+        Quit,
+        HealthCheck,
+        SendFeedback,
+        UserGuide,
+        About
     }
 }

@@ -1,26 +1,127 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.InSession;
+using WorkSpacesClient.Common.Services.Localization;
+using WorkSpacesClient.Common.UseCases.MenuUseCase.MenuActions;
+using WorkSpacesClient.Common.UseCases.SettingUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.MenuUseCase
 {
+    /// <summary>
+    /// Renders the menu tree in the current language and state, again whenever either changes, and sends a click
+    /// to the router or to the in-session menu action it names.
+    /// </summary>
     public class MenuPresenter : PresenterBase<IMenuPresenterOutput>, IMenuPresenterInput
     {
         private readonly IMenuRouter _menuRouter;
         private readonly MenuInteractor _menuInteractor;
+        private readonly ISettingsInteractor _settingsInteractor;
+        private readonly IStateManager _stateManager;
+        private readonly Dictionary<MenuIdentifier, Action<ActionContext>> _handlers;
 
-        public MenuPresenter(IMenuRouter menuRouter, MenuInteractor menuInteractor)
+        public MenuPresenter(IMenuRouter menuRouter, MenuInteractor menuInteractor, ISettingsInteractor settingsInteractor,
+            IStateManager stateManager,
+            Lazy<IDisconnectWorkspaceMenuAction> disconnect, Lazy<ISendCtrlAltDeleteMenuAction> ctrlAltDelete,
+            Lazy<IToggleFullScreenMenuAction> fullScreen, Lazy<IToggleFullScreenOnSelectedMonitorsMenuAction> selectedMonitors,
+            Lazy<IMinimizedClientMenuAction> minimize)
         {
             _menuRouter = menuRouter;
             _menuInteractor = menuInteractor;
+            _settingsInteractor = settingsInteractor;
+            _stateManager = stateManager;
+            _handlers = new Dictionary<MenuIdentifier, Action<ActionContext>>
+            {
+                [MenuIdentifier.Disconnect] = _ => disconnect.Value.DisconnectWorkspace(),
+                [MenuIdentifier.SendCtrlAltDelete] = _ => ctrlAltDelete.Value.SendCtrlAltDelete(),
+                [MenuIdentifier.FullScreen] = _ => fullScreen.Value.ToggleFullScreenMode(),
+                [MenuIdentifier.FullScreenNotOnSelectedMonitors] = _ => selectedMonitors.Value.ToggleFullScreenOnSelectedMonitorsMode(),
+                [MenuIdentifier.Minimize] = _ => minimize.Value.MinimizedClient(),
+                [MenuIdentifier.DeviceRedirection] = context => _menuRouter.NavigateToDeviceRedirectionUseCase(context),
+                [MenuIdentifier.FileTransfer] = _ => _menuRouter.FileTransferPage(),
+                [MenuIdentifier.EndPoolsSession] = _ => _menuRouter.NavigateToEndPoolsSessionUseCase(false),
+                [MenuIdentifier.WorkspaceInfo] = _ => _menuRouter.NavigateToWorkspaceInfoUseCase(),
+                [MenuIdentifier.Reboot] = _ => _menuRouter.NavigateToRebootUseCase(),
+                [MenuIdentifier.Rebuild] = _ => _menuRouter.NavigateToRebuildUseCase(),
+                [MenuIdentifier.ChangeComputeType] = _ => _menuRouter.ShowChangeComputeTypeDialog(),
+                [MenuIdentifier.SwitchRunningMode] = _ => _menuRouter.NavigateToSwitchRunningModeUseCase(),
+                [MenuIdentifier.IncreaseVolumeSize] = _ => _menuRouter.NavigateToIncreaseVolumeSizeUseCase(),
+                [MenuIdentifier.Register] = _ => _menuRouter.NavigateToRegisterUseCase(),
+                [MenuIdentifier.ManageRegistrations] = _ => _menuRouter.ShowRegistrationManagementDialog(),
+                [MenuIdentifier.ProxySettings] = _ => _menuRouter.NavigateToProxySettingsUseCase(),
+                [MenuIdentifier.HardwareAcceleration] = _ => _menuRouter.NavigateToHardwareAccelerationUseCase(),
+                [MenuIdentifier.StreamingSettings] = _ => _menuRouter.NavigateToStreamingSettingsUseCase(),
+                [MenuIdentifier.ChangeLanguage] = _ => _menuRouter.NavigateToChangeLanguageUseCase(),
+                [MenuIdentifier.AutoLogUpload] = _ => _menuRouter.NavigateToAutoLogUploadUseCase(),
+                [MenuIdentifier.Quit] = _ => Quit(),
+                [MenuIdentifier.HealthCheck] = _ => _menuRouter.NavigateToHealthCheckUseCase(),
+                [MenuIdentifier.SendFeedback] = _ => _menuRouter.SendFeedback(),
+                [MenuIdentifier.UserGuide] = _ => _menuRouter.OpenUserGuidePage(),
+                [MenuIdentifier.About] = _ => _menuRouter.ShowAboutWorkspaceDialog(),
+            };
+
+            _menuInteractor.MenuChanged += (_, _) => RenderMenu();
+            _stateManager.StateChanged += (_, args) =>
+            {
+                if (args.UpdatingState == WorkspaceAppState.InSession)
+                {
+                    RenderMenu();
+                }
+            };
+            LocalizedStrings.LocalizationManager.PropertyChanged += (_, _) => RenderMenu();
         }
 
         public void InitMenuRendering()
         {
-            throw new NotImplementedException();
+            var savedLocale = _settingsInteractor.Locale;
+            if (!string.IsNullOrEmpty(savedLocale) && savedLocale != LocalizedStrings.LocalizationManager.CurrentLocale)
+            {
+                LocalizedStrings.LocalizationManager.SetLocale(savedLocale);
+            }
+            RenderMenu();
         }
 
         public void OnMenuItemClick(ActionContext context)
         {
-            throw new NotImplementedException();
+            Log.Info($"Menu item clicked: {context?.ActionName}");
+            (context?.ActionHandler as Action<ActionContext>)?.Invoke(context);
+        }
+
+        private void Quit()
+        {
+            if (IsInSession && _menuInteractor.IsVisible(MenuIdentifier.EndPoolsSession))
+            {
+                _menuRouter.NavigateToEndPoolsSessionUseCase(true);
+                return;
+            }
+            _menuRouter.QuitWorkspace();
+        }
+
+        private bool IsInSession => _stateManager.WorkspaceAppStates[WorkspaceAppState.InSession];
+
+        private void RenderMenu()
+        {
+            var output = Output;
+            if (output == null)
+            {
+                return;
+            }
+
+            var menus = _menuInteractor.GetMenus(IsInSession);
+            foreach (var menu in menus)
+            {
+                Localize(menu);
+            }
+            output.RenderMenu(new MenusDto { Menu = menus });
+        }
+
+        private void Localize(MenuDto menu)
+        {
+            if (menu.TextId != null)
+            {
+                menu.Text = LocalizedStrings.LocalizationManager[menu.TextId];
+            }
+            menu.ActionHandler = _handlers.GetValueOrDefault(menu.MenuId);
+            menu.MenuItems.ForEach(Localize);
         }
     }
 }

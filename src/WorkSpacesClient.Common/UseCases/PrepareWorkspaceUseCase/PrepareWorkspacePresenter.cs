@@ -1,4 +1,15 @@
+using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
+using WorkSpacesClient.Common.Services.Localization;
+using WorkSpacesClient.Common.UseCases.BaseWorkspaceStatusUseCase;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
+using WorkSpacesClient.Common.UseCases.CommonGateways;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
+using WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker;
+using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
 {
@@ -6,20 +17,110 @@ namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
     public class PrepareWorkspacePresenter : PresenterBase<IPrepareWorkspacePresenterOutput>, IPrepareWorkspacePresenterInput
     {
         private readonly IPrepareWorkspaceRouter _router;
+        private readonly ISessionManager _sessionManager;
+        private readonly IWsBrokerResourceGateway _brokerGateway;
+        private readonly ICobrandingInteractor _cobrandingInteractor;
+        private readonly ClientCustomizationCache _customizationCache;
+        private CancellationTokenSource _cancellation;
+        private BrokerAllocateResourceResponseDto _allocatedResource;
 
-        public PrepareWorkspacePresenter(IPrepareWorkspaceRouter router)
+        public PrepareWorkspacePresenter(IPrepareWorkspaceRouter router, ISessionManager sessionManager,
+            IWsBrokerResourceGateway brokerGateway, ICobrandingInteractor cobrandingInteractor,
+            ClientCustomizationCache customizationCache)
         {
             _router = router;
+            _sessionManager = sessionManager;
+            _brokerGateway = brokerGateway;
+            _cobrandingInteractor = cobrandingInteractor;
+            _customizationCache = customizationCache;
         }
 
-        public override Task BeginUseCase()
+        internal TimeSpan PollInterval { get; set; } = TimeSpan.FromSeconds(5);
+
+        public override async Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            var cancellation = _cancellation = new CancellationTokenSource();
+            var session = _sessionManager.CurrentSession;
+            Output?.ShowSession(session, _cobrandingInteractor, _customizationCache);
+            Output?.SetTitle(LocalizedStrings.CONNECTING_TO_WORKSPACE);
+            Output?.HideActionButtonsAndLinks();
+            Output?.SetCancelButton();
+            try
+            {
+                var started = false;
+                var workspace = await DescribeAsync(session);
+                while (workspace.State != WorkspaceState.AVAILABLE)
+                {
+                    cancellation.Token.ThrowIfCancellationRequested();
+                    Log.Info("Workspace {0} is {1}", workspace.ResourceId, workspace.State);
+                    if (workspace.State == WorkspaceState.STOPPED && !started)
+                    {
+                        await _brokerGateway.StartResourceAsync(session, workspace.ResourceId);
+                        started = true;
+                        Output?.SetTitle(LocalizedStrings.STARTING_YOUR_WORKSPACE);
+                        Output?.StartProgressBar(session.CachedUsername, session.RegistrationCode?.Code);
+                    }
+                    else if (!workspace.State.IsChanging())
+                    {
+                        throw new WorkspacesClientException(started ? ErrorCode.WorkspaceStartFailed : ErrorCode.WorkspaceUnavailable);
+                    }
+                    await Task.Delay(PollInterval, cancellation.Token);
+                    workspace = await DescribeAsync(session);
+                }
+                cancellation.Token.ThrowIfCancellationRequested();
+                _allocatedResource = await _brokerGateway.AllocateResourceAsync(session, workspace.ResourceId);
+                cancellation.Token.ThrowIfCancellationRequested();
+                NavigateToProtocol(session, _allocatedResource);
+            }
+            catch (OperationCanceledException)
+            {
+                Log.Info("Workspace preparation cancelled");
+            }
+            catch (WorkspacesClientException ex) when (ex.ErrorCode == ErrorCode.AuthenticationExpired)
+            {
+                Log.Info("Sign-in expired, signing in again");
+                _router.NavigateToWarpDrive(new WarpDriveAuthenticationMethod());
+            }
+            catch (WorkspacesClientException ex)
+            {
+                Log.Error("Workspace preparation failed: {0}", ex.Message);
+                _router.NavigateToErrorUseCase(new ErrorContextDto(ex.ErrorCode));
+            }
+        }
+
+        private async Task<WorkspaceResourceDto> DescribeAsync(Session session) =>
+            await _brokerGateway.DescribeResourceAsync(session)
+            ?? throw new WorkspacesClientException(ErrorCode.WorkspaceNotFound);
+
+        private void NavigateToProtocol(Session session, BrokerAllocateResourceResponseDto allocation)
+        {
+            if (allocation.PcoipResource != null && session.SessionLoginType() == LoginType.SmartCard)
+            {
+                _router.NavigateToSmartCardPinUseCase(allocation);
+            }
+            else if (allocation.PcoipResource != null)
+            {
+                _router.NavigateToPcoipSessionProvisionUseCase(allocation.PcoipResource);
+            }
+            else if (allocation.DcvResource != null)
+            {
+                _router.NavigateToDcvStreamingUseCase(allocation.DcvResource);
+            }
+            else if (allocation.HighlanderResource != null)
+            {
+                _router.NavigateToHighlanderStreamingUseCase(allocation.HighlanderResource);
+            }
+            else
+            {
+                throw new WorkspacesClientException(ErrorCode.WorkspaceAllocationFailed, "The allocation names no protocol");
+            }
         }
 
         public void CancelOperation()
         {
-            throw new NotImplementedException();
+            Log.Info("Cancel workspace preparation");
+            _cancellation?.Cancel();
+            _router.NavigateToBeginPreSessionUseCase();
         }
 
         public void NavigateToBeginPreSessionUseCase()
@@ -29,7 +130,7 @@ namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
 
         public void NavigateToPinPage()
         {
-            throw new NotImplementedException();
+            _router.NavigateToSmartCardPinUseCase(_allocatedResource);
         }
 
         public void NavigateToRegistrationUseCase()
@@ -40,6 +141,12 @@ namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
         public void NavigateToReconnectUseCase()
         {
             _router.NavigateToReconnectUseCase();
+        }
+
+        public override void Dispose()
+        {
+            _cancellation?.Cancel();
+            base.Dispose();
         }
     }
 }

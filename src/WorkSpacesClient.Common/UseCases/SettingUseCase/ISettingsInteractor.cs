@@ -11,6 +11,25 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase
 
         ProxySettings GetProxySettings();
 
+        void SaveProxySettings(ProxySettings proxySettings);
+
+        bool IsHardwareAccelerationEnabled { get; }
+
+        void SaveHardwareAcceleration(bool isEnabled);
+
+        bool IsAutoLogUploadEnabled { get; }
+
+        void SaveAutoLogUpload(bool isEnabled);
+
+        bool IsHighDpiStreamingMode { get; }
+
+        void SaveHighDpiStreamingMode(bool isHighDpiStreamingMode);
+
+        /// <summary>The language the user chose, or null when none was chosen.</summary>
+        string Locale { get; }
+
+        void SaveLocale(string locale);
+
         bool IsWindowFullScreen { get; }
 
         bool IsWindowFullScreenSingleMonitor { get; }
@@ -18,6 +37,9 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase
         bool IsWindowFullScreenOnSelectedMonitors { get; }
 
         void SaveIsWindowFullScreen(bool isFullScreen);
+
+        /// <summary>Saves the session windows' mode: windowed (all false), full screen, or full screen on the selected monitors.</summary>
+        void SaveWindowMode(bool isFullScreen, bool isFullScreenSingleMonitor, bool isFullScreenOnSelectedMonitors);
 
         string LoadLatestOSDesktopLayout();
 

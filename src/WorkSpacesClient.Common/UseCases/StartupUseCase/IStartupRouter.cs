@@ -4,5 +4,6 @@ namespace WorkSpacesClient.Common.UseCases.StartupUseCase
     {
         void NavigateToRegisterUseCase();
         void NavigateToBeginPresessionUseCase(bool newSession, StartUpConfigDto startUpConfigDto);
+        void NavigateToHomerunUseCase(string homerunFile);
     }
 }

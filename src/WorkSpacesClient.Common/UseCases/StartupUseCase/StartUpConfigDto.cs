@@ -5,5 +5,13 @@ namespace WorkSpacesClient.Common.UseCases.StartupUseCase
     {
         public string RegistrationCode { get; set; }
         public string UserName { get; set; }
+
+        /// <summary>The SSO callback's authorization code, state and provider, when the link is one.</summary>
+        public string AuthCode { get; set; }
+        public string AuthState { get; set; }
+        public string AuthProvider { get; set; }
+
+        /// <summary>The file describing a session to launch directly (Homerun), from <c>--homerun FILE</c>.</summary>
+        public string HomerunFile { get; set; }
     }
 }

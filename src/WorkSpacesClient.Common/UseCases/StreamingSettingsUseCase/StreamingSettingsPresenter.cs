@@ -15,12 +15,13 @@ namespace WorkSpacesClient.Common.UseCases.StreamingSettingsUseCase
 
         public override Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            Output?.SetData(_settingsInteractor.IsHighDpiStreamingMode);
+            return Task.CompletedTask;
         }
 
         public void SetData(bool isHighDpiStreamingMode)
         {
-            throw new NotImplementedException();
+            _settingsInteractor.SaveHighDpiStreamingMode(isHighDpiStreamingMode);
         }
     }
 }

@@ -106,5 +106,13 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
         {
             _openedDialogs.Remove(presenterType);
         }
+
+        public void CloseAllDialogs()
+        {
+            foreach (var dialog in _openedDialogs.Values.ToList())
+            {
+                dialog.Close();
+            }
+        }
     }
 }

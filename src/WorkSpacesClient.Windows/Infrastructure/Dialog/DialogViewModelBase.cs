@@ -20,7 +20,7 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
 
         protected virtual void OnLanguageChanged(object sender, PropertyChangedEventArgs e)
         {
-            _dialogWindow.SetTitle(DialogTitle);
+            _dialogWindow?.SetTitle(DialogTitle);
         }
 
         public virtual void SetDialogWindow(IDialogWindow window)

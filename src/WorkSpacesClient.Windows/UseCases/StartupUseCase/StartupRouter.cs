@@ -1,8 +1,10 @@
 using WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase;
+using WorkSpacesClient.Common.UseCases.HighlanderHomerunUseCase;
 using WorkSpacesClient.Common.UseCases.RegistrationUseCase;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
 using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.UseCases.BeginPreSessionUseCase;
+using WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase;
 using WorkSpacesClient.Windows.UseCases.RegistrationUseCase;
 
 namespace WorkSpacesClient.Windows.UseCases.StartupUseCase
@@ -28,6 +30,12 @@ namespace WorkSpacesClient.Windows.UseCases.StartupUseCase
                 {
                     p.StartUpConfigDto = startUpConfigDto;
                 });
+        }
+
+        public void NavigateToHomerunUseCase(string homerunFile)
+        {
+            _navigationService.NavigateTo<HomerunViewModel, HighlanderHomerunPresenter, IHighlanderHomerunPresenterInput, IHighlanderHomerunPresenterOutput>(
+                (vm, p) => p.Initialise(homerunFile));
         }
     }
 }

@@ -849,12 +849,12 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                     _connectionConfiguration.WebUrlPath = BrokerResource.DCVTcpGatewayPath;
                     _wsTokenProvider?.Dispose();
                     _wsTokenProvider = new WAdapter.TokenProvider(_connectionConfiguration.AuthToken);
+                    _connectionConfiguration.customComponents = new[] { _wsTokenProvider.Component };
                     if (ShouldAddDataChannelToConnectionConfiguration())
                     {
                         RefreshDataChannelInConnectionConfiguration();
                     }
 
-                    _connectionConfiguration.customComponents = new[] { _wsTokenProvider.Component };
                     result = await DcvWpf.Dcv.ConnectAsync(_connectionConfiguration, _cancellationTokenSource.Token)
                                   .ConfigureAwait(false);
                 }

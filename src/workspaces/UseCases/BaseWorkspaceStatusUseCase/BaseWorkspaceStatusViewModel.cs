@@ -86,8 +86,6 @@ namespace WorkSpacesClient.Windows.UseCases.BaseWorkspaceStatusUseCase
         private RelayCommand? _contextActionCommand;
         private RelayCommand? _cancelCommand;
 
-        public event PropertyChangedEventHandler? PropertyChanged;
-
         public BaseWorkspaceStatusViewModel() 
         {
             ChangeRegistrationCodeCommand = new RelayCommand(ReturnToRegistrationPage);
@@ -515,10 +513,6 @@ namespace WorkSpacesClient.Windows.UseCases.BaseWorkspaceStatusUseCase
                 }
                 dotIndex = (dotIndex + 1) % dotStates.Length;
             }
-        }
-        protected void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -36,7 +36,7 @@ public partial class FileTransferViewItem : UserControl, INotifyPropertyChanged
 
     public string DisplayName
     {
-        get { return item.DisplayName; }
+        get { return item?.DisplayName; }
     }
 
     public FileTransferViewItem(IStorageObject item, bool isDownloadAllowed, string parentDirectoryPath)
@@ -195,7 +195,7 @@ public partial class FileTransferViewItem : UserControl, INotifyPropertyChanged
         {
             try
             {
-                var peer = UIElementAutomationPeer.FromElement(Error) ?? UIElementAutomationPeer.FromElement(Error);
+                var peer = UIElementAutomationPeer.FromElement(Error) ?? UIElementAutomationPeer.CreatePeerForElement(Error);
                 peer.RaiseAutomationEvent(AutomationEvents.LiveRegionChanged);
             }
             catch (Exception)

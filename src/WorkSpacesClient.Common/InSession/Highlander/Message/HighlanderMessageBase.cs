@@ -6,5 +6,8 @@ namespace WorkSpacesClient.Common.InSession.Highlander.Message
     public class HighlanderMessageBase
     {
         public string MessageType { get; set; }
+
+        /// <summary>Policy name to value, in a policy message.</summary>
+        public Dictionary<string, int> Policies { get; set; }
     }
 }

@@ -7,6 +7,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander.Message
     /// </summary>
     public static class MessageConstant
     {
+        public const string POLICY_MESSAGE_TYPE = "policy";
         public const string POLICY_PREFIX = "plugin_";
         public const string AUDIO_POLICY_NAME = POLICY_PREFIX + "audio_in";
         public const string SMARTCARD_POLICY_NAME = POLICY_PREFIX + "smart_card";

@@ -1,5 +1,9 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
+using WorkSpacesClient.Common.UseCases.CommonGateways.Authentication;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.Authenticate.Reconnect
 {
@@ -21,9 +25,25 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.Reconnect
             _method = method;
         }
 
-        public override Task BeginUseCase()
+        public override async Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            if (_method == null)
+            {
+                _authenticateManager.BeginReauthenticate();
+                return;
+            }
+
+            var session = _sessionManager.CurrentSession;
+            if (string.IsNullOrEmpty(session?.CachedAuthCode))
+            {
+                Log.Info("No cached auth code to reconnect with");
+                _authenticateManager.Fail(_method, new ErrorContextDto(ErrorCode.AuthenticationFailed));
+                return;
+            }
+
+            Log.Info("Reconnecting as {0}", session.CachedUsername);
+            await _authenticateManager.ContinueAsync(_method,
+                new BrokerAuthenticateRequestDto { AuthCode = session.CachedAuthCode, UserName = session.CachedUsername }).ConfigureAwait(true);
         }
     }
 }

@@ -29,6 +29,9 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
 
         Task<string> RetrievePageContentAsync();
 
+        /// <summary>Receives the messages the sign-in page posts through the web view's callback object.</summary>
+        void SetupJSCallback(Action<string> callback);
+
         void UncloakPage();
 
         void AuthFailed(string errorMessage);

@@ -1,4 +1,6 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase.RegistrationManagementUseCase
@@ -9,49 +11,82 @@ namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase.RegistrationManag
     {
         private readonly ISettingPersistenceInteractor _settingPersistenceInteractor;
         private readonly ISessionManager _sessionManager;
+        private readonly IRegistrationGateway _registrationGateway;
 
         public RegistrationManagementPresenter(ISettingPersistenceInteractor settingPersistenceInteractor,
-            ISessionManager sessionManager)
+            ISessionManager sessionManager, IRegistrationGateway registrationGateway)
         {
             _settingPersistenceInteractor = settingPersistenceInteractor;
             _sessionManager = sessionManager;
+            _registrationGateway = registrationGateway;
         }
 
-        public bool DisplayInUse => throw new NotImplementedException();
+        /// <summary>Whether the current registration is signed in, so that the first one is shown "in use".</summary>
+        public bool DisplayInUse => _sessionManager.CurrentSession != null;
 
-        public override Task BeginUseCase()
+        public override async Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            Output?.PopulateSaveRegistration(await _settingPersistenceInteractor.GetSaveRegistrations());
+            PopulateRegistrationList(await _settingPersistenceInteractor.GetRegistrationList());
         }
 
         public void SaveSaveRegistration(bool saveRegistration)
         {
-            throw new NotImplementedException();
+            if (_settingPersistenceInteractor.GetSaveRegistrations().GetAwaiter().GetResult() == saveRegistration)
+            {
+                return;
+            }
+            _settingPersistenceInteractor.SetSaveRegistrations(saveRegistration).GetAwaiter().GetResult();
+            if (saveRegistration)
+            {
+                PopulateRegistrationList(_settingPersistenceInteractor.GetRegistrationList().GetAwaiter().GetResult());
+            }
+            else
+            {
+                Output?.ClearRegistrationData();
+            }
         }
 
         public void RemoveRegistration(string registrationCode)
         {
-            throw new NotImplementedException();
+            _settingPersistenceInteractor.RemoveRegistration(registrationCode).GetAwaiter().GetResult();
         }
 
-        public bool ShowRememberMeAlert(bool oldRememberMe, bool newRememberMe)
-        {
-            throw new NotImplementedException();
-        }
+        /// <summary>A changed "Keep me logged in" takes effect at the next sign-in, which a signed-in user is told.</summary>
+        public bool ShowRememberMeAlert(bool oldRememberMe, bool newRememberMe) => oldRememberMe != newRememberMe && DisplayInUse;
 
         public void UpdateRememberMeForCurrentSession(bool rememberMe)
         {
-            throw new NotImplementedException();
+            var current = _settingPersistenceInteractor.GetCurrentRegistration().GetAwaiter().GetResult();
+            if (current != null)
+            {
+                _settingPersistenceInteractor.UpdateRegistration(current.RegistrationCode, current.CustomDescription, rememberMe)
+                    .GetAwaiter().GetResult();
+            }
         }
 
         public void SaveRegistrationChange(RegistrationPersistenceDto registration)
         {
-            throw new NotImplementedException();
+            _settingPersistenceInteractor.UpdateRegistration(registration.RegistrationCode, registration.CustomDescription,
+                registration.RememberMeSetting).GetAwaiter().GetResult();
         }
 
-        public Task<bool> GetRemoteRememberMeAdminSetting(string registrationCode)
+        public async Task<bool> GetRemoteRememberMeAdminSetting(string registrationCode)
         {
-            throw new NotImplementedException();
+            try
+            {
+                return await _registrationGateway.GetRememberMeAdminSettingAsync(registrationCode);
+            }
+            catch (Exception e)
+            {
+                Log.Warning("Could not read the remember-me setting of {0}: {1}", registrationCode, e.Message);
+                return false;
+            }
+        }
+
+        private void PopulateRegistrationList(List<RegistrationCodePersistenceEntity> registrations)
+        {
+            Output?.PopulateRegistrationList(registrations.Select(RegistrationPersistenceDto.From).ToList());
         }
     }
 }

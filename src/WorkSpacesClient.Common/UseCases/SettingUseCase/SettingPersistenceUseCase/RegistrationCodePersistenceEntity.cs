@@ -8,5 +8,9 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseC
         public string RegionKey { get; set; }
 
         public string OrgName { get; set; }
+
+        public string CustomDescription { get; set; }
+
+        public bool RememberMe { get; set; }
     }
 }

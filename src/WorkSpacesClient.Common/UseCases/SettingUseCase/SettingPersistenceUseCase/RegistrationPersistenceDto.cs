@@ -1,3 +1,5 @@
+using WorkSpacesClient.Common.Entity;
+
 namespace WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase
 {
     /// <summary>A saved registration as the registration pages show it.</summary>
@@ -16,5 +18,14 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseC
         {
             return string.IsNullOrEmpty(CustomDescription) ? RegistrationCode : CustomDescription;
         }
+
+        public static RegistrationPersistenceDto From(RegistrationCodePersistenceEntity registration) =>
+            new RegistrationPersistenceDto
+            {
+                RegistrationCode = registration.RegistrationCode,
+                CustomDescription = registration.CustomDescription,
+                FriendlyRegionName = Region.GetFriendlyName(registration.RegionKey),
+                RememberMeSetting = registration.RememberMe
+            };
     }
 }

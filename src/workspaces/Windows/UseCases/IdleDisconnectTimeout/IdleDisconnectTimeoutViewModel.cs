@@ -25,7 +25,7 @@ namespace WorkSpacesClient.Windows.UseCases.IdleDisconnectTimeout
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public void OnPropertyChanged(string propertyName)
         {
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            base.OnPropertyChanged(propertyName);
         }
 
         public override string DialogTitle => LocalizedStrings.IDLE_DISCONNECT_TIMEOUT_TITLE;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 
 namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
 {
@@ -8,7 +9,16 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         /// <summary>Shows the sign-in page at the login address the presenter gave.</summary>
         private Task BeginPage()
         {
-            throw new NotImplementedException();
+            if (_view == null)
+            {
+                Log.Warning("No sign-in view to load {0} into", _loginUri);
+                return Task.CompletedTask;
+            }
+
+            ShowErrorPage = false;
+            LoadingWarpDrive = true;
+            _view.SetBrowserUrl(_loginUri);
+            return Task.CompletedTask;
         }
     }
 }

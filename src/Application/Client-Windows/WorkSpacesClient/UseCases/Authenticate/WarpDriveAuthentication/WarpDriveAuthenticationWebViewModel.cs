@@ -259,6 +259,11 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             return _view != null ? await _view.GetBrowserHtml().ConfigureAwait(true) : string.Empty;
         }
 
+        public void SetupJSCallback(Action<string> callback)
+        {
+            _view?.SetupJSCallback(callback);
+        }
+
         // ==== IWarpDriveAuthenticationPresenterOutput ====
         public void UncloakPage()
         {
@@ -449,6 +454,10 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             var newUri = new Uri(url);
             args.Cancel = Presenter != null
                       && Presenter.ShouldStopNavigating(newUri);
+            if (args.Cancel)
+            {
+                _ = RefreshCookies();
+            }
             Presenter?.WebPageNavigating(newUri);
         }
 

@@ -1,0 +1,7 @@
+namespace WorkSpacesClient.Common.UseCases.HealthCheckUseCase
+{
+    public interface IHealthCheckEndpointGateway
+    {
+        HealthCheckEndpoints GetHealthCheckEndpoints(string regionName);
+    }
+}

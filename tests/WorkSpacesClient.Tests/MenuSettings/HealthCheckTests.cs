@@ -1,0 +1,157 @@
+using System.Net;
+using System.Net.Sockets;
+using WorkSpacesClient.Common.Entity;
+using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.InSession;
+using WorkSpacesClient.Common.UseCases.CommonGateways.HttpClientWorker;
+using WorkSpacesClient.Common.UseCases.HealthCheckUseCase;
+using WorkSpacesServices;
+using Xunit;
+using static WorkSpacesClient.Common.UseCases.HealthCheckUseCase.HealthCheckResultType;
+
+namespace WorkSpacesClient.Tests.MenuSettings
+{
+    public class HealthCheckTests : IDisposable
+    {
+        private sealed class Output : IHealthCheckPresenterOutput
+        {
+            public List<List<HealthCheckResultType>> Statuses { get; } = new List<List<HealthCheckResultType>>();
+            public string RoundTripTime { get; set; }
+            public string DcvConnectionGatewayType { get; set; }
+            public string Region;
+            public bool IsStreaming;
+            public ProxySettings Proxy;
+
+            public Task InitializeAsync(ProxySettings proxySettings)
+            {
+                Proxy = proxySettings;
+                return Task.CompletedTask;
+            }
+
+            public void SetStatuses(List<HealthCheckResultType> statuses) => Statuses.Add(statuses);
+            public void SetRegion(string localizedRegion) => Region = localizedRegion;
+            public void SetMessagingAssets(string messagingDescription, string cssEndpoint) { }
+            public void SetIsStreaming(bool isStreaming) => IsStreaming = isStreaming;
+            public void SetIsAuthenticated(bool isAuthenticated) { }
+            public void ShowErrorWithoutRetry(string localizedMessage) { }
+            public void ShowErrorWithRetry(string localizedMessage) { }
+        }
+
+        private sealed class TestSessionManager : ISessionManager
+        {
+            public Session CurrentSession { get; set; }
+        }
+
+        private readonly TestDevice _device = new TestDevice();
+        private readonly TcpListener _tcp = new TcpListener(IPAddress.Loopback, 0);
+        private readonly UdpClient _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+        private readonly WorkSpacesServicesStandIn _services =
+            new WorkSpacesServicesStandIn(Path.Combine(AppContext.BaseDirectory, WorkSpacesServicesStandIn.SeedFileName));
+        private readonly StateManager _stateManager = new StateManager();
+        private readonly bool _networkUp = new NetworkProbeGateway().IsNetworkAdapterUp();
+
+        public HealthCheckTests()
+        {
+            _tcp.Start();
+            _ = Task.Run(async () =>
+            {
+                while (!_stop.IsCancellationRequested)
+                {
+                    var received = await _udp.ReceiveAsync(_stop.Token);
+                    await _udp.SendAsync(received.Buffer, received.RemoteEndPoint, _stop.Token);
+                }
+            });
+        }
+
+        public void Dispose()
+        {
+            _stop.Cancel();
+            _tcp.Stop();
+            _udp.Dispose();
+            _device.Dispose();
+        }
+
+        private int OpenTcpPort => ((IPEndPoint)_tcp.LocalEndpoint).Port;
+        private int OpenUdpPort => ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
+
+        private static int ClosedPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private Output Run(string region)
+        {
+            _services.State.InternetCheckHost = "127.0.0.1";
+            _services.State.InternetCheckPort = OpenTcpPort;
+            var sessions = new TestSessionManager
+            {
+                CurrentSession = region == null ? null : new Session { RegistrationCode = new RegistrationCode { Region = new Region(region) } }
+            };
+            var presenter = new HealthCheckPresenter(Settings.For(_device), sessions, _stateManager, _services, new NetworkProbeGateway());
+            var output = new Output();
+            presenter.SetInput(output);
+            presenter.BeginUseCase().Wait();
+            Assert.Equal(Enumerable.Repeat(InProgress, 7), output.Statuses.First());
+            return output;
+        }
+
+        private void PointRegionAt(string region, bool tcpOpen, bool udpOpen)
+        {
+            var endpoints = _services.State.RegionEndpoints.First(r => r.Region == region);
+            endpoints.ServiceHost = endpoints.StreamingHost = "127.0.0.1";
+            endpoints.ServicePort = OpenTcpPort;
+            endpoints.StreamingTcpPort = tcpOpen ? OpenTcpPort : ClosedPort();
+            endpoints.StreamingUdpPort = udpOpen ? OpenUdpPort : ClosedPort();
+        }
+
+        [Theory]
+        [InlineData(true, true, Success, Success)]
+        [InlineData(false, true, TcpBlocked, Success)]
+        [InlineData(true, false, Success, UdpBlocked)]
+        [InlineData(false, false, Failure, Failure)]
+        public void ChecksTheEndpointAndStreamingPortsTheRegionPointsAt(bool tcpOpen, bool udpOpen,
+            HealthCheckResultType tcp, HealthCheckResultType udp)
+        {
+            PointRegionAt("wspdx", tcpOpen, udpOpen);
+            var output = Run("wspdx");
+            var last = output.Statuses.Last();
+
+            Assert.Equal("wspdx", output.Region);
+            Assert.Equal(ProxyType.System, output.Proxy.ProxyType);
+            if (!_networkUp)
+            {
+                Assert.Equal(new[] { Failure, Unavailable, Unavailable, Unavailable, Unavailable, Unavailable, Failure }, last);
+                return;
+            }
+            Assert.Equal(new[] { Success, Success, Success, tcp, udp }, last.Take(5));
+            Assert.Equal(tcpOpen ? Success : Unavailable, last[5]);
+            Assert.Equal(tcpOpen && udpOpen ? Success : tcpOpen || udpOpen ? Warning : Failure, last[6]);
+            Assert.Equal(tcpOpen, int.TryParse(output.RoundTripTime, out var ms) && ms < HealthCheckPresenter.GoodRoundTripTimeMs);
+        }
+
+        [Fact]
+        public void WithoutARegionOnlyTheNetworkAndInternetAreChecked()
+        {
+            var last = Run(null).Statuses.Last();
+            Assert.Equal(_networkUp ? new[] { Success, Success } : new[] { Failure, Unavailable }, last.Take(2));
+            Assert.Equal(Enumerable.Repeat(Unavailable, 4), last.Skip(2).Take(4));
+        }
+
+        [Fact]
+        public void InSessionOnlyTheRoundTripTimeIsMeasured()
+        {
+            PointRegionAt("wsdub", true, true);
+            _stateManager.UpdateAppState(WorkspaceAppState.InSession, true);
+            var output = Run("wsdub");
+
+            Assert.True(output.IsStreaming);
+            Assert.Equal(new[] { Unavailable, Unavailable, Unavailable, Unavailable, Unavailable, Success, Warning }, output.Statuses.Last());
+            Assert.NotNull(output.RoundTripTime);
+        }
+    }
+}

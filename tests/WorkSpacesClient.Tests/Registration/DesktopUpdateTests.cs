@@ -1,0 +1,40 @@
+using WorkSpacesClient.Common.Entity;
+using Xunit;
+
+namespace WorkSpacesClient.Tests.Registration
+{
+    [Collection("LocalizedStrings")]
+    public class DesktopUpdateTests
+    {
+        [Theory]
+        [InlineData("wspdx", "WorkSpacesAppCastx64.xml", "5.0.1.0", true)]
+        [InlineData("wsfra", "WorkSpacesAppCastx64V2.xml", "5.0.0.0", false)]
+        public async Task TheRegionsAppcastGoesToWinSparkleWhichComparesItWithTheClientsVersion(
+            string region, string appcast, string offeredVersion, bool newer)
+        {
+            using var harness = new RegistrationHarness();
+            harness.WriteAppcast(appcast, offeredVersion);
+
+            harness.Update.RefreshUpdateFeed(new Region(region));
+
+            Assert.Equal(newer ? 1 : 0, RegistrationHarness.win_sparkle_stub_update_available());
+            Assert.Equal(newer, await harness.Update.IsUpdateAvailableAsync());
+        }
+
+        [Fact]
+        public async Task ANewerClientForTheRegisteredRegionShowsTheUpdateBanner()
+        {
+            using var harness = new RegistrationHarness();
+            harness.WriteAppcast("WorkSpacesAppCastx64.xml", "5.1.0.0");
+            var (presenter, output) = harness.RegistrationPage();
+            await presenter.BeginUseCase();
+
+            await presenter.SubmitRegistration("WSpdx+ABC123");
+            var (nextPage, nextOutput) = harness.RegistrationPage();
+            await nextPage.BeginUseCase();
+
+            Assert.Equal(false, output.Single(c => c.Name == "SetClientUpdateBannerVisibility").Args[0]);
+            Assert.Equal(true, nextOutput.Single(c => c.Name == "SetClientUpdateBannerVisibility").Args[0]);
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using WorkSpacesClient.Common.UseCases.UriSchemeUseCase;
+using Xunit;
+
+namespace WorkSpacesClient.Tests.Registration
+{
+    [Collection("LocalizedStrings")]
+    public class StartupTests
+    {
+        [Fact]
+        public async Task WithoutACurrentRegistrationTheClientStartsOnTheRegistrationPage()
+        {
+            using var harness = new RegistrationHarness();
+            await harness.Startup(Array.Empty<string>()).BeginUseCase();
+            Assert.Equal(new[] { "Registration" }, harness.Router.Pages);
+        }
+
+        [Fact]
+        public async Task WithACurrentRegistrationTheClientStartsSignInWithIt()
+        {
+            using var harness = new RegistrationHarness();
+            await harness.Registration.RegisterAsync("WSdub+ZXC789");
+
+            await harness.Startup(new[] { "--username", "carol" }).BeginUseCase();
+
+            Assert.Equal(new[] { "BeginPreSession" }, harness.Router.Pages);
+            Assert.Equal(("WSdub+ZXC789", "carol"), (harness.Router.Config.RegistrationCode, harness.Router.Config.UserName));
+        }
+
+        [Fact]
+        public async Task ALinkWithARegistrationCodeRegistersItFirstAndAnUnknownOneLeadsToRegistration()
+        {
+            using var harness = new RegistrationHarness();
+            await harness.Registration.RegisterAsync("WSdub+ZXC789");
+
+            await harness.Startup(new[] { "--regcode", "WSdub+ZXC789" }, "workspaces://bob@SLiad+QWE456").BeginUseCase();
+            await harness.Startup(new[] { "--regcode", "WSxxx+UNKNOWN" }).BeginUseCase();
+
+            Assert.Equal(new[] { "BeginPreSession", "Registration" }, harness.Router.Pages);
+            Assert.Equal(("SLiad+QWE456", "bob"), (harness.Router.Config.RegistrationCode, harness.Router.Config.UserName));
+            Assert.Equal("SLiad+QWE456", (await harness.NewSettings().GetCurrentRegistration()).RegistrationCode);
+        }
+
+        [Fact]
+        public void TheLinkGatewayReadsQueryKeysAndAnSSOCallback()
+        {
+            var link = new UriSchemeGateway();
+            link.SetUri("workspaces://?regcode=WSpdx%2BABC123&username=alice");
+            Assert.Equal(("WSpdx+ABC123", "alice"), (link.GetStartUpConfig().RegistrationCode, link.GetStartUpConfig().UserName));
+
+            link.SetUri("workspaces://?code=c0de&state=st4te&provider=ExampleIdP");
+            var callback = link.GetStartUpConfig();
+            Assert.Equal((null, "c0de", "st4te", "ExampleIdP"),
+                (callback.RegistrationCode, callback.AuthCode, callback.AuthState, callback.AuthProvider));
+        }
+    }
+}

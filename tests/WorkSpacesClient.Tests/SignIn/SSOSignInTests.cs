@@ -1,0 +1,83 @@
+using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
+using WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
+using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.StartupUseCase;
+using WorkSpacesClient.Windows.ipc;
+using WorkSpacesClient.Windows.ipc.model;
+using WorkSpacesClient.Windows.UseCases.Authenticate.SSOAuthentication;
+using Xunit;
+
+namespace WorkSpacesClient.Tests.SignIn
+{
+    public class SSOSignInTests
+    {
+        private const string SsoCode = "SLiad+QWE456";
+
+        private static (SSOAuthenticationPresenter, Page) SignInPage(SignInHarness harness)
+        {
+            var method = new SSOAuthenticationMethod();
+            var config = new StartUpConfigDto { RegistrationCode = SsoCode };
+            harness.Manager.ProceedTo(new[] { method }, config);
+            var presenter = new SSOAuthenticationPresenter(harness.Manager, harness.Services, harness.Settings, new CobrandingInteractor(),
+                new ClientCustomizationCache(), harness.Router);
+            var (output, page) = Page.Create<ISSOAuthenticationPresenterOutput>();
+            presenter.SetInput(output);
+            presenter.Initialise(method, config);
+            return (presenter, page);
+        }
+
+        [Fact]
+        public async Task SSO_SecondInstanceSendsTheAnswerOverThePipe_SignsIn()
+        {
+            using var harness = new SignInHarness();
+            var (presenter, page) = SignInPage(harness);
+            await presenter.BeginUseCase();
+            var signInUrl = (SSOUrl)page.Last("SetSignInUrl")[0];
+            var handler = new SSOAuthenticationIpcHandler(presenter, new SynchronizationContext());
+            var serving = handler.StartServer(signInUrl.State);
+            var signedIn = new TaskCompletionSource<bool>();
+            page.Answer = name => name == "BringToFront" ? signedIn.TrySetResult(true) : null;
+
+            var state = await new SSOAuthenticationClient().SendAuthenticationDetailsAsync(signInUrl.State, new SSOAuthenticationDetails
+            {
+                AuthCode = SignInHarness.PageAuthCode("d-9067000002", "bob", "Passw0rd!"), AuthState = signInUrl.State, AuthProvider = "example-sso",
+            });
+            await signedIn.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            for (var i = 0; i < 100 && !harness.Router.Calls.Contains("Complete"); i++)
+            {
+                await Task.Delay(20);
+            }
+            handler.StopServer();
+            await serving.WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Contains("state=" + signInUrl.State, signInUrl.Url);
+            Assert.True(File.Exists(new Uri(signInUrl.Url).LocalPath));
+            Assert.Equal(SSOAuthenticationServerState.AuthFinished, state);
+            Assert.Equal(new[] { "SSO", "Complete" }, harness.Router.Calls);
+            Assert.Equal("bob", harness.Sessions.CurrentSession.CachedUsername);
+            Assert.Contains(page.Calls, call => call.Name == "CleanAuthResources");
+        }
+
+        [Fact]
+        public async Task SSO_AnswerWithAnotherState_GoesToErrorPage()
+        {
+            using var harness = new SignInHarness();
+            var (presenter, _) = SignInPage(harness);
+            await presenter.BeginUseCase();
+
+            await presenter.CompleteUseCaseAsync("another-state", SignInHarness.PageAuthCode("d-9067000002", "bob", "Passw0rd!"), "example-sso");
+
+            Assert.Equal(new[] { "SSO", "Error" }, harness.Router.Calls);
+            Assert.Equal(ErrorCode.AuthenticationFailed, harness.Router.Error.ErrorCode);
+            Assert.Null(harness.Sessions.CurrentSession);
+        }
+
+        [Fact]
+        public void SSOClient_NoInstanceWaiting_DoesNotHandOver()
+        {
+            Assert.False(new SSOAuthenticationClient().HandOver("code", Guid.NewGuid().ToString("N"), "example-sso"));
+        }
+    }
+}
