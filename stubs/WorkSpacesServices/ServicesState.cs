@@ -57,6 +57,10 @@ namespace WorkSpacesServices
         /// <summary>The streaming session of the last allocation and the token that opens it.</summary>
         public string SessionId { get; set; }
         public string SessionToken { get; set; }
+        public string WorkspaceName { get; set; }
+        public WorkSpacesClient.Common.Entity.ResourceType ResourceType { get; set; }
+        /// <summary>The self-service actions the directory allows on it, named as the client's menu items (Reboot, Rebuild, ...).</summary>
+        public List<string> SelfServicePermissions { get; set; } = new List<string>();
     }
 
     /// <summary>Where a region's WorkSpaces service and streaming gateway listen.</summary>

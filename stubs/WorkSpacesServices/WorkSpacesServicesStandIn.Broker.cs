@@ -32,7 +32,8 @@ namespace WorkSpacesServices
                 }
                 return Task.FromResult(new WorkspaceResourceDto
                 {
-                    ResourceId = workspace.WorkspaceId, State = Enum.Parse<WorkspaceState>(workspace.State)
+                    ResourceId = workspace.WorkspaceId, State = Enum.Parse<WorkspaceState>(workspace.State),
+                    ResourceType = workspace.ResourceType, SelfServicePermissions = workspace.SelfServicePermissions
                 });
             }
         }

@@ -31,6 +31,7 @@ namespace WorkSpacesClient.Common.WindowManager
         private readonly ISessionManager _sessionManager;
         private readonly InSessionInteractor _inSessionInteractor;
         private readonly ConnectAttemptTracker _connectAttemptTracker;
+        private const string ExitFullScreenText = "MENU_EXIT_FULL_SCREEN";
         private ISessionFactory _sessionFactory;
         private int _sessionOpen;
         private bool _exitRequested;
@@ -439,11 +440,15 @@ namespace WorkSpacesClient.Common.WindowManager
             AfterWindowModeChange(false);
         }
 
-        /// <summary>Has the menu re-rendered for the current window mode and screens.</summary>
+        /// <summary>The full-screen items read "Exit full screen" in their mode; the selected-monitors one needs two screens.</summary>
         public void UpdateFullScreenMenuText()
         {
-            ExecuteOnMainThread(() =>
-                _menuInteractor.UpdateMenuVisibility(MenuIdentifier.FullScreenNotOnSelectedMonitors, GetScreens().Count > 1));
+            var onSelectedMonitors = _settingsInteractor.IsWindowFullScreenOnSelectedMonitors;
+            _menuInteractor.UpdateMenuText(MenuIdentifier.FullScreen,
+                _settingsInteractor.IsWindowFullScreen || onSelectedMonitors ? ExitFullScreenText : "MENU_FULL_SCREEN");
+            _menuInteractor.UpdateMenuText(MenuIdentifier.FullScreenNotOnSelectedMonitors,
+                onSelectedMonitors ? ExitFullScreenText : "MENU_FULL_SCREEN_SELECTED_MONITORS");
+            _menuInteractor.UpdateMenuVisibility(MenuIdentifier.FullScreenNotOnSelectedMonitors, onSelectedMonitors || GetScreens().Count > 1);
         }
 
         private void EnterSavedWindowMode()

@@ -28,13 +28,14 @@ namespace WorkSpacesClient.Tests.InSession
         private readonly Router _router = new Router();
         private readonly Factory _factory = new Factory();
         private readonly Adapter _adapter = new Adapter();
+        private readonly MenuInteractor _menu = new MenuInteractor();
         private readonly SettingsInteractor _settings;
         private readonly Manager _manager;
 
         public WindowManagerTests()
         {
             _settings = NewSettings();
-            _manager = new Manager(_state, _router, _disconnectEvent, _protocol, _settings, _inSession);
+            _manager = new Manager(_state, _router, _disconnectEvent, _protocol, _settings, _inSession, _menu);
             _manager.SetSessionFactory(_factory);
             _protocol.SetProtocol(_adapter);
         }
@@ -172,12 +173,14 @@ namespace WorkSpacesClient.Tests.InSession
             Assert.All(_manager.Windows, w => Assert.True(w.FullScreen));
             Assert.True(NewSettings().IsWindowFullScreen);
             Assert.True(_adapter.TopologyRequests > requests);
+            Assert.Equal(("MENU_EXIT_FULL_SCREEN", true), (FullScreenItem().TextId, _menu.IsVisible(MenuIdentifier.FullScreenNotOnSelectedMonitors)));
 
             var second = _manager.Windows[1];
             _manager.ToggleFullScreenMode();
 
             Assert.Equal((1, false, true), (_manager.GetInsessionWindowCount(), _manager.Windows[0].FullScreen, second.Closed));
             Assert.False(NewSettings().IsWindowFullScreen);
+            Assert.Equal("MENU_FULL_SCREEN", FullScreenItem().TextId);
         }
 
         [Fact]
@@ -233,6 +236,9 @@ namespace WorkSpacesClient.Tests.InSession
             Assert.Equal(1, _adapter.SsigQueries);
         }
 
+        private MenuDto FullScreenItem() =>
+            _menu.GetMenus(true).SelectMany(menu => menu.MenuItems).Single(item => item.MenuId == MenuIdentifier.FullScreen);
+
         private SettingsInteractor NewSettings() => new SettingsInteractor(
             new FileStorageProvider<ClientSettingsPersistenceEntity>(_device),
             new FileStorageProvider<DCVSessionPeripheralSettingsPersistenceEntity>(_device),
@@ -266,8 +272,8 @@ namespace WorkSpacesClient.Tests.InSession
             public int Shown, Updated, Cleanups, FormsShown;
 
             public Manager(IStateManager state, IInSessionRouter router, DisconnectEvent disconnectEvent, ProtocolManager protocol,
-                ISettingsInteractor settings, InSessionInteractor inSession)
-                : base(state, router, disconnectEvent, protocol, null, settings, new MenuInteractor(), new SessionManager(),
+                ISettingsInteractor settings, InSessionInteractor inSession, MenuInteractor menu)
+                : base(state, router, disconnectEvent, protocol, null, settings, menu, new SessionManager(),
                     inSession, new ConnectAttemptTracker())
             {
             }
@@ -276,13 +282,7 @@ namespace WorkSpacesClient.Tests.InSession
 
             public override void ExecuteOnMainThread(Action action)
             {
-                try
-                {
-                    action();
-                }
-                catch (NotImplementedException)
-                {
-                }
+                action();
             }
 
             protected override void CreateSessionWindow(WindowPosition windowPosition)

@@ -16,7 +16,7 @@ using WorkSpacesServices;
 
 namespace WorkSpacesClient.Tests.Registration
 {
-    /// <summary>The registration use cases joined as the container joins them, over a temporary device and the services stand-in.</summary>
+    /// <summary>The registration use cases joined as the container joins them, over a temporary device and the stand-in.</summary>
     public sealed class RegistrationHarness : IDisposable
     {
         public RegistrationHarness()
@@ -38,23 +38,20 @@ namespace WorkSpacesClient.Tests.Registration
         public DesktopUpdateInteractor Update { get; }
         public Router Router { get; } = new Router();
 
-        /// <summary>The saved registrations as a new run of the client reads them from disk.</summary>
         public SettingPersistenceInteractor NewSettings() =>
             new SettingPersistenceInteractor(new FileStorageProvider<RegistrationSettingsPersistenceEntity>(Device), Events);
 
-        public (RegistrationPresenter, List<Call>) RegistrationPage()
-        {
-            var presenter = new RegistrationPresenter(Router, Settings, Registration, Update);
-            var calls = new List<Call>();
-            presenter.SetInput(Recorder.Create<IRegistrationPresenterOutput>(calls));
-            return (presenter, calls);
-        }
+        public (RegistrationPresenter, List<Call>) RegistrationPage() =>
+            Recorded<RegistrationPresenter, IRegistrationPresenterOutput>(new RegistrationPresenter(Router, Settings, Registration, Update));
 
-        public (RegistrationManagementPresenter, List<Call>) ManagementDialog(ISessionManager sessionManager)
+        public (RegistrationManagementPresenter, List<Call>) ManagementDialog(ISessionManager sessionManager) =>
+            Recorded<RegistrationManagementPresenter, IRegistrationManagementPresenterOutput>(
+                new RegistrationManagementPresenter(Settings, sessionManager, Services));
+
+        private static (TP, List<Call>) Recorded<TP, TOut>(TP presenter) where TP : PresenterBase<TOut> where TOut : class, IPresenterOutputBase
         {
-            var presenter = new RegistrationManagementPresenter(Settings, sessionManager, Services);
             var calls = new List<Call>();
-            presenter.SetInput(Recorder.Create<IRegistrationManagementPresenterOutput>(calls));
+            presenter.SetInput(Recorder.Create<TOut>(calls));
             return (presenter, calls);
         }
 
@@ -87,7 +84,6 @@ namespace WorkSpacesClient.Tests.Registration
 
     public record Call(string Name, object[] Args);
 
-    /// <summary>A presenter output that records every call.</summary>
     public class Recorder : DispatchProxy
     {
         private List<Call> _calls;
@@ -113,7 +109,7 @@ namespace WorkSpacesClient.Tests.Registration
 
         public void NavigateToRegisterUseCase() => Pages.Add("Registration");
 
-        public void NavigateToHomerunUseCase(string homerunFile) => Pages.Add("Homerun " + homerunFile);
+        public void NavigateToHomerunUseCase(string homerunFile) => Pages.Add("Homerun");
 
         public void NavigateToBeginPresessionUseCase(bool newSession, StartUpConfigDto startUpConfigDto)
         {

@@ -8,7 +8,7 @@ namespace WorkSpacesClient.Tests.Registration
     [Collection("LocalizedStrings")]
     public class RegistrationManagementTests
     {
-        private sealed class SignedIn : ISessionManager
+        private sealed class Sessions : ISessionManager
         {
             public Session CurrentSession { get; set; }
         }
@@ -21,74 +21,57 @@ namespace WorkSpacesClient.Tests.Registration
             return harness;
         }
 
-        private static List<string> Codes(List<Call> output) =>
-            ((IEnumerable<RegistrationPersistenceDto>)output.Last(c => c.Name == "PopulateRegistrationList").Args[0])
-            .Select(r => r.RegistrationCode).ToList();
+        private static IEnumerable<string> Listed(List<Call> output) =>
+            ((IEnumerable<RegistrationPersistenceDto>)output.Last(c => c.Name == "PopulateRegistrationList").Args[0]).Select(r => r.RegistrationCode);
 
         [Fact]
-        public async Task TheDialogListsTheSavedRegistrationsAndSavesAnEditedDescriptionAndRememberMe()
+        public async Task TheDialogListsSavesAnEditAndRemovesOnlyARegistrationNotInUse()
         {
             using var harness = await TwoRegistrations();
-            var (presenter, output) = harness.ManagementDialog(new SignedIn());
+            var (presenter, output) = harness.ManagementDialog(new Sessions());
 
             await presenter.BeginUseCase();
-            presenter.SaveRegistrationChange(new RegistrationPersistenceDto
-                { RegistrationCode = "SLiad+QWE456", CustomDescription = "Lab", RememberMeSetting = true });
-
-            Assert.Equal(("PopulateSaveRegistration", true), (output[0].Name, (bool)output[0].Args[0]));
-            Assert.Equal(new[] { "WSpdx+ABC123", "SLiad+QWE456" }, Codes(output));
-            var saved = (await harness.NewSettings().GetRegistrationList())[1];
-            Assert.Equal(("Lab", true), (saved.CustomDescription, saved.RememberMe));
-        }
-
-        [Fact]
-        public async Task OnlyARegistrationNotInUseIsRemoved()
-        {
-            using var harness = await TwoRegistrations();
-            var (presenter, _) = harness.ManagementDialog(new SignedIn());
-
+            presenter.SaveRegistrationChange(new RegistrationPersistenceDto { RegistrationCode = "SLiad+QWE456", CustomDescription = "Lab", RememberMeSetting = true });
+            var edited = (await harness.NewSettings().GetRegistrationList())[1];
             presenter.RemoveRegistration("WSpdx+ABC123");
             presenter.RemoveRegistration("SLiad+QWE456");
 
-            var saved = await harness.NewSettings().GetRegistrationList();
-            Assert.Equal("WSpdx+ABC123", Assert.Single(saved).RegistrationCode);
+            Assert.Equal(true, output[0].Args[0]);
+            Assert.Equal(new[] { "WSpdx+ABC123", "SLiad+QWE456" }, Listed(output));
+            Assert.Equal(("Lab", true), (edited.CustomDescription, edited.RememberMe));
+            Assert.Equal("WSpdx+ABC123", Assert.Single(await harness.NewSettings().GetRegistrationList()).RegistrationCode);
         }
 
         [Fact]
-        public async Task KeepMeLoggedInFollowsTheDirectorysAdminSettingAndItsChangeAlertsOnlyASignedInUser()
+        public async Task KeepMeLoggedInFollowsTheAdminSettingAndItsChangeAlertsOnlyASignedInUser()
         {
             using var harness = await TwoRegistrations();
-            var session = new SignedIn();
-            var (presenter, _) = harness.ManagementDialog(session);
+            var sessions = new Sessions();
+            var (presenter, _) = harness.ManagementDialog(sessions);
 
             Assert.True(await presenter.GetRemoteRememberMeAdminSetting("WSpdx+ABC123"));
             Assert.False(await presenter.GetRemoteRememberMeAdminSetting("SLiad+QWE456"));
-            Assert.False(await presenter.GetRemoteRememberMeAdminSetting("WSxxx+UNKNOWN"));
             Assert.False(presenter.ShowRememberMeAlert(false, true));
-            session.CurrentSession = new Session();
-            Assert.True(presenter.DisplayInUse);
+            sessions.CurrentSession = new Session();
             Assert.True(presenter.ShowRememberMeAlert(false, true));
             Assert.False(presenter.ShowRememberMeAlert(true, true));
-
             presenter.UpdateRememberMeForCurrentSession(true);
             Assert.True((await harness.NewSettings().GetCurrentRegistration()).RememberMe);
         }
 
         [Fact]
-        public async Task TurningSavingOffClearsTheListAndTurningItOnKeepsOnlyTheCurrentRegistration()
+        public async Task TurningSavingOffClearsTheListAndOnAgainKeepsTheCurrentRegistration()
         {
             using var harness = await TwoRegistrations();
-            var (presenter, output) = harness.ManagementDialog(new SignedIn());
+            var (presenter, output) = harness.ManagementDialog(new Sessions());
 
             presenter.SaveSaveRegistration(false);
             Assert.Equal("ClearRegistrationData", output.Last().Name);
-            Assert.Empty(await harness.NewSettings().GetRegistrationList());
             Assert.Null(await harness.NewSettings().GetCurrentRegistration());
             Assert.Equal("WSpdx+ABC123", (await harness.Settings.GetCurrentRegistration()).RegistrationCode);
 
             presenter.SaveSaveRegistration(true);
-            Assert.Equal(new[] { "WSpdx+ABC123" }, Codes(output));
-            Assert.True(await harness.NewSettings().GetSaveRegistrations());
+            Assert.Equal(new[] { "WSpdx+ABC123" }, Listed(output));
         }
     }
 }

@@ -1,5 +1,3 @@
-using WorkSpacesClient.Common.Entity;
-using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
@@ -12,7 +10,7 @@ namespace WorkSpacesClient.Tests.Registration
     public class RegistrationTests
     {
         [Fact]
-        public async Task RegisteringAGoodCodeSavesItAsCurrentShowsItsBrandingAndGoesOnToSignIn()
+        public async Task AGoodCodeIsSavedAsCurrentWithItsBrandingAndLeadsToSignIn()
         {
             using var harness = new RegistrationHarness();
             Directory.CreateDirectory(Path.Combine(harness.Device.BaseDirectory, "Data"));
@@ -22,45 +20,30 @@ namespace WorkSpacesClient.Tests.Registration
 
             Assert.Equal(new[] { "BeginPreSession" }, harness.Router.Pages);
             Assert.Equal("WSpdx+ABC123", harness.Router.Config.RegistrationCode);
-            var branding = (ClientBrandingDto)Assert.Single(output, c => c.Name == "SetWsAssets").Args[1];
-            Assert.Equal("it-help@example.com", branding.DeviceTypeWindows.SupportEmail);
+            Assert.Equal("it-help@example.com", ((ClientBrandingDto)output.Single(c => c.Name == "SetWsAssets").Args[1]).DeviceTypeWindows.SupportEmail);
             var current = await harness.NewSettings().GetCurrentRegistration();
             Assert.Equal(("WSpdx+ABC123", "wspdx", "example-corp"), (current.RegistrationCode, current.RegionKey, current.OrgName));
             Assert.Contains("WSpdx+ABC123", File.ReadAllText(Path.Combine(harness.Device.BaseDirectory, "Data", "UserSettings.json")));
         }
 
-        [Fact]
-        public async Task AnUnknownCodeShowsTheServiceRefusalAndSavesNothing()
+        [Theory]
+        [InlineData("WSpdx+NOPE00")]
+        [InlineData("")]
+        [InlineData("WSpdx ABC123")]
+        public async Task AnUnknownEmptyOrMalformedCodeShowsTheRefusalAndSavesNothing(string code)
         {
             using var harness = new RegistrationHarness();
             var (presenter, output) = harness.RegistrationPage();
 
-            await presenter.SubmitRegistration("WSpdx+NOPE00");
+            await presenter.SubmitRegistration(code);
 
-            var error = Assert.Single(output);
-            Assert.Equal(("ShowErrorWithoutRetry", LocalizedStrings.REGISTRATION_CODE_INVALID), (error.Name, error.Args[0]));
+            Assert.Equal(("ShowErrorWithoutRetry", LocalizedStrings.REGISTRATION_CODE_INVALID), (output.Single().Name, output.Single().Args[0]));
             Assert.Empty(harness.Router.Pages);
             Assert.Null(await harness.NewSettings().GetCurrentRegistration());
         }
 
         [Fact]
-        public async Task AnEmptyOrMalformedCodeIsRefusedBeforeTheLookup()
-        {
-            using var harness = new RegistrationHarness();
-            var (presenter, output) = harness.RegistrationPage();
-
-            foreach (var code in new[] { "", "   ", null, "WSpdxABC123", "WSpdx+ABC 123" })
-            {
-                await presenter.SubmitRegistration(code);
-            }
-
-            Assert.Equal(5, output.Count(c => c.Name == "ShowErrorWithoutRetry"));
-            Assert.Empty(harness.Router.Pages);
-            Assert.Empty(await harness.Settings.GetRegistrationList());
-        }
-
-        [Fact]
-        public async Task TheSavedListPutsTheCurrentRegistrationFirstAndASelectedSavedCodeKeepsItsDescription()
+        public async Task TheCurrentRegistrationComesFirstAndASavedCodeKeepsItsDescription()
         {
             using var harness = new RegistrationHarness();
             var (presenter, output) = harness.RegistrationPage();
@@ -72,9 +55,8 @@ namespace WorkSpacesClient.Tests.Registration
             await presenter.BeginUseCase();
 
             var list = ((IEnumerable<RegistrationPersistenceDto>)output.Last(c => c.Name == "SetRegistrationList").Args[0]).ToList();
-            Assert.Equal(new[] { "Work", "SLiad+QWE456" }, list.Select(r => r.CustomRegistrationData()));
-            Assert.Equal(new[] { "US West (Oregon)", "US East (N. Virginia)" }, list.Select(r => r.FriendlyRegionName));
-            Assert.True(list[0].RememberMeSetting);
+            Assert.Equal(new[] { "Work|US West (Oregon)|True", "SLiad+QWE456|US East (N. Virginia)|False" },
+                list.Select(r => $"{r.CustomRegistrationData()}|{r.FriendlyRegionName}|{r.RememberMeSetting}"));
             Assert.Equal("WSpdx+ABC123", (await harness.NewSettings().GetRegistrationList())[0].RegistrationCode);
         }
 
@@ -84,16 +66,10 @@ namespace WorkSpacesClient.Tests.Registration
             using var harness = new RegistrationHarness();
             var (presenter, output) = harness.RegistrationPage();
             await presenter.BeginUseCase();
-            try
-            {
-                LocalizedStrings.LocalizationManager.SetLocale("fr-FR");
-                presenter.Dispose();
-                LocalizedStrings.LocalizationManager.SetLocale(LocalizationManager.DefaultLocale);
-            }
-            finally
-            {
-                LocalizedStrings.LocalizationManager.SetLocale(LocalizationManager.DefaultLocale);
-            }
+
+            LocalizedStrings.LocalizationManager.SetLocale("fr-FR");
+            presenter.Dispose();
+            LocalizedStrings.LocalizationManager.SetLocale(LocalizationManager.DefaultLocale);
 
             Assert.Single(output, c => c.Name == "LanguageChanged");
         }

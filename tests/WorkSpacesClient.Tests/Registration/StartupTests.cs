@@ -7,27 +7,19 @@ namespace WorkSpacesClient.Tests.Registration
     public class StartupTests
     {
         [Fact]
-        public async Task WithoutACurrentRegistrationTheClientStartsOnTheRegistrationPage()
+        public async Task TheFirstPageIsRegistrationWithoutACurrentRegistrationElseSignInWithIt()
         {
             using var harness = new RegistrationHarness();
             await harness.Startup(Array.Empty<string>()).BeginUseCase();
-            Assert.Equal(new[] { "Registration" }, harness.Router.Pages);
-        }
-
-        [Fact]
-        public async Task WithACurrentRegistrationTheClientStartsSignInWithIt()
-        {
-            using var harness = new RegistrationHarness();
             await harness.Registration.RegisterAsync("WSdub+ZXC789");
-
             await harness.Startup(new[] { "--username", "carol" }).BeginUseCase();
 
-            Assert.Equal(new[] { "BeginPreSession" }, harness.Router.Pages);
+            Assert.Equal(new[] { "Registration", "BeginPreSession" }, harness.Router.Pages);
             Assert.Equal(("WSdub+ZXC789", "carol"), (harness.Router.Config.RegistrationCode, harness.Router.Config.UserName));
         }
 
         [Fact]
-        public async Task ALinkWithARegistrationCodeRegistersItFirstAndAnUnknownOneLeadsToRegistration()
+        public async Task ALinkOrCommandLineCodeIsRegisteredFirstAndAnUnknownOneLeadsToRegistration()
         {
             using var harness = new RegistrationHarness();
             await harness.Registration.RegisterAsync("WSdub+ZXC789");
@@ -46,11 +38,9 @@ namespace WorkSpacesClient.Tests.Registration
             var link = new UriSchemeGateway();
             link.SetUri("workspaces://?regcode=WSpdx%2BABC123&username=alice");
             Assert.Equal(("WSpdx+ABC123", "alice"), (link.GetStartUpConfig().RegistrationCode, link.GetStartUpConfig().UserName));
-
             link.SetUri("workspaces://?code=c0de&state=st4te&provider=ExampleIdP");
-            var callback = link.GetStartUpConfig();
-            Assert.Equal((null, "c0de", "st4te", "ExampleIdP"),
-                (callback.RegistrationCode, callback.AuthCode, callback.AuthState, callback.AuthProvider));
+            var sso = link.GetStartUpConfig();
+            Assert.Equal((null, "c0de", "st4te", "ExampleIdP"), (sso.RegistrationCode, sso.AuthCode, sso.AuthState, sso.AuthProvider));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace WorkSpacesClient.Tests.SignIn
             var config = new StartUpConfigDto { RegistrationCode = SsoCode };
             harness.Manager.ProceedTo(new[] { method }, config);
             var presenter = new SSOAuthenticationPresenter(harness.Manager, harness.Services, harness.Settings, new CobrandingInteractor(),
-                new ClientCustomizationCache(), harness.Router);
+                new ClientCustomizationCache(), harness.Router, harness.Update);
             var (output, page) = Page.Create<ISSOAuthenticationPresenterOutput>();
             presenter.SetInput(output);
             presenter.Initialise(method, config);

@@ -13,11 +13,13 @@ using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 using WorkSpacesClient.Common.UseCases.SmartCardPinUseCase;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
+using WorkSpacesClient.Windows.UseCases.DesktopUpdateUseCase;
 using WorkSpacesServices;
 
 namespace WorkSpacesClient.Tests.SignIn
@@ -29,7 +31,13 @@ namespace WorkSpacesClient.Tests.SignIn
         {
             Settings = new SettingPersistenceInteractor(new FileStorageProvider<RegistrationSettingsPersistenceEntity>(Device), new RegistrationEvent());
             Manager = new AuthenticateManager(Router, Sessions, Services);
+            _updateWorker = new DesktopUpdateWorker();
+            Update = new DesktopUpdateInteractor(Device, new DesktopUpdateGateway(_updateWorker,
+                new DesktopUpdateInfoWorker(Device, new FileWorker(), new RegistrationEvent(), Settings), new DesktopUpdateNetworkWorker()), new RegistrationEvent());
         }
+
+        private readonly DesktopUpdateWorker _updateWorker;
+        public DesktopUpdateInteractor Update { get; }
 
         public TestDevice Device { get; } = new TestDevice();
         public WorkSpacesServicesStandIn Services { get; } = new WorkSpacesServicesStandIn();
@@ -50,7 +58,7 @@ namespace WorkSpacesClient.Tests.SignIn
         public BeginPreSessionPresenter BeginPreSession() => new BeginPreSessionPresenter(Router, Settings, Services);
 
         public WarpDriveAuthenticationPresenter WarpDrive() => new WarpDriveAuthenticationPresenter(Manager, SettingsInteractor, Services,
-            Services, Settings, new CobrandingInteractor(), new ClientCustomizationCache(), Router, Device);
+            Services, Settings, new CobrandingInteractor(), new ClientCustomizationCache(), Router, Device, Update);
 
         public SmartCardPinPresenter SmartCardPin() => new SmartCardPinPresenter(Router, Services, Sessions, new CobrandingInteractor(), new ClientCustomizationCache());
 
@@ -68,7 +76,11 @@ namespace WorkSpacesClient.Tests.SignIn
                 DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(30), serial);
         }
 
-        public void Dispose() => Device.Dispose();
+        public void Dispose()
+        {
+            _updateWorker.Dispose();
+            Device.Dispose();
+        }
 
         private sealed class DeviceCertStore : ICertStoreGateway
         {

@@ -9,6 +9,7 @@ using WorkSpacesClient.Common.UseCases.CommonGateways.Authentication;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
 using WorkSpacesClient.Common.UseCases.DisplayWorkspaceStatusUseCase;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
+using WorkSpacesClient.Common.UseCases.MenuUseCase;
 using WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase;
 using WorkSpacesClient.Common.UseCases.SessionProvisionUseCase;
 using WorkSpacesClient.Common.Utils;
@@ -50,7 +51,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
         private PrepareWorkspacePresenter Prepare(TimeSpan pollInterval = default)
         {
             var presenter = new PrepareWorkspacePresenter(Recorder.Create<IPrepareWorkspaceRouter>(_routerCalls), _sessionManager,
-                _services, new CobrandingInteractor(), new ClientCustomizationCache()) { PollInterval = pollInterval };
+                _services, new CobrandingInteractor(), new ClientCustomizationCache(), new MenuInteractor()) { PollInterval = pollInterval };
             presenter.SetInput(Recorder.Create<IPrepareWorkspacePresenterOutput>(_outputCalls));
             return presenter;
         }

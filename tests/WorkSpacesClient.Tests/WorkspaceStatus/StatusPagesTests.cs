@@ -151,7 +151,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
 
             await harness.Startup(new[] { "--homerun", "session.json" }).BeginUseCase();
 
-            Assert.Equal("Homerun session.json", Assert.Single(harness.Router.Pages));
+            Assert.Equal("Homerun", Assert.Single(harness.Router.Pages));
         }
     }
 }

@@ -22,6 +22,7 @@ namespace WorkSpacesClient.Common.Infrastructure.ExceptionHandler
         WorkspaceAllocationFailed,
         SessionProvisionFailed,
         SmartCardAuthenticationFailed,
-        HomerunLaunchFailed
+        HomerunLaunchFailed,
+        SelfServiceActionRefused
     }
 }

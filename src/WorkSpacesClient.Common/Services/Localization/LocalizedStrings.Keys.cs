@@ -153,6 +153,7 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string SAVE_BUTTON => LocalizationManager[nameof(SAVE_BUTTON)];
         public static string SAVE_CHANGES_CONFIRMATION_MESSAGE => LocalizationManager[nameof(SAVE_CHANGES_CONFIRMATION_MESSAGE)];
         public static string SAVE_REGISTRATIONS_LABEL => LocalizationManager[nameof(SAVE_REGISTRATIONS_LABEL)];
+        public static string SELF_SERVICE_ACTION_REFUSED => LocalizationManager[nameof(SELF_SERVICE_ACTION_REFUSED)];
         public static string SELF_SERVICE_CHANGE_VOLUME_C_DRIVE => LocalizationManager[nameof(SELF_SERVICE_CHANGE_VOLUME_C_DRIVE)];
         public static string SELF_SERVICE_CHANGE_VOLUME_D_DRIVE => LocalizationManager[nameof(SELF_SERVICE_CHANGE_VOLUME_D_DRIVE)];
         public static string SELF_SERVICE_SWITCH_RUNNING_MODE_ERROR => LocalizationManager[nameof(SELF_SERVICE_SWITCH_RUNNING_MODE_ERROR)];

@@ -62,6 +62,7 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
         };
 
         private readonly Dictionary<MenuIdentifier, bool> _visibility = new Dictionary<MenuIdentifier, bool>();
+        private readonly Dictionary<MenuIdentifier, string> _textIds = new Dictionary<MenuIdentifier, string>();
         private readonly object _lock = new object();
 
         public event EventHandler MenuChanged;
@@ -78,6 +79,21 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
             }
 
             Log.Debug($"Menu {menuId} visible: {isVisible}");
+            MenuChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Gives an item another text (the full-screen items read "Exit full screen" in full screen).</summary>
+        public void UpdateMenuText(MenuIdentifier menuId, string textId)
+        {
+            lock (_lock)
+            {
+                if (_textIds.GetValueOrDefault(menuId) == textId)
+                {
+                    return;
+                }
+                _textIds[menuId] = textId;
+            }
+
             MenuChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -98,7 +114,7 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
             var items = Entries.ToDictionary(entry => entry, entry => new MenuDto
             {
                 Order = ++order,
-                TextId = entry.TextId,
+                TextId = _textIds.GetValueOrDefault(entry.Id, entry.TextId),
                 Icon = entry.Icon,
                 ActionName = entry.Id.ToString(),
                 MenuId = entry.Id,

@@ -10,6 +10,7 @@ using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationSe
 using WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
+using WorkSpacesClient.Common.UseCases.MenuUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
 {
@@ -21,18 +22,20 @@ namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
         private readonly IWsBrokerResourceGateway _brokerGateway;
         private readonly ICobrandingInteractor _cobrandingInteractor;
         private readonly ClientCustomizationCache _customizationCache;
+        private readonly MenuInteractor _menuInteractor;
         private CancellationTokenSource _cancellation;
         private BrokerAllocateResourceResponseDto _allocatedResource;
 
         public PrepareWorkspacePresenter(IPrepareWorkspaceRouter router, ISessionManager sessionManager,
             IWsBrokerResourceGateway brokerGateway, ICobrandingInteractor cobrandingInteractor,
-            ClientCustomizationCache customizationCache)
+            ClientCustomizationCache customizationCache, MenuInteractor menuInteractor)
         {
             _router = router;
             _sessionManager = sessionManager;
             _brokerGateway = brokerGateway;
             _cobrandingInteractor = cobrandingInteractor;
             _customizationCache = customizationCache;
+            _menuInteractor = menuInteractor;
         }
 
         internal TimeSpan PollInterval { get; set; } = TimeSpan.FromSeconds(5);
@@ -68,6 +71,11 @@ namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
                     workspace = await DescribeAsync(session);
                 }
                 cancellation.Token.ThrowIfCancellationRequested();
+                foreach (var item in new[] { MenuIdentifier.Reboot, MenuIdentifier.Rebuild, MenuIdentifier.ChangeComputeType, MenuIdentifier.SwitchRunningMode, MenuIdentifier.IncreaseVolumeSize })
+                {
+                    _menuInteractor.UpdateMenuVisibility(item, workspace.SelfServicePermissions.Contains(item.ToString()));
+                }
+                _menuInteractor.UpdateMenuVisibility(MenuIdentifier.EndPoolsSession, workspace.ResourceType == ResourceType.WORKSPACE_POOL);
                 _allocatedResource = await _brokerGateway.AllocateResourceAsync(session, workspace.ResourceId);
                 cancellation.Token.ThrowIfCancellationRequested();
                 NavigateToProtocol(session, _allocatedResource);

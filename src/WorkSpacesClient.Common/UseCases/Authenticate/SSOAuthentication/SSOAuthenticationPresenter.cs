@@ -1,10 +1,13 @@
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using System.ComponentModel;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
+using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonGateways.Authentication;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
@@ -22,6 +25,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
         private readonly ICobrandingInteractor _cobrandingInteractor;
         private readonly ClientCustomizationCache _customizationCache;
         private readonly IAuthenticateRouter _router;
+        private readonly IDesktopUpdateInteractor _desktopUpdateInteractor;
         private SSOAuthenticationMethod _method;
         private StartUpConfigDto _startUpConfigDto;
         private string _state;
@@ -29,7 +33,8 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
 
         public SSOAuthenticationPresenter(IAuthenticateManager authenticateManager, IAuthenticationGateway authenticationGateway,
             ISettingPersistenceInteractor settingPersistenceInteractor, ICobrandingInteractor cobrandingInteractor,
-            ClientCustomizationCache customizationCache, IAuthenticateRouter router)
+            ClientCustomizationCache customizationCache, IAuthenticateRouter router,
+            IDesktopUpdateInteractor desktopUpdateInteractor)
         {
             _authenticateManager = authenticateManager;
             _authenticationGateway = authenticationGateway;
@@ -37,6 +42,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
             _cobrandingInteractor = cobrandingInteractor;
             _customizationCache = customizationCache;
             _router = router;
+            _desktopUpdateInteractor = desktopUpdateInteractor;
         }
 
         public void Initialise(SSOAuthenticationMethod method, StartUpConfigDto startUpConfigDto)
@@ -49,6 +55,8 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
         {
             try
             {
+                LocalizedStrings.LocalizationManager.PropertyChanged += OnLanguageChanged;
+                Output.SetClientUpdateBannerVisibility(await _desktopUpdateInteractor.IsUpdateAvailableAsync().ConfigureAwait(true));
                 var registrationCode = _startUpConfigDto?.RegistrationCode
                     ?? (await _settingPersistenceInteractor.GetCurrentRegistration().ConfigureAwait(true))?.RegistrationCode;
                 var page = await _authenticationGateway.GetSignInPageAsync(registrationCode).ConfigureAwait(true);
@@ -129,8 +137,17 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
             _authenticateManager.Fail(_method, new ErrorContextDto(ErrorCode.AuthenticationFailed));
         }
 
+        private void OnLanguageChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(LocalizationManager.CurrentLocale))
+            {
+                Output?.LanguageChanged(sender, e);
+            }
+        }
+
         public override void Dispose()
         {
+            LocalizedStrings.LocalizationManager.PropertyChanged -= OnLanguageChanged;
             _signInTimeout?.Cancel();
             base.Dispose();
         }

@@ -3,12 +3,15 @@ using WorkSpacesClient.Common.Constants;
 using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using System.ComponentModel;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
+using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService;
 using WorkSpacesClient.Common.UseCases.CommonGateways.Authentication;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
+using WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
@@ -35,6 +38,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
         private readonly ICobrandingInteractor _cobrandingInteractor;
         private readonly ClientCustomizationCache _customizationCache;
         private readonly IAuthenticateRouter _router;
+        private readonly IDesktopUpdateInteractor _desktopUpdateInteractor;
         private readonly IDevice _device;
         private WarpDriveAuthenticationMethod _method;
         private StartUpConfigDto _startUpConfigDto;
@@ -46,7 +50,8 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
         public WarpDriveAuthenticationPresenter(IAuthenticateManager authenticateManager, ISettingsInteractor settingsInteractor,
             IAuthenticationGateway authenticationGateway, IRegistrationGateway registrationGateway,
             ISettingPersistenceInteractor settingPersistenceInteractor, ICobrandingInteractor cobrandingInteractor,
-            ClientCustomizationCache customizationCache, IAuthenticateRouter router, IDevice device)
+            ClientCustomizationCache customizationCache, IAuthenticateRouter router, IDevice device,
+            IDesktopUpdateInteractor desktopUpdateInteractor)
         {
             _authenticateManager = authenticateManager;
             _settingsInteractor = settingsInteractor;
@@ -57,6 +62,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
             _customizationCache = customizationCache;
             _router = router;
             _device = device;
+            _desktopUpdateInteractor = desktopUpdateInteractor;
         }
 
         public void Initialise(WarpDriveAuthenticationMethod method, StartUpConfigDto startUpConfigDto = null)
@@ -69,6 +75,8 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
         {
             try
             {
+                LocalizedStrings.LocalizationManager.PropertyChanged += OnLanguageChanged;
+                Output.SetClientUpdateBannerVisibility(await _desktopUpdateInteractor.IsUpdateAvailableAsync().ConfigureAwait(true));
                 _registration = await _settingPersistenceInteractor.GetCurrentRegistration().ConfigureAwait(true);
                 var registrationCode = _startUpConfigDto?.RegistrationCode ?? _registration?.RegistrationCode;
                 var page = await _authenticationGateway.GetSignInPageAsync(registrationCode).ConfigureAwait(true);
@@ -234,8 +242,17 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
             }, TaskScheduler.Default);
         }
 
+        private void OnLanguageChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(LocalizationManager.CurrentLocale))
+            {
+                Output?.LanguageChanged(sender, e);
+            }
+        }
+
         public override void Dispose()
         {
+            LocalizedStrings.LocalizationManager.PropertyChanged -= OnLanguageChanged;
             _pageLoad?.Cancel();
             base.Dispose();
         }

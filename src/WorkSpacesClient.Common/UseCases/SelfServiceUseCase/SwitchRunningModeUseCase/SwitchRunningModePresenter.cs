@@ -1,4 +1,5 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker.PerformResourceAction;
 
 namespace WorkSpacesClient.Common.UseCases.SelfServiceUseCase.SwitchRunningModeUseCase
@@ -7,20 +8,43 @@ namespace WorkSpacesClient.Common.UseCases.SelfServiceUseCase.SwitchRunningModeU
     public class SwitchRunningModePresenter : PresenterBase<ISwitchRunningModePresenterOutput>, ISwitchRunningModePresenterInput
     {
         private readonly ISwitchRunningModeRouter _router;
+        private readonly ISessionManager _sessionManager;
+        private readonly IPerformResourceActionGateway _gateway;
+        private RunningMode? _currentRunningMode;
 
-        public SwitchRunningModePresenter(ISwitchRunningModeRouter router)
+        public SwitchRunningModePresenter(ISwitchRunningModeRouter router, ISessionManager sessionManager, IPerformResourceActionGateway gateway)
         {
             _router = router;
+            _sessionManager = sessionManager;
+            _gateway = gateway;
         }
 
-        public override Task BeginUseCase()
+        public override async Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            WorkspaceDetailsDto workspace = null;
+            if (await SelfService.TryAsync("Running mode lookup",
+                    async () => workspace = await _gateway.DescribeWorkspaceDetailsAsync(_sessionManager.CurrentSession), ShowError))
+            {
+                _currentRunningMode = workspace.RunningMode;
+                Output?.SetRunningModeList(Enum.GetNames<RunningMode>().ToList(), workspace.RunningMode);
+            }
         }
 
-        public void SwitchRunningMode(RunningMode runningMode)
+        public async void SwitchRunningMode(RunningMode runningMode)
         {
-            throw new NotImplementedException();
+            if (runningMode == _currentRunningMode)
+            {
+                Log.Info("Running mode {0} is the current one, nothing to switch", runningMode);
+                return;
+            }
+            if (await SelfService.TryAsync("Running mode switch to " + runningMode,
+                    () => _gateway.ModifyRunningModeAsync(_sessionManager.CurrentSession, runningMode), ShowError))
+            {
+                _router.ShowTransitionPage(runningMode);
+                Output?.CloseDialog();
+            }
         }
+
+        private void ShowError(string message) => Output?.ShowErrorWithoutRetry(message);
     }
 }

@@ -1,5 +1,6 @@
 using WorkSpacesClient.Windows.UI;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using WorkSpacesClient.Common.UseCases.SelfServiceUseCase.ChangeComputeTypeUseCase;
 using WorkSpacesClient.Windows.Infrastructure;
@@ -32,7 +33,7 @@ namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.ChangeComputeType
 
         public ChangeComputeTypeViewModel()
         {
-            Options = new List<ComputeTypeOption>();
+            Options = new ObservableCollection<ComputeTypeOption>();
             CancelCommand = new RelayCommand(CloseDialog);
             UpdateCommand = new RelayCommand(ChangeComputeType);
             RequestNavigateCommand = new RelayCommand<string>(HyperlinkRequestNavigate);
@@ -46,7 +47,7 @@ namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.ChangeComputeType
             set => SetProperty(ref _currentComputeType, value);
         }
 
-        private List<ComputeTypeOption> _options;
+        private ObservableCollection<ComputeTypeOption> _options;
         private ComputeTypeOption _selectedOption;
         private bool _isUpdateButtonEnabled;
 
@@ -58,7 +59,7 @@ namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.ChangeComputeType
 
         public string AmazonPricingUrl => "https://bellatia.amazon.com/workspaces/pricing/";
 
-        public List<ComputeTypeOption> Options
+        public ObservableCollection<ComputeTypeOption> Options
         {
             get => _options;
             set => SetProperty(ref _options, value);

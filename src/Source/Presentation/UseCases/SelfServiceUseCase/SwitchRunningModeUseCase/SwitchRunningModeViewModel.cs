@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
@@ -13,7 +14,7 @@ namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.SwitchRunningMode
 public class SwitchRunningModeViewModel
     : DialogViewModelBase<ISwitchRunningModePresenterInput>, ISwitchRunningModePresenterOutput
 {
-    private List<RunningModeOption> _options;
+    private ObservableCollection<RunningModeOption> _options;
     private RunningModeOption _selectedOption = null!;
     private bool _isSwitchButtonEnabled;
 
@@ -22,7 +23,7 @@ public class SwitchRunningModeViewModel
 
     public SwitchRunningModeViewModel()
     {
-        Options = new List<RunningModeOption>();
+        Options = new ObservableCollection<RunningModeOption>();
         CancelCommand = new RelayCommand(CloseDialog);
         SwitchCommand = new RelayCommand(Switch);
     }
@@ -78,7 +79,7 @@ public class SwitchRunningModeViewModel
 
     public RunningMode CurrentRunningMode { get; set; }
 
-    public List<RunningModeOption> Options
+    public ObservableCollection<RunningModeOption> Options
     {
         get => _options;
         set => SetProperty(ref _options, value);
