@@ -292,7 +292,7 @@ public class WindowsBootstrap : BaseBootstrap
        builder.RegisterType<SSOAuthenticationClient>().SingleInstance();
        builder.RegisterType<WindowsBrowser>().As<IBrowser>().SingleInstance();
 
-       builder.RegisterType<WorkSpacesClient.Common.UseCases.AddInsUseCase.AddInsManager>().As<IAddInsManager>().SingleInstance();
+       builder.RegisterType<WorkSpacesClient.Common.UseCases.AddInsUseCase.AddInsManager>().As<IAddInsManager>().SingleInstance().AutoActivate();
        builder.RegisterType<AddInRouter>().As<IAddInRouter>();
        builder.RegisterType<AddInsWindowManager>().As<IAddInsWindowManager>().SingleInstance();
 

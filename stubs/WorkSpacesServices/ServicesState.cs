@@ -61,6 +61,8 @@ namespace WorkSpacesServices
         public WorkSpacesClient.Common.Entity.ResourceType ResourceType { get; set; }
         /// <summary>The self-service actions the directory allows on it, named as the client's menu items (Reboot, Rebuild, ...).</summary>
         public List<string> SelfServicePermissions { get; set; } = new List<string>();
+        /// <summary>The add-ins the broker hands out with the workspace's sessions.</summary>
+        public List<WorkSpacesClient.Common.UseCases.AddInsUseCase.Data.AddInInfo> AddIns { get; set; } = new List<WorkSpacesClient.Common.UseCases.AddInsUseCase.Data.AddInInfo>();
     }
 
     /// <summary>Where a region's WorkSpaces service and streaming gateway listen.</summary>

@@ -249,8 +249,10 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
             switch (deviceType)
             {
                 case RedirectedDeviceType.Audio:
+                case RedirectedDeviceType.AudioIn:
                     return "Assets/icon/device_audio.png";
                 case RedirectedDeviceType.Camera:
+                case RedirectedDeviceType.VideoDevice:
                     return "Assets/icon/device_video.png";
                 case RedirectedDeviceType.Storage:
                     return "Assets/icon/device_storage.png";
@@ -371,7 +373,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
             set
             {
                 SetProperty(ref _location, value);
-                if (value == DeviceLocation.Remote && Type == RedirectedDeviceType.Camera)
+                if (value == DeviceLocation.Remote && Type is RedirectedDeviceType.Camera or RedirectedDeviceType.VideoDevice)
                 {
                     _parentViewModel.UseExclusive(Type, DeviceId);
                 }

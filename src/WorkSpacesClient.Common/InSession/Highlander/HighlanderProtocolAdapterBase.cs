@@ -143,7 +143,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public AutoReconnectState GetAutoReconnectState()
         {
-            return new AutoReconnectState { ReconnectEnabled = _reconnectable };
+            return new AutoReconnectState { ReconnectEnabled = _reconnectable, Resource = _wsbrokerResource };
         }
 
         public void RequestTopology()

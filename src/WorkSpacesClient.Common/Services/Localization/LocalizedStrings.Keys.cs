@@ -8,6 +8,8 @@ namespace WorkSpacesClient.Common.Services.Localization
         public static string ABOUT_VERSION => LocalizationManager[nameof(ABOUT_VERSION)];
         public static string ABOUT_WORKSPACE_DIALOG_TITLE => LocalizationManager[nameof(ABOUT_WORKSPACE_DIALOG_TITLE)];
         public static string ADDIN_WINDOW_TITLE => LocalizationManager[nameof(ADDIN_WINDOW_TITLE)];
+        public static string ADDIN_EMBEDDED_CANNOT_LAUNCH_MESSAGE => LocalizationManager[nameof(ADDIN_EMBEDDED_CANNOT_LAUNCH_MESSAGE)];
+        public static string ADDIN_NO_BROWSER_MESSAGE => LocalizationManager[nameof(ADDIN_NO_BROWSER_MESSAGE)];
         public static string AMAZON_WORKSPACES_PRICING => LocalizationManager[nameof(AMAZON_WORKSPACES_PRICING)];
         public static string AUTO_LOG_UPLOAD_DIALOG_TITLE => LocalizationManager[nameof(AUTO_LOG_UPLOAD_DIALOG_TITLE)];
         public static string AUTO_LOG_UPLOAD_ENABLE => LocalizationManager[nameof(AUTO_LOG_UPLOAD_ENABLE)];

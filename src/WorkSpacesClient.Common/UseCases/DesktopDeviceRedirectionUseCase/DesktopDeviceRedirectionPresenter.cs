@@ -1,4 +1,5 @@
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.UseCases.SettingUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.DesktopDeviceRedirectionUseCase
@@ -18,19 +19,48 @@ namespace WorkSpacesClient.Common.UseCases.DesktopDeviceRedirectionUseCase
             _settingsInteractor = settingsInteractor;
         }
 
-        public override Task BeginUseCase()
+        public override async Task BeginUseCase()
         {
-            throw new NotImplementedException();
+            Output?.ShowRememberDevicesStateCheckbox(_gateway.CanRememberDevicesState());
+            Output?.ShowDeviceDriverInstallUi(_gateway.CanInstallUsbDriver());
+            Output?.SetRememberDevicesStateProperty(_settingsInteractor.GetPeripheralDevicesSettings().RememberStateSettings);
+            _usbDevicesWatcher.DeviceListChanged += RefreshDeviceList;
+            _usbDevicesWatcher.Start();
+            await RefreshDeviceList().ConfigureAwait(true);
         }
 
-        public Task UpdateDevicesState(List<DeviceRedirectionDTO> deviceList, bool rememberDevicesState)
+        public async Task UpdateDevicesState(List<DeviceRedirectionDTO> deviceList, bool rememberDevicesState)
         {
-            throw new NotImplementedException();
+            Log.Info($"Saving the redirection of {deviceList.Count} device(s), remember: {rememberDevicesState}");
+            await _gateway.UpdateUSBDevicesStatus(deviceList, rememberDevicesState).ConfigureAwait(true);
         }
 
-        public Task InstallDriver()
+        public async Task InstallDriver()
         {
-            throw new NotImplementedException();
+            try
+            {
+                Log.Info($"USB driver installed: {await _gateway.InstallUsbDriver().ConfigureAwait(true)}");
+            }
+            catch (Exception e)
+            {
+                Log.Error($"Unable to install the USB driver: {e.Message}");
+            }
+            Output?.ShowDeviceDriverInstallUi(_gateway.CanInstallUsbDriver());
+            await RefreshDeviceList().ConfigureAwait(true);
+        }
+
+        public override void Dispose()
+        {
+            _usbDevicesWatcher.Stop();
+            _usbDevicesWatcher.DeviceListChanged -= RefreshDeviceList;
+            base.Dispose();
+        }
+
+        private async Task RefreshDeviceList()
+        {
+            var devices = await _gateway.GetConnectedUSBDevicesAsync().ConfigureAwait(true);
+            devices.Where(d => d.SupportsIsRedirected).ToList().ForEach(d => d.DeviceRedirectToRemote = d.IsRedirected);
+            Output?.PopulateDeviceList(devices);
         }
     }
 }
