@@ -56,7 +56,7 @@ namespace WorkSpacesClient.Tests.SelfService
             Rec<IDisplayWorkspaceStatusRouter>(), _sessions, _services, new CobrandingInteractor(), new ClientCustomizationCache()) { PollInterval = TimeSpan.Zero }).BeginUseCase();
 
         [Fact]
-        public async Task RebootGoesThroughRebootingAndASecondOneIsRefused()
+        public async Task RebootPassesRebootingAndASecondIsRefused()
         {
             await SignIn("bob");
             var reboot = Recorded<RebootPresenter, IRebootPresenterOutput>(new RebootPresenter(_sessions, _services, Disconnect));
@@ -166,7 +166,7 @@ namespace WorkSpacesClient.Tests.SelfService
         }
 
         [Fact]
-        public async Task WorkspaceInfoJoinsTheSessionAndTheBrokersDescription()
+        public async Task WorkspaceInfoJoinsSessionAndBroker()
         {
             await SignIn("bob");
             await Recorded<WorkspaceInfoPresenter, IWorkspaceInfoPresenterOutput>(
@@ -179,7 +179,7 @@ namespace WorkSpacesClient.Tests.SelfService
         }
 
         [Fact]
-        public async Task EndPoolsSessionEndsTheOpenSessionOnlyOnce()
+        public async Task EndPoolsSessionEndsTheOpenSessionOnce()
         {
             await SignIn("bob");
             Workspace("bob").ResourceType = ResourceType.WORKSPACE_POOL;
