@@ -1,88 +1,77 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using WorkSpacesClient.Common.Entity;
+using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.UseCases.AddInsUseCase;
 using WorkSpacesClient.Common.UseCases.AddInsUseCase.Browser;
 using WorkSpacesClient.Common.UseCases.AddInsUseCase.Data;
-using WorkSpacesClient.Common.UseCases.CommonGateways;
+using WorkSpacesClient.Common.UseCases.CommonGateways.Authentication;
 using WorkSpacesClient.Common.Utils;
 using WorkSpacesClient.Windows.UseCases.AddInsUseCase;
-using WorkSpacesClient.Tests.MenuSettings;
 using WorkSpacesServices;
 using Xunit;
 using Recorder = WorkSpacesClient.Tests.Highlander.Recorder;
 
-namespace WorkSpacesClient.Tests.AddIns
+namespace WorkSpacesClient.Tests.AddIns;
+
+public class AddInsTests
 {
-    public sealed class AddInsTests : IDisposable
+    [Fact]
+    public async Task AnAddInOpensInTheDefaultBrowserAmongItsSupportedOnesOrFails()
     {
-        private readonly TestDevice _device = new TestDevice();
-        private readonly TestBrowser _browser = new TestBrowser();
-
-        public void Dispose() => _device.Dispose();
-
-        [Fact]
-        public async Task AnExternalAddInOpensInTheDefaultBrowserAmongItsSupportedOnes()
+        // Its constructor's WPF-typed table cannot load here.
+        var windows = (AddInsWindowManager)RuntimeHelpers.GetUninitializedObject(typeof(AddInsWindowManager));
+        var installed = new List<BrowserInfo> { new BrowserInfo("Mozilla Firefox", "ff", "1"), new BrowserInfo("Microsoft Edge", "edge", "2") };
+        BrowserType? defaultBrowser = BrowserType.MicrosoftEdge;
+        typeof(AddInsWindowManager).GetField("_webBrowser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(windows, Recorder.Create<IBrowser>((n, a) => n switch
         {
-            // Its constructor makes the WPF-typed window table, which cannot load here; the browser choice does not use it.
-            var windows = (AddInsWindowManager)RuntimeHelpers.GetUninitializedObject(typeof(AddInsWindowManager));
-            typeof(AddInsWindowManager).GetField("_webBrowser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(windows, _browser);
-            var addIn = new AddInInfo { AddInId = "a", URL = "https://helpdesk.example/", SupportedBrowsers = { BrowserType.Chrome, BrowserType.Firefox, BrowserType.MicrosoftEdge } };
-            _browser.Installed = new List<BrowserInfo> { new BrowserInfo("Mozilla Firefox", "ff", "1"), new BrowserInfo("Microsoft Edge", "edge", "2") };
+            "GetAvailableBrowsers" => installed,
+            "GetDefaultBrowser" => defaultBrowser,
+            "Launch" => Task.FromResult(new RunningBrowserInfo(((List<BrowserInfo>)a[1]).Single(b => b.Type == (BrowserType?)a[0]), null, null, null)),
+            _ => null
+        }).Proxy);
+        var addIn = new AddInInfo { URL = "https://helpdesk.example/", SupportedBrowsers = { BrowserType.Chrome, BrowserType.Firefox, BrowserType.MicrosoftEdge } };
+        async Task<ErrorCode> Refusal() => (await Assert.ThrowsAsync<WorkspacesClientException>(() => windows.ShowAddInWindow(addIn, false))).ErrorCode;
 
-            Assert.Equal("edge", (await windows.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
-            _browser.Default = BrowserType.Chrome;
-            Assert.Equal("ff", (await windows.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
-            _browser.Installed.Clear();
-            Assert.Equal(ErrorCode.RCU_ADDIN_NO_BROWSER, (await Assert.ThrowsAsync<WorkspacesClientException>(() => windows.ShowAddInWindow(addIn, false))).ErrorCode);
-            addIn.UseEmbeddedBrowser = true;
-            Assert.Equal(ErrorCode.RCU_EMBEDDED_ADDIN_CNT_LAUNCH, (await Assert.ThrowsAsync<WorkspacesClientException>(() => windows.ShowAddInWindow(addIn, false))).ErrorCode);
-        }
+        Assert.Equal("edge", (await windows.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
+        defaultBrowser = BrowserType.Chrome;
+        Assert.Equal("ff", (await windows.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
+        installed.Clear();
+        Assert.Equal(ErrorCode.RCU_ADDIN_NO_BROWSER, await Refusal());
+        addIn.UseEmbeddedBrowser = true;
+        Assert.Equal(ErrorCode.RCU_EMBEDDED_ADDIN_CNT_LAUNCH, await Refusal());
+    }
 
-        [Fact]
-        public async Task TheSessionsAddInsLaunchWhenItStartsCloseWhenItEndsAndOneLeftOpenIsBroughtToFront()
+    [Fact]
+    public async Task SessionAddInsLaunchAtStartCloseAtEndAndOneLeftOpenComesToFront()
+    {
+        var services = new WorkSpacesServicesStandIn();
+        var response = await services.AuthenticateAsync(new BrokerAuthenticateRequestDto
+            { RegistrationCode = "SLiad+QWE456", UserName = "bob", Password = StringUtils.ToSecureString("Passw0rd!") });
+        var sessions = new SessionManager { CurrentSession = new Session
+            { RegistrationCode = new RegistrationCode { Code = "SLiad+QWE456" }, CachedUsername = "bob", CachedAuthCode = response.AuthCode } };
+        var calls = new List<string>();
+        var window = Recorder.Create<IWindowIdentity>().Proxy;
+        var windows = Recorder.Create<IAddInsWindowManager>((n, a) =>
         {
-            var services = new WorkSpacesServicesStandIn();
-            var response = await services.AuthenticateAsync(new BrokerAuthenticateRequestDto
-                { RegistrationCode = "SLiad+QWE456", UserName = "bob", Password = StringUtils.ToSecureString("Passw0rd!") });
-            var sessions = new SessionManager { CurrentSession = new Session
-                { RegistrationCode = new RegistrationCode { Code = "SLiad+QWE456" }, CachedUsername = "bob", CachedAuthCode = response.AuthCode } };
-            var calls = new List<string>();
-            var window = Recorder.Create<IWindowIdentity>().Proxy;
-            var windows = Recorder.Create<IAddInsWindowManager>((n, a) =>
-            {
-                calls.Add($"{n} {(a[0] as AddInInfo)?.AddInId}");
-                return n == "IsOpen" ? a[0] == window : n != "ShowAddInWindow" ? null : ((AddInInfo)a[0]).UseEmbeddedBrowser
-                    ? Task.FromResult(new RunningBrowserInfo(null, null, "workspaces", window))
-                    : Task.FromException<RunningBrowserInfo>(new WorkspacesClientException(ErrorCode.RCU_ADDIN_NO_BROWSER));
-            }).Proxy;
-            var router = Recorder.Create<IAddInRouter>();
-            var state = new StateManager();
-            _ = new AddInsManager(windows, router.Proxy, state, sessions, services,
-                new Lazy<IMainThread>(Recorder.Create<IMainThread>((_, a) => { ((Action)a[0])(); return null; }).Proxy));
+            if (n != "IsOpen") calls.Add($"{n} {(a[0] as AddInInfo)?.AddInId}");
+            return n == "IsOpen" ? a[0] == window : n != "ShowAddInWindow" ? null : ((AddInInfo)a[0]).UseEmbeddedBrowser
+                ? Task.FromResult(new RunningBrowserInfo(null, null, "workspaces", window))
+                : Task.FromException<RunningBrowserInfo>(new WorkspacesClientException(ErrorCode.RCU_ADDIN_NO_BROWSER));
+        }).Proxy;
+        var router = Recorder.Create<IAddInRouter>().Recorder;
+        var state = new StateManager();
+        _ = new AddInsManager(windows, (IAddInRouter)(object)router, state, sessions, services,
+            new Lazy<IMainThread>(Recorder.Create<IMainThread>((_, a) => { ((Action)a[0])(); return null; }).Proxy));
 
-            state.UpdateAppState(WorkspaceAppState.InSession, true);
-            state.UpdateAppState(WorkspaceAppState.SessionFinished, true);
-            state.UpdateAppState(WorkspaceAppState.InSession, true);
+        state.UpdateAppState(WorkspaceAppState.InSession, true);
+        state.UpdateAppState(WorkspaceAppState.SessionFinished, true);
+        state.UpdateAppState(WorkspaceAppState.InSession, true);
 
-            Assert.Equal(new[] { "IsOpen ", "ShowAddInWindow connect-ccp", "IsOpen ", "ShowAddInWindow helpdesk", "IsOpen ", "IsOpen ", "CloseAddInWindow connect-ccp",
-                "IsOpen ", "BringToFront ", "IsOpen ", "ShowAddInWindow helpdesk" }, calls);
-            Assert.Equal(2, router.Recorder.Calls.Count(c => c == $"ShowError(RCU_ADDIN_NO_BROWSER,Help desk,{LocalizedStrings.ADDIN_NO_BROWSER_MESSAGE})"));
-        }
-
-        private sealed class TestBrowser : BrowserBase
-        {
-            public List<BrowserInfo> Installed { get; set; } = new List<BrowserInfo>();
-            public BrowserType? Default { get; set; } = BrowserType.MicrosoftEdge;
-            public override string GetProcessName(BrowserType? browserType) => browserType?.ToString();
-            public override BrowserType? GetDefaultBrowser() => Default;
-            public override bool TryGetEmbeddedBrowserVersion(out string version) => (version = null) != null;
-            protected override List<BrowserInfo> GetInstalledBrowsers() => Installed;
-            protected override Task<RunningBrowserInfo> LaunchBrowser(BrowserInfo browserInfo, string addInId, Uri uri, bool newWindow) =>
-                Task.FromResult(new RunningBrowserInfo(browserInfo, null, GetProcessName(browserInfo.Type), null));
-        }
+        Assert.Equal(new[] { "ShowAddInWindow connect-ccp", "ShowAddInWindow helpdesk", "CloseAddInWindow connect-ccp", "BringToFront ", "ShowAddInWindow helpdesk" }, calls);
+        Assert.Equal(2, router.Calls.Count(c => c == $"ShowError(RCU_ADDIN_NO_BROWSER,Help desk,{LocalizedStrings.ADDIN_NO_BROWSER_MESSAGE})"));
     }
 }

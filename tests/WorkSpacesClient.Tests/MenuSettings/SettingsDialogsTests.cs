@@ -66,12 +66,12 @@ namespace WorkSpacesClient.Tests.MenuSettings
             Assert.Equal(new[] { "ProxyPort" }, output.Validation.MemberNames);
             Assert.Equal(0, output.Closed);
 
-            presenter.SetData(new ProxySettings { ProxyType = ProxyType.Custom, ProxyAddress = "10.0.0.5", ProxyPort = "3128", UseProxyForWSPTCP = true });
+            presenter.SetData(new ProxySettings { ProxyType = ProxyType.Custom, ProxyAddress = "127.0.0.5", ProxyPort = "3128", UseProxyForWSPTCP = true });
             Assert.Equal(1, output.Closed);
 
             var reopened = new Output();
             Begin(new ProxyPresenter(Settings.For(device)), reopened);
-            Assert.Equal((ProxyType.Custom, "10.0.0.5", "3128", true),
+            Assert.Equal((ProxyType.Custom, "127.0.0.5", "3128", true),
                 (reopened.Proxy.ProxyType, reopened.Proxy.ProxyAddress, reopened.Proxy.ProxyPort, reopened.Proxy.UseProxyForWSPTCP));
             Assert.Equal(ProxyType.FixedProxy, Settings.For(device).GetProxySettings().ProxyType);
         }

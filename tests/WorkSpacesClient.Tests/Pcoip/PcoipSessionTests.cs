@@ -51,7 +51,7 @@ namespace WorkSpacesClient.Tests.Pcoip
         [Fact]
         public void ConnectRaisesConnectedAndTheHostTopologyThenTakesTheRequestedOneAndDisconnects()
         {
-            Connect("10.1.2.3");
+            Connect("127.1.2.3");
             Assert.Equal(PCoIPClientConnectState.PCOIP_CLIENT_CONNECTED, NextState().State);
             Assert.False(Next<LockKeyStates>().CapsLock);
             var hostTopology = Assert.Single(Next<List<Topology>>());
@@ -90,7 +90,7 @@ namespace WorkSpacesClient.Tests.Pcoip
             Assert.False(adapter.IsSsigCompleted(out _));
             Assert.False(adapter.IsStreaming(out _));
 
-            Connect("10.1.2.3");
+            Connect("127.1.2.3");
             NextState();
             Next<LockKeyStates>();
             var area = Assert.Single(Next<List<Topology>>()).ScreenArea;
@@ -118,7 +118,7 @@ namespace WorkSpacesClient.Tests.Pcoip
         public void LockKeysTheAdapterSendsComeBackAsTheWorkspaceKeyboardState()
         {
             var adapter = NewAdapter();
-            Connect("10.1.2.3");
+            Connect("127.1.2.3");
             NextState();
             Next<LockKeyStates>();
             Next<List<Topology>>();

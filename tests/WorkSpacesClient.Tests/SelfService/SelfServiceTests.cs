@@ -175,7 +175,7 @@ namespace WorkSpacesClient.Tests.SelfService
             var info = (WorkspaceInfoDto)Args("SetWorkspaceInfo")[0];
             Assert.Equal(("bob", "SLiad+QWE456", "wsiad", "WSAMZN-BOB01", "ws-f5g6h7j8k", "PERFORMANCE", "AVAILABLE"),
                 (info.Username, info.RegCode, info.Region, info.WorkspaceName, info.WorkspaceId, info.ComputeType, info.Status));
-            Assert.Equal((StatusColor.Success, "10.0.2.34", Protocols.PCoIP), (info.StatusColor, info.Ip, info.protocol));
+            Assert.Equal((StatusColor.Success, "127.0.2.34", Protocols.PCoIP), (info.StatusColor, info.Ip, info.protocol));
         }
 
         [Fact]

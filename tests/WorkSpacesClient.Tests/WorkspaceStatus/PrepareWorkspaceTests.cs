@@ -77,7 +77,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
             Assert.Equal("AVAILABLE", workspace.State);
             Assert.Equal(workspace.SessionId, dcv.SessionId);
             Assert.Equal(workspace.SessionToken, dcv.AuthBlob);
-            Assert.Equal("10.0.1.21", dcv.DcvTcpGatewayHost);
+            Assert.Equal("127.0.1.21", dcv.DcvTcpGatewayHost);
             Assert.Equal((ushort)8443, dcv.TcpPort);
             Assert.Single(_routerCalls);
         }
@@ -96,7 +96,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
             Assert.DoesNotContain(_outputCalls, c => c.Name == "StartProgressBar");
             if (call.Args[0] is PreparedHighlanderResource wsp)
             {
-                Assert.Equal("10.0.3.47", wsp.CghAddress);
+                Assert.Equal("127.0.3.47", wsp.CghAddress);
                 Assert.Equal(Workspace(user).SessionToken, StringUtils.FromSecureString(wsp.AuthBlob));
             }
             else
@@ -189,7 +189,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
             await Provision(allocated).BeginUseCase();
 
             var resource = (PreparedResource)Single(_routerCalls, "NavigateToStreamingUseCase")[0];
-            Assert.Equal("10.0.2.34", resource.Ip);
+            Assert.Equal("127.0.2.34", resource.Ip);
             Assert.Equal(4172, resource.Port);
             Assert.Equal(allocated.SessionId, resource.SessionId);
             Assert.Equal(WorkSpacesClient.Common.InSession.Plugins.Display.WorkspaceHostOS.Windows, resource.OsType);

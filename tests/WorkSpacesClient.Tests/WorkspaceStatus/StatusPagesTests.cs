@@ -114,8 +114,8 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
         }
 
         [Theory]
-        [InlineData("{\"Protocol\":\"DCV\",\"SessionId\":\"s-1\",\"AuthToken\":\"t-1\",\"Host\":\"10.0.9.9\",\"Port\":8443}", "NavigateToDcvStreaming")]
-        [InlineData("{\"CgsId\":\"cgs-1\",\"CghAddress\":\"10.0.9.8\",\"Username\":\"carol\",\"HighlanderSessionId\":\"h-1\"}", "NavigateToHighlanderStreaming")]
+        [InlineData("{\"Protocol\":\"DCV\",\"SessionId\":\"s-1\",\"AuthToken\":\"t-1\",\"Host\":\"127.0.9.9\",\"Port\":8443}", "NavigateToDcvStreaming")]
+        [InlineData("{\"CgsId\":\"cgs-1\",\"CghAddress\":\"127.0.9.8\",\"Username\":\"carol\",\"HighlanderSessionId\":\"h-1\"}", "NavigateToHighlanderStreaming")]
         [InlineData("{ not json", "NavigateToErrorUseCase")]
         public async Task HomerunLaunchesTheDescribedSession(string description, string expectedRoute)
         {
@@ -133,10 +133,10 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
             switch (call.Args[0])
             {
                 case DcvResourceSummary dcv:
-                    Assert.Equal(("s-1", "t-1", "10.0.9.9", (ushort)8443), (dcv.SessionId, dcv.AuthToken, dcv.Host, dcv.Port));
+                    Assert.Equal(("s-1", "t-1", "127.0.9.9", (ushort)8443), (dcv.SessionId, dcv.AuthToken, dcv.Host, dcv.Port));
                     break;
                 case HighlanderResourceSummary wsp:
-                    Assert.Equal(("cgs-1", "10.0.9.8", "h-1"), (wsp.CgsId, wsp.CghAddress, wsp.HighlanderSessionId));
+                    Assert.Equal(("cgs-1", "127.0.9.8", "h-1"), (wsp.CgsId, wsp.CghAddress, wsp.HighlanderSessionId));
                     break;
                 default:
                     Assert.Equal(ErrorCode.HomerunLaunchFailed, ((ErrorContextDto)call.Args[0]).ErrorCode);
