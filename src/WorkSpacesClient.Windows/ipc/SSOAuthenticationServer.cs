@@ -42,10 +42,10 @@ public class SSOAuthenticationServer
         await Task.Run(() => _server.ServeAsync(_cancellationTokenSource.Token)).ConfigureAwait(false);
     }
 
+    /// <summary>Ends serving: the cancelled accept closes the pipe (closing it here too races that close).</summary>
     public void Stop()
     {
         _cancellationTokenSource.Cancel();
-        _server?.Stop();
     }
 
     private sealed class ServeEventHandler : ITServerEventHandler
