@@ -25,7 +25,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
         public MenuTests()
         {
             _interactor = new MenuInteractor();
-            _presenter = new MenuPresenter(Recorder.Create<IMenuRouter>(_calls), _interactor, Settings.For(_device), _stateManager,
+            _presenter = new MenuPresenter(new Lazy<IMenuRouter>(Recorder.Create<IMenuRouter>(_calls)), _interactor, Settings.For(_device), _stateManager,
                 Lazy<IDisconnectWorkspaceMenuAction>(), Lazy<ISendCtrlAltDeleteMenuAction>(), Lazy<IToggleFullScreenMenuAction>(),
                 Lazy<IToggleFullScreenOnSelectedMonitorsMenuAction>(), Lazy<IMinimizedClientMenuAction>());
             _presenter.SetInput(_output);

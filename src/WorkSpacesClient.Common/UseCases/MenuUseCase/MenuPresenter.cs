@@ -13,13 +13,13 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
     /// </summary>
     public class MenuPresenter : PresenterBase<IMenuPresenterOutput>, IMenuPresenterInput
     {
-        private readonly IMenuRouter _menuRouter;
+        private readonly Lazy<IMenuRouter> _menuRouter;
         private readonly MenuInteractor _menuInteractor;
         private readonly ISettingsInteractor _settingsInteractor;
         private readonly IStateManager _stateManager;
         private readonly Dictionary<MenuIdentifier, Action<ActionContext>> _handlers;
 
-        public MenuPresenter(IMenuRouter menuRouter, MenuInteractor menuInteractor, ISettingsInteractor settingsInteractor,
+        public MenuPresenter(Lazy<IMenuRouter> menuRouter, MenuInteractor menuInteractor, ISettingsInteractor settingsInteractor,
             IStateManager stateManager,
             Lazy<IDisconnectWorkspaceMenuAction> disconnect, Lazy<ISendCtrlAltDeleteMenuAction> ctrlAltDelete,
             Lazy<IToggleFullScreenMenuAction> fullScreen, Lazy<IToggleFullScreenOnSelectedMonitorsMenuAction> selectedMonitors,
@@ -36,27 +36,27 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
                 [MenuIdentifier.FullScreen] = _ => fullScreen.Value.ToggleFullScreenMode(),
                 [MenuIdentifier.FullScreenNotOnSelectedMonitors] = _ => selectedMonitors.Value.ToggleFullScreenOnSelectedMonitorsMode(),
                 [MenuIdentifier.Minimize] = _ => minimize.Value.MinimizedClient(),
-                [MenuIdentifier.DeviceRedirection] = context => _menuRouter.NavigateToDeviceRedirectionUseCase(context),
-                [MenuIdentifier.FileTransfer] = _ => _menuRouter.FileTransferPage(),
-                [MenuIdentifier.EndPoolsSession] = _ => _menuRouter.NavigateToEndPoolsSessionUseCase(false),
-                [MenuIdentifier.WorkspaceInfo] = _ => _menuRouter.NavigateToWorkspaceInfoUseCase(),
-                [MenuIdentifier.Reboot] = _ => _menuRouter.NavigateToRebootUseCase(),
-                [MenuIdentifier.Rebuild] = _ => _menuRouter.NavigateToRebuildUseCase(),
-                [MenuIdentifier.ChangeComputeType] = _ => _menuRouter.ShowChangeComputeTypeDialog(),
-                [MenuIdentifier.SwitchRunningMode] = _ => _menuRouter.NavigateToSwitchRunningModeUseCase(),
-                [MenuIdentifier.IncreaseVolumeSize] = _ => _menuRouter.NavigateToIncreaseVolumeSizeUseCase(),
-                [MenuIdentifier.Register] = _ => _menuRouter.NavigateToRegisterUseCase(),
-                [MenuIdentifier.ManageRegistrations] = _ => _menuRouter.ShowRegistrationManagementDialog(),
-                [MenuIdentifier.ProxySettings] = _ => _menuRouter.NavigateToProxySettingsUseCase(),
-                [MenuIdentifier.HardwareAcceleration] = _ => _menuRouter.NavigateToHardwareAccelerationUseCase(),
-                [MenuIdentifier.StreamingSettings] = _ => _menuRouter.NavigateToStreamingSettingsUseCase(),
-                [MenuIdentifier.ChangeLanguage] = _ => _menuRouter.NavigateToChangeLanguageUseCase(),
-                [MenuIdentifier.AutoLogUpload] = _ => _menuRouter.NavigateToAutoLogUploadUseCase(),
+                [MenuIdentifier.DeviceRedirection] = context => _menuRouter.Value.NavigateToDeviceRedirectionUseCase(context),
+                [MenuIdentifier.FileTransfer] = _ => _menuRouter.Value.FileTransferPage(),
+                [MenuIdentifier.EndPoolsSession] = _ => _menuRouter.Value.NavigateToEndPoolsSessionUseCase(false),
+                [MenuIdentifier.WorkspaceInfo] = _ => _menuRouter.Value.NavigateToWorkspaceInfoUseCase(),
+                [MenuIdentifier.Reboot] = _ => _menuRouter.Value.NavigateToRebootUseCase(),
+                [MenuIdentifier.Rebuild] = _ => _menuRouter.Value.NavigateToRebuildUseCase(),
+                [MenuIdentifier.ChangeComputeType] = _ => _menuRouter.Value.ShowChangeComputeTypeDialog(),
+                [MenuIdentifier.SwitchRunningMode] = _ => _menuRouter.Value.NavigateToSwitchRunningModeUseCase(),
+                [MenuIdentifier.IncreaseVolumeSize] = _ => _menuRouter.Value.NavigateToIncreaseVolumeSizeUseCase(),
+                [MenuIdentifier.Register] = _ => _menuRouter.Value.NavigateToRegisterUseCase(),
+                [MenuIdentifier.ManageRegistrations] = _ => _menuRouter.Value.ShowRegistrationManagementDialog(),
+                [MenuIdentifier.ProxySettings] = _ => _menuRouter.Value.NavigateToProxySettingsUseCase(),
+                [MenuIdentifier.HardwareAcceleration] = _ => _menuRouter.Value.NavigateToHardwareAccelerationUseCase(),
+                [MenuIdentifier.StreamingSettings] = _ => _menuRouter.Value.NavigateToStreamingSettingsUseCase(),
+                [MenuIdentifier.ChangeLanguage] = _ => _menuRouter.Value.NavigateToChangeLanguageUseCase(),
+                [MenuIdentifier.AutoLogUpload] = _ => _menuRouter.Value.NavigateToAutoLogUploadUseCase(),
                 [MenuIdentifier.Quit] = _ => Quit(),
-                [MenuIdentifier.HealthCheck] = _ => _menuRouter.NavigateToHealthCheckUseCase(),
-                [MenuIdentifier.SendFeedback] = _ => _menuRouter.SendFeedback(),
-                [MenuIdentifier.UserGuide] = _ => _menuRouter.OpenUserGuidePage(),
-                [MenuIdentifier.About] = _ => _menuRouter.ShowAboutWorkspaceDialog(),
+                [MenuIdentifier.HealthCheck] = _ => _menuRouter.Value.NavigateToHealthCheckUseCase(),
+                [MenuIdentifier.SendFeedback] = _ => _menuRouter.Value.SendFeedback(),
+                [MenuIdentifier.UserGuide] = _ => _menuRouter.Value.OpenUserGuidePage(),
+                [MenuIdentifier.About] = _ => _menuRouter.Value.ShowAboutWorkspaceDialog(),
             };
 
             _menuInteractor.MenuChanged += (_, _) => RenderMenu();
@@ -90,10 +90,10 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
         {
             if (IsInSession && _menuInteractor.IsVisible(MenuIdentifier.EndPoolsSession))
             {
-                _menuRouter.NavigateToEndPoolsSessionUseCase(true);
+                _menuRouter.Value.NavigateToEndPoolsSessionUseCase(true);
                 return;
             }
-            _menuRouter.QuitWorkspace();
+            _menuRouter.Value.QuitWorkspace();
         }
 
         private bool IsInSession => _stateManager.WorkspaceAppStates[WorkspaceAppState.InSession];
