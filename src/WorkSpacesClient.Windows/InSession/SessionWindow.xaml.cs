@@ -286,7 +286,7 @@ namespace WorkSpacesClient.Windows.InSession
             e.Cancel = true;
             Log.Info("Session window closed by the user: disconnecting");
             _windowManager.DisconnectWorkspace();
-            _windowManager.CloseInSession(DisconnectReason.UserRequested, "Session window closed");
+            Dispatcher.BeginInvoke(new Action(() => _windowManager.CloseInSession(DisconnectReason.UserRequested, "Session window closed")));
         }
 
         private void OnClosed(object sender, EventArgs e)

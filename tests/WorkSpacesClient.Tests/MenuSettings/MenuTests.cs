@@ -1,5 +1,8 @@
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.Services.Localization;
+using WorkSpacesClient.Common.Services.Storage;
+using WorkSpacesClient.Common.UseCases.SettingUseCase;
+using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 using WorkSpacesClient.Common.UseCases.MenuUseCase;
 using WorkSpacesClient.Common.UseCases.MenuUseCase.MenuActions;
 using Xunit;
@@ -98,6 +101,23 @@ namespace WorkSpacesClient.Tests.MenuSettings
             _stateManager.UpdateAppState(WorkspaceAppState.InSession, false);
             Assert.False(Visible(MenuIdentifier.SessionMenu));
             Assert.True(Visible(MenuIdentifier.Register));
+        }
+
+        [Fact]
+        public void FileTransferShowsWhileTheSessionAllowsIt()
+        {
+            var settings = new SettingsInteractor(new FileStorageProvider<ClientSettingsPersistenceEntity>(_device),
+                new FileStorageProvider<DCVSessionPeripheralSettingsPersistenceEntity>(_device),
+                new FileStorageProvider<DisplaySettingsPersistenceEntity>(_device), _interactor);
+            _presenter.InitMenuRendering();
+            _stateManager.UpdateAppState(WorkspaceAppState.InSession, true);
+
+            settings.SetInSessionPermission(InSessionPermission.FileTransfer, true);
+            Assert.True(Visible(MenuIdentifier.FileTransfer));
+            Assert.Equal("FileTransferPage()", Click(MenuIdentifier.FileTransfer));
+
+            settings.ResetInSessionPermissions();
+            Assert.False(Visible(MenuIdentifier.FileTransfer));
         }
 
         [Fact]

@@ -30,7 +30,8 @@ namespace WorkSpacesClient.Tests.MenuSettings
         {
             var constructor = typeof(SettingsInteractor).GetConstructors().Single();
             return (SettingsInteractor)constructor.Invoke(constructor.GetParameters()
-                .Select(p => Activator.CreateInstance(typeof(FileStorageProvider<>).MakeGenericType(p.ParameterType.GetGenericArguments()), device))
+                .Select(p => p.HasDefaultValue ? p.DefaultValue
+                    : Activator.CreateInstance(typeof(FileStorageProvider<>).MakeGenericType(p.ParameterType.GetGenericArguments()), device))
                 .ToArray());
         }
     }

@@ -55,7 +55,9 @@ namespace WorkSpacesClient.Tests.SignIn
         public Task Register(string code, bool rememberMe = false) =>
             Settings.SetCurrentRegistration(new RegistrationCodePersistenceEntity { RegistrationCode = code, RememberMe = rememberMe });
 
-        public BeginPreSessionPresenter BeginPreSession() => new BeginPreSessionPresenter(Router, Settings, Services);
+        public ClientCustomizationCache Branding { get; } = new ClientCustomizationCache();
+
+        public BeginPreSessionPresenter BeginPreSession() => new BeginPreSessionPresenter(Router, Settings, Services, Branding);
 
         public WarpDriveAuthenticationPresenter WarpDrive() => new WarpDriveAuthenticationPresenter(Manager, SettingsInteractor, Services,
             Services, Settings, new CobrandingInteractor(), new ClientCustomizationCache(), Router, Device, Update);

@@ -34,6 +34,17 @@ namespace WorkSpacesClient.Tests.SignIn
         }
 
         [Fact]
+        public async Task BeginPreSession_SavedRegistrationAfterARestart_RestoresItsBranding()
+        {
+            using var harness = new SignInHarness();
+            await harness.Register(WarpDriveCode);
+
+            await harness.BeginPreSession().BeginUseCase();
+
+            Assert.Equal("it-help@example.com", harness.Branding.CachedBranding?.DeviceTypeWindows.SupportEmail);
+        }
+
+        [Fact]
         public async Task BeginPreSession_UnknownOrNoRegistration_GoesToRegistration()
         {
             using var harness = new SignInHarness();

@@ -117,6 +117,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
         [InlineData("{\"Protocol\":\"DCV\",\"SessionId\":\"s-1\",\"AuthToken\":\"t-1\",\"Host\":\"127.0.9.9\",\"Port\":8443}", "NavigateToDcvStreaming")]
         [InlineData("{\"CgsId\":\"cgs-1\",\"CghAddress\":\"127.0.9.8\",\"Username\":\"carol\",\"HighlanderSessionId\":\"h-1\"}", "NavigateToHighlanderStreaming")]
         [InlineData("{ not json", "NavigateToErrorUseCase")]
+        [InlineData("{\"Protocol\":\"DCV\",\"Port\":\"not a port\"}", "NavigateToErrorUseCase")]
         public async Task HomerunLaunchesTheDescribedSession(string description, string expectedRoute)
         {
             using var device = new TestDevice();

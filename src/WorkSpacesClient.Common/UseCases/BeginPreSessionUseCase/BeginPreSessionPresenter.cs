@@ -2,6 +2,7 @@ using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
 using WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication;
+using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
@@ -16,14 +17,16 @@ namespace WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase
         private readonly IBeginPreSessionRouter _router;
         private readonly ISettingPersistenceInteractor _settingPersistenceInteractor;
         private readonly IRegistrationGateway _registrationGateway;
+        private readonly ClientCustomizationCache _customizationCache;
         private WarpdriveSuccessAuthCredentials _warpDriveAuthInfo;
 
         public BeginPreSessionPresenter(IBeginPreSessionRouter router, ISettingPersistenceInteractor settingPersistenceInteractor,
-            IRegistrationGateway registrationGateway)
+            IRegistrationGateway registrationGateway, ClientCustomizationCache customizationCache)
         {
             _router = router;
             _settingPersistenceInteractor = settingPersistenceInteractor;
             _registrationGateway = registrationGateway;
+            _customizationCache = customizationCache;
         }
 
         public StartUpConfigDto StartUpConfigDto { get; set; }
@@ -50,6 +53,7 @@ namespace WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase
                 }
 
                 var directory = await _registrationGateway.LookupRegistrationCodeAsync(config.RegistrationCode).ConfigureAwait(true);
+                _customizationCache.CachedBranding = directory.Branding;
                 var methods = directory.AuthMethods.Select(ToMethod).Where(method => method != null).ToList();
                 Log.Info("Registration {0} signs in with: {1}", config.RegistrationCode, string.Join(", ", directory.AuthMethods));
                 _router.NavigateToAuthenticationUseCase(methods, config);

@@ -30,26 +30,24 @@ namespace WorkSpacesClient.Common.UseCases.HighlanderHomerunUseCase
 
         public override Task BeginUseCase()
         {
-            JObject description;
             try
             {
-                description = JObject.Parse(File.ReadAllText(_homerunFile));
+                var description = JObject.Parse(File.ReadAllText(_homerunFile));
+                if (string.Equals((string)description["Protocol"], "DCV", StringComparison.OrdinalIgnoreCase))
+                {
+                    Log.Info("Homerun launch of DCV session {0}", description["SessionId"]);
+                    _router.NavigateToDcvStreaming(description.ToObject<DcvResourceSummary>());
+                }
+                else
+                {
+                    Log.Info("Homerun launch of WSP session {0}", description["HighlanderSessionId"]);
+                    _router.NavigateToHighlanderStreaming(description.ToObject<HighlanderResourceSummary>());
+                }
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException or ArgumentException)
             {
                 Log.Error("Homerun launch description {0} unreadable: {1}", _homerunFile, ex.Message);
                 _router.NavigateToErrorUseCase(new ErrorContextDto(ErrorCode.HomerunLaunchFailed));
-                return Task.CompletedTask;
-            }
-            if (string.Equals((string)description["Protocol"], "DCV", StringComparison.OrdinalIgnoreCase))
-            {
-                Log.Info("Homerun launch of DCV session {0}", description["SessionId"]);
-                _router.NavigateToDcvStreaming(description.ToObject<DcvResourceSummary>());
-            }
-            else
-            {
-                Log.Info("Homerun launch of WSP session {0}", description["HighlanderSessionId"]);
-                _router.NavigateToHighlanderStreaming(description.ToObject<HighlanderResourceSummary>());
             }
             return Task.CompletedTask;
         }

@@ -111,18 +111,22 @@ namespace WorkSpacesClient.Common.UseCases.MenuUseCase
         public List<MenuDto> GetMenus(bool inSession)
         {
             var order = 0;
-            var items = Entries.ToDictionary(entry => entry, entry => new MenuDto
+            Dictionary<object, MenuDto> items;
+            lock (_lock)
             {
-                Order = ++order,
-                TextId = _textIds.GetValueOrDefault(entry.Id, entry.TextId),
-                Icon = entry.Icon,
-                ActionName = entry.Id.ToString(),
-                MenuId = entry.Id,
-                IsSeparator = entry.Id == Separator,
-                IsRightAligned = entry.IsRightAligned,
-                Enabled = EnhancedBool.True,
-                Visible = ToEnhancedBool(IsInScope(entry.Scope, inSession) && (entry.Id == Separator || IsVisible(entry.Id)))
-            }, ReferenceEqualityComparer.Instance);
+                items = Entries.ToDictionary(entry => entry, entry => new MenuDto
+                {
+                    Order = ++order,
+                    TextId = _textIds.GetValueOrDefault(entry.Id, entry.TextId),
+                    Icon = entry.Icon,
+                    ActionName = entry.Id.ToString(),
+                    MenuId = entry.Id,
+                    IsSeparator = entry.Id == Separator,
+                    IsRightAligned = entry.IsRightAligned,
+                    Enabled = EnhancedBool.True,
+                    Visible = ToEnhancedBool(IsInScope(entry.Scope, inSession) && (entry.Id == Separator || IsVisible(entry.Id)))
+                }, ReferenceEqualityComparer.Instance);
+            }
 
             foreach (var entry in Entries.Where(entry => entry.Parent != null))
             {

@@ -1,6 +1,7 @@
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Services.Storage;
 using WorkSpacesClient.Common.UseCases.CommonGateways.HttpClientWorker;
+using WorkSpacesClient.Common.UseCases.MenuUseCase;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.SettingUseCase
@@ -16,11 +17,13 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase
         private readonly IPersistenceProvider<DisplaySettingsPersistenceEntity> _displaySettingsProvider;
         private readonly object _displaySettingsLock = new object();
         private DisplaySettingsPersistenceEntity _displaySettings;
+        private readonly MenuInteractor _menuInteractor;
 
         public SettingsInteractor(IPersistenceProvider<ClientSettingsPersistenceEntity> clientSettingsProvider,
             IPersistenceProvider<DCVSessionPeripheralSettingsPersistenceEntity> peripheralSettingsProvider,
-            IPersistenceProvider<DisplaySettingsPersistenceEntity> displaySettingsProvider)
+            IPersistenceProvider<DisplaySettingsPersistenceEntity> displaySettingsProvider, MenuInteractor menuInteractor = null)
         {
+            _menuInteractor = menuInteractor;
             _displaySettingsProvider = displaySettingsProvider;
             _clientSettingsProvider = clientSettingsProvider;
             _peripheralSettingsProvider = peripheralSettingsProvider;
@@ -146,6 +149,8 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase
                     Log.Info($"In-session permission {permission} {(allowed ? "granted" : "withdrawn")}");
                 }
             }
+            // The file transfer menu item shows while the session allows file transfer.
+            _menuInteractor?.UpdateMenuVisibility(MenuIdentifier.FileTransfer, allowed);
         }
 
         public void ResetInSessionPermissions()
@@ -154,6 +159,7 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase
             {
                 _inSessionPermissions.Clear();
             }
+            _menuInteractor?.UpdateMenuVisibility(MenuIdentifier.FileTransfer, false);
         }
     }
 }
