@@ -1,7 +1,9 @@
 // Stand-in for the sign-in service (WarpDrive pages, SSO identity provider) and the broker's authenticate call.
 // The sign-in pages are the local HTML files in SignIn/: they sign the user's answer into an auth code
-// (directory, user and password) and finish with the redirect the client waits for; the broker checks that code
-// against the users of the registration's directory and hands out the auth code a reconnect uses.
+// (directory, user, password and, when the user signs in with their smart card, "smartcard") and finish with the
+// redirect the client waits for; the broker checks that code against the users of the registration's directory,
+// reports a smart-card login for a card holder who used the card (or whose request carries a card certificate or PIN)
+// and hands out the auth code a reconnect uses.
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using WorkSpacesClient.Common.Entity;
@@ -12,6 +14,8 @@ namespace WorkSpacesServices
 {
     public partial class WorkSpacesServicesStandIn : IAuthenticationGateway
     {
+        /// <summary>The fourth line of a sign-in page's answer when the user signed in with their smart card.</summary>
+        private const string SmartCardAnswer = "smartcard";
         private readonly Dictionary<string, UserRecord> _reconnectCodes = new Dictionary<string, UserRecord>();
 
         public Task<SignInPageDto> GetSignInPageAsync(string registrationCode)
@@ -48,7 +52,9 @@ namespace WorkSpacesServices
                     return Refused("The user name or password is incorrect.");
                 }
 
+                // a reconnect code was handed out after the device was checked: it signs in without a new check
                 if (registration.AuthMethods.Contains("Device", StringComparer.OrdinalIgnoreCase) &&
+                    !_reconnectCodes.ContainsKey(request.AuthCode ?? string.Empty) &&
                     !(request.DeviceCertificates ?? new List<byte[]>()).Any(der => IsTrustedDevice(registration, der)))
                 {
                     return Refused("This device is not trusted by the directory.");
@@ -56,7 +62,8 @@ namespace WorkSpacesServices
 
                 var reconnectCode = Guid.NewGuid().ToString("N");
                 _reconnectCodes[reconnectCode] = user;
-                var loginType = request.SmartCardCertificate != null || request.SmartCardPin != null ? LoginType.SmartCard
+                var cardOnThePage = DecodeAuthCode(request.AuthCode)?.ElementAtOrDefault(3) == SmartCardAnswer && !string.IsNullOrEmpty(user.SmartCardPin);
+                var loginType = request.SmartCardCertificate != null || request.SmartCardPin != null || cardOnThePage ? LoginType.SmartCard
                     : registration.AuthMethods.Contains("SSO", StringComparer.OrdinalIgnoreCase) ? LoginType.Saml
                     : LoginType.Password;
                 return Task.FromResult(new BrokerAuthenticateResponseDto
@@ -82,7 +89,7 @@ namespace WorkSpacesServices
                 }
 
                 var parts = DecodeAuthCode(request.AuthCode);
-                var user = parts?.Length == 3 && parts[0] == registration.DirectoryId ? User(parts[1]) : null;
+                var user = parts?.Length >= 3 && parts[0] == registration.DirectoryId ? User(parts[1]) : null;
                 return user != null && user.Password == parts[2] ? user : null;
             }
 
@@ -100,7 +107,7 @@ namespace WorkSpacesServices
         {
             try
             {
-                return Encoding.UTF8.GetString(Convert.FromBase64String(authCode)).Split('\n');
+                return Encoding.UTF8.GetString(Convert.FromBase64String(authCode ?? string.Empty)).Split('\n');
             }
             catch (FormatException)
             {

@@ -21,7 +21,10 @@ public class SSOAuthenticationServer
     private readonly string _pipeName;
     private readonly SSOAuthenticationService.IAsync _handler;
     private readonly CancellationTokenSource _cancellationTokenSource = new();
+    private readonly object _lock = new();
     private TSimpleAsyncServer _server;
+    private bool _serving;
+    private bool _stopRequested;
 
     public SSOAuthenticationServer(string pipeName, SSOAuthenticationService.IAsync handler)
     {
@@ -37,39 +40,68 @@ public class SSOAuthenticationServer
         var transport = new TNamedPipeServerTransport(_pipeName, new TConfiguration(), NamedPipeServerFlags.OnlyLocalClients, 1);
         _server = new TSimpleAsyncServer(new SSOAuthenticationService.AsyncProcessor(_handler), transport,
             new TBinaryProtocol.Factory(), new TBinaryProtocol.Factory(), NullLoggerFactory.Instance);
-        _server.SetEventHandler(new ServeEventHandler(() => ServerStarted?.Invoke()));
+        _server.SetEventHandler(new ServeEventHandler(this));
         Log.Info("Starting SSO authentication server on pipe {0}", _pipeName);
         await Task.Run(() => _server.ServeAsync(_cancellationTokenSource.Token)).ConfigureAwait(false);
     }
 
-    /// <summary>Ends serving: the cancelled accept closes the pipe (closing it here too races that close).</summary>
+    /// <summary>
+    /// Ends serving: the cancelled accept closes the pipe (closing it here too races that close). A caller being
+    /// served gets its reply first: the server then stops when that caller leaves.
+    /// </summary>
     public void Stop()
     {
+        lock (_lock)
+        {
+            _stopRequested = true;
+            if (_serving)
+            {
+                return;
+            }
+        }
+        _cancellationTokenSource.Cancel();
+    }
+
+    private void CallerLeft()
+    {
+        lock (_lock)
+        {
+            _serving = false;
+            if (!_stopRequested)
+            {
+                return;
+            }
+        }
         _cancellationTokenSource.Cancel();
     }
 
     private sealed class ServeEventHandler : ITServerEventHandler
     {
-        private readonly Action _onServing;
+        private readonly SSOAuthenticationServer _owner;
 
-        public ServeEventHandler(Action onServing)
+        public ServeEventHandler(SSOAuthenticationServer owner)
         {
-            _onServing = onServing;
+            _owner = owner;
         }
 
         public Task PreServeAsync(CancellationToken cancellationToken)
         {
-            _onServing();
+            _owner.ServerStarted?.Invoke();
             return Task.CompletedTask;
         }
 
         public Task<object> CreateContextAsync(TProtocol input, TProtocol output, CancellationToken cancellationToken)
         {
+            lock (_owner._lock)
+            {
+                _owner._serving = true;
+            }
             return Task.FromResult<object>(null);
         }
 
         public Task DeleteContextAsync(object serverContext, TProtocol input, TProtocol output, CancellationToken cancellationToken)
         {
+            _owner.CallerLeft();
             return Task.CompletedTask;
         }
 

@@ -28,36 +28,47 @@ namespace WorkSpacesClient.Tests.SignIn
             return (presenter, page);
         }
 
-        [Fact]
-        public async Task SSO_SecondInstanceSendsTheAnswerOverThePipe_SignsIn()
+        /// <summary>The page as the real view model is: it serves the pipe and stops it when the presenter cleans up.</summary>
+        private static async Task<(SSOAuthenticationPresenter, Page, SSOUrl, Task)> ServingSignInPage(SignInHarness harness)
         {
-            using var harness = new SignInHarness();
             var (presenter, page) = SignInPage(harness);
             await presenter.BeginUseCase();
             var signInUrl = (SSOUrl)page.Last("SetSignInUrl")[0];
             var handler = new SSOAuthenticationIpcHandler(presenter, new SynchronizationContext());
-            var serving = handler.StartServer(signInUrl.State);
-            var signedIn = new TaskCompletionSource<bool>();
-            page.Answer = name => name == "BringToFront" ? signedIn.TrySetResult(true) : null;
+            page.Answer = name =>
+            {
+                if (name == "CleanAuthResources")
+                {
+                    handler.StopServer();
+                }
+                return null;
+            };
+            return (presenter, page, signInUrl, handler.StartServer(signInUrl.State));
+        }
 
-            var state = await new SSOAuthenticationClient().SendAuthenticationDetailsAsync(signInUrl.State, new SSOAuthenticationDetails
+        [Fact]
+        public async Task SSO_SecondInstanceHandsTheAnswerOverThePipe_SignsInEveryTime()
+        {
+            for (var attempt = 0; attempt < 5; attempt++)
             {
-                AuthCode = SignInHarness.PageAuthCode("d-9067000002", "bob", "Passw0rd!"), AuthState = signInUrl.State, AuthProvider = "example-sso",
-            });
-            await signedIn.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            for (var i = 0; i < 100 && !harness.Router.Calls.Contains("Complete"); i++)
-            {
-                await Task.Delay(20);
+                using var harness = new SignInHarness();
+                var (_, page, signInUrl, serving) = await ServingSignInPage(harness);
+
+                var handedOver = new SSOAuthenticationClient().HandOver(SignInHarness.PageAuthCode("d-9067000002", "bob", "Passw0rd!"),
+                    signInUrl.State, "example-sso");
+                await serving.WaitAsync(TimeSpan.FromSeconds(10));
+                for (var i = 0; i < 100 && !harness.Router.Calls.Contains("Complete"); i++)
+                {
+                    await Task.Delay(20);
+                }
+
+                Assert.True(handedOver, "hand-over " + attempt);
+                Assert.Contains("state=" + signInUrl.State, signInUrl.Url);
+                Assert.True(File.Exists(new Uri(signInUrl.Url).LocalPath));
+                Assert.Equal(new[] { "SSO", "Complete" }, harness.Router.Calls);
+                Assert.Equal("bob", harness.Sessions.CurrentSession.CachedUsername);
+                Assert.Contains(page.Calls, call => call.Name == "BringToFront");
             }
-            handler.StopServer();
-            await serving.WaitAsync(TimeSpan.FromSeconds(10));
-
-            Assert.Contains("state=" + signInUrl.State, signInUrl.Url);
-            Assert.True(File.Exists(new Uri(signInUrl.Url).LocalPath));
-            Assert.Equal(SSOAuthenticationServerState.AuthFinished, state);
-            Assert.Equal(new[] { "SSO", "Complete" }, harness.Router.Calls);
-            Assert.Equal("bob", harness.Sessions.CurrentSession.CachedUsername);
-            Assert.Contains(page.Calls, call => call.Name == "CleanAuthResources");
         }
 
         [Fact]
@@ -75,9 +86,16 @@ namespace WorkSpacesClient.Tests.SignIn
         }
 
         [Fact]
-        public void SSOClient_NoInstanceWaiting_DoesNotHandOver()
+        public async Task SSOClient_NoInstanceWaitingOrThePageLeft_DoesNotHandOver()
         {
-            Assert.False(new SSOAuthenticationClient().HandOver("code", Guid.NewGuid().ToString("N"), "example-sso"));
+            using var harness = new SignInHarness();
+            var (presenter, _, signInUrl, serving) = await ServingSignInPage(harness);
+            presenter.Dispose();
+            await serving.WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.False(new SSOAuthenticationClient().HandOver(SignInHarness.PageAuthCode("d-9067000002", "bob", "Passw0rd!"),
+                signInUrl.State, "example-sso"));
+            Assert.Equal(new[] { "SSO" }, harness.Router.Calls);
         }
     }
 }

@@ -56,20 +56,20 @@ namespace WorkSpacesClient.Tests.SignIn
             Assert.Equal(new[] { "Register", "Register" }, harness.Router.Calls);
         }
 
-        [Fact]
-        public async Task WarpDrive_PageRedirectsToSuccess_SignsInAndKeepsTheSession()
+        /// <summary>Signs in on the WarpDrive page; the page hands over the smart card's certificate the user picked, if any.</summary>
+        private static async Task<(Page Page, Uri SignInPage)> SignInOnThePage(SignInHarness harness, string code, string directory, string user,
+            object smartCardCertificate = null)
         {
-            using var harness = new SignInHarness();
-            await harness.Register(WarpDriveCode, rememberMe: true);
             var method = new WarpDriveAuthenticationMethod();
-            var config = new StartUpConfigDto { RegistrationCode = WarpDriveCode };
+            var config = new StartUpConfigDto { RegistrationCode = code };
             harness.Manager.ProceedTo(new[] { method }, config);
             var presenter = harness.WarpDrive();
             var (output, page) = Page.Create<IWarpDriveAuthenticationPresenterOutput>();
             page.Answer = name => name switch
             {
-                "EvaluateJavaScriptAsync" => Task.FromResult("\"alice\""),
+                "EvaluateJavaScriptAsync" => Task.FromResult("\"" + user + "\""),
                 "RetrievePasswordAsync" => Task.FromResult(StringUtils.ToSecureString("Passw0rd!")),
+                "RetrieveSmartCardCert" => smartCardCertificate,
                 _ => null,
             };
             presenter.SetInput(output);
@@ -79,9 +79,23 @@ namespace WorkSpacesClient.Tests.SignIn
             var signInPage = new Uri((string)page.Last("LoadUrl")[0]);
             presenter.WebPageNavigating(signInPage);
             var success = new Uri(signInPage, "authenticate/success?authCode=" +
-                Uri.EscapeDataString(SignInHarness.PageAuthCode("d-9267000001", "alice", "Passw0rd!")));
+                Uri.EscapeDataString(SignInHarness.PageAuthCode(directory, user, "Passw0rd!")));
             Assert.True(presenter.ShouldStopNavigating(success));
             presenter.WebPageNavigating(success);
+            for (var i = 0; i < 100 && !harness.Router.Calls.Contains("Complete"); i++)
+            {
+                await Task.Delay(20);
+            }
+            return (page, signInPage);
+        }
+
+        [Fact]
+        public async Task WarpDrive_PageRedirectsToSuccess_SignsInAndKeepsTheSession()
+        {
+            using var harness = new SignInHarness();
+            await harness.Register(WarpDriveCode, rememberMe: true);
+
+            var (page, signInPage) = await SignInOnThePage(harness, WarpDriveCode, "d-9267000001", "alice");
 
             Assert.True(File.Exists(signInPage.LocalPath));
             Assert.Equal(new object[] { false }, page.Last("InitializeAsync"));
@@ -195,13 +209,18 @@ namespace WorkSpacesClient.Tests.SignIn
         }
 
         [Fact]
-        public async Task Reconnect_CachedAuthCode_SignsInAgainWithoutPages()
+        public async Task Reconnect_CachedAuthCodeOnADeviceCheckedDirectory_SignsInAgainWithoutPages()
         {
             using var harness = new SignInHarness();
-            harness.Manager.ProceedTo(new[] { new WarpDriveAuthenticationMethod { Credentials = new WarpdriveSuccessAuthCredentials
+            harness.DeviceCertificates.Add(SignInHarness.Certificate("CN=Example Device CA"));
+            var device = new DeviceAuthenticationMethod();
+            harness.Manager.ProceedTo(new BaseAuthenticationMethod[] { new WarpDriveAuthenticationMethod { Credentials = new WarpdriveSuccessAuthCredentials
             {
-                AuthCode = SignInHarness.PageAuthCode("d-9267000001", "alice", "Passw0rd!"),
-            } } }, new StartUpConfigDto { RegistrationCode = WarpDriveCode });
+                AuthCode = SignInHarness.PageAuthCode("d-9267000004", "dave", "Passw0rd!"),
+            } }, device }, new StartUpConfigDto { RegistrationCode = DeviceCode });
+            var devicePage = new DeviceAuthenticationPresenter(harness.Manager, harness.CertStore);
+            devicePage.Initialise(device, null);
+            await devicePage.BeginUseCase();
             var firstCode = harness.Sessions.CurrentSession.CachedAuthCode;
 
             harness.Manager.BeginReauthenticate();
@@ -209,8 +228,8 @@ namespace WorkSpacesClient.Tests.SignIn
             presenter.Initialise(new ReconnectAuthenticationMethod());
             await presenter.BeginUseCase();
 
-            Assert.Equal(new[] { "Complete", "Reconnect", "Complete" }, harness.Router.Calls);
-            Assert.Equal("alice", harness.Sessions.CurrentSession.CachedUsername);
+            Assert.Equal(new[] { "Device", "Complete", "Reconnect", "Complete" }, harness.Router.Calls);
+            Assert.Equal("dave", harness.Sessions.CurrentSession.CachedUsername);
             Assert.NotEqual(firstCode, harness.Sessions.CurrentSession.CachedAuthCode);
         }
 
@@ -262,14 +281,17 @@ namespace WorkSpacesClient.Tests.SignIn
         }
 
         [Theory]
-        [InlineData("123456", "PcoipProvision")]
+        [InlineData("975310", "PcoipProvision")]
         [InlineData("000000", "Error")]
         [InlineData("", null)]
-        public void SmartCardPin_EnteredPin_ContinuesToTheProtocolOnlyWithTheCardsPin(string pin, string call)
+        public async Task SmartCardPin_CardSignInOnThePage_ContinuesToTheProtocolOnlyWithTheCardsPin(string pin, string call)
         {
             using var harness = new SignInHarness();
-            harness.Sessions.CurrentSession = new Session { RegistrationCode = new RegistrationCode { Code = WarpDriveCode }, CachedUsername = "alice" };
-            var resource = new PcoipAllocatedResource { ResourceId = "ws-a1b2c3d4e" };
+            await harness.Register(WarpDriveCode);
+            await SignInOnThePage(harness, WarpDriveCode, "d-9267000001", "erin", SignInHarness.Certificate("CN=Example Smart Card CA"));
+            Assert.Equal(LoginType.SmartCard, harness.Sessions.CurrentSession.LoginType);
+            harness.Router.Calls.Clear();
+            var resource = new PcoipAllocatedResource { ResourceId = "ws-r5s4t3u2v" };
             var presenter = harness.SmartCardPin();
             presenter.SetInput(Page.Create<ISmartCardPinPresenterOutput>().Output);
             presenter.SetAllocatedResource(new BrokerAllocateResourceResponseDto { PcoipResource = resource });

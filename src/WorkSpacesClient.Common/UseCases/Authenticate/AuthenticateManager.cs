@@ -75,6 +75,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate
             _request.UserName = gathered?.UserName ?? _request.UserName;
             _request.Password = gathered?.Password ?? _request.Password;
             _request.DeviceCertificates = gathered?.DeviceCertificates ?? _request.DeviceCertificates;
+            _request.SmartCardCertificate = gathered?.SmartCardCertificate ?? _request.SmartCardCertificate;
             if (_pendingMethods.Count > 0)
             {
                 NavigateTo(_pendingMethods.Dequeue());

@@ -148,7 +148,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
         public override void Dispose()
         {
             LocalizedStrings.LocalizationManager.PropertyChanged -= OnLanguageChanged;
-            _signInTimeout?.Cancel();
+            Stop();
             base.Dispose();
         }
 
