@@ -22,6 +22,8 @@ namespace WorkSpacesServices
         /// <summary>Whether the directory lets users keep their sign-in ("Keep me logged in").</summary>
         public bool RememberMeAllowed { get; set; }
         public WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService.ClientBrandingDto Branding { get; set; }
+        /// <summary>The directory's legacy co-branding; its logo is named as a file beside the program.</summary>
+        public WorkSpacesClient.Common.UseCases.CoBrandingUseCase.PlatformWsAssetsDto WsAssets { get; set; }
         public string ConnectionAliasRegion { get; set; }
         /// <summary>The issuer of the certificates that make a device trusted, for directories with "Device" sign-in.</summary>
         public string DeviceCertificateIssuer { get; set; }

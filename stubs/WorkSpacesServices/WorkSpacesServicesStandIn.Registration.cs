@@ -19,7 +19,8 @@ namespace WorkSpacesServices
                     DirectoryId = registration.DirectoryId,
                     OrgName = registration.OrgName,
                     AuthMethods = registration.AuthMethods.ToList(),
-                    Branding = registration.Branding
+                    Branding = registration.Branding,
+                    WsAssets = registration.WsAssets
                 });
             }
         }

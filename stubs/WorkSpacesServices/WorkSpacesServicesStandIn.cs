@@ -22,6 +22,12 @@ namespace WorkSpacesServices
         public WorkSpacesServicesStandIn(string seedFile)
         {
             State = JsonConvert.DeserializeObject<ServicesState>(File.ReadAllText(seedFile));
+            foreach (var assets in State.RegistrationCodes.Select(r => r.WsAssets).Where(a => a?.WorkSpaceBrandedUrlFullPath != null))
+            {
+                // The co-branded logo, as the client would have downloaded it, is a file beside the program.
+                assets.WorkSpaceBrandedUrlFullPath = Path.Combine(AppContext.BaseDirectory, assets.WorkSpaceBrandedUrlFullPath);
+            }
+            ServeHealthCheckEndpoints();
         }
 
         /// <summary>The service's whole state, as seeded and changed by the calls.</summary>

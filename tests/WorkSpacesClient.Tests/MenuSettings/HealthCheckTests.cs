@@ -43,37 +43,15 @@ namespace WorkSpacesClient.Tests.MenuSettings
         }
 
         private readonly TestDevice _device = new TestDevice();
-        private readonly TcpListener _tcp = new TcpListener(IPAddress.Loopback, 0);
-        private readonly UdpClient _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        private readonly CancellationTokenSource _stop = new CancellationTokenSource();
         private readonly WorkSpacesServicesStandIn _services =
             new WorkSpacesServicesStandIn(Path.Combine(AppContext.BaseDirectory, WorkSpacesServicesStandIn.SeedFileName));
         private readonly StateManager _stateManager = new StateManager();
         private readonly bool _networkUp = new NetworkProbeGateway().IsNetworkAdapterUp();
 
-        public HealthCheckTests()
-        {
-            _tcp.Start();
-            _ = Task.Run(async () =>
-            {
-                while (!_stop.IsCancellationRequested)
-                {
-                    var received = await _udp.ReceiveAsync(_stop.Token);
-                    await _udp.SendAsync(received.Buffer, received.RemoteEndPoint, _stop.Token);
-                }
-            });
-        }
-
         public void Dispose()
         {
-            _stop.Cancel();
-            _tcp.Stop();
-            _udp.Dispose();
             _device.Dispose();
         }
-
-        private int OpenTcpPort => ((IPEndPoint)_tcp.LocalEndpoint).Port;
-        private int OpenUdpPort => ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
 
         private static int ClosedPort()
         {
@@ -86,8 +64,6 @@ namespace WorkSpacesClient.Tests.MenuSettings
 
         private Output Run(string region)
         {
-            _services.State.InternetCheckHost = "127.0.0.1";
-            _services.State.InternetCheckPort = OpenTcpPort;
             var sessions = new TestSessionManager
             {
                 CurrentSession = region == null ? null : new Session { RegistrationCode = new RegistrationCode { Region = new Region(region) } }
@@ -100,13 +76,12 @@ namespace WorkSpacesClient.Tests.MenuSettings
             return output;
         }
 
+        /// <summary>The stand-in serves the seeded localhost ports; a port to be found closed moves to one nothing serves.</summary>
         private void PointRegionAt(string region, bool tcpOpen, bool udpOpen)
         {
             var endpoints = _services.State.RegionEndpoints.First(r => r.Region == region);
-            endpoints.ServiceHost = endpoints.StreamingHost = "127.0.0.1";
-            endpoints.ServicePort = OpenTcpPort;
-            endpoints.StreamingTcpPort = tcpOpen ? OpenTcpPort : ClosedPort();
-            endpoints.StreamingUdpPort = udpOpen ? OpenUdpPort : ClosedPort();
+            endpoints.StreamingTcpPort = tcpOpen ? endpoints.StreamingTcpPort : ClosedPort();
+            endpoints.StreamingUdpPort = udpOpen ? endpoints.StreamingUdpPort : ClosedPort();
         }
 
         [Theory]
@@ -121,7 +96,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
             var output = Run("wspdx");
             var last = output.Statuses.Last();
 
-            Assert.Equal("wspdx", output.Region);
+            Assert.Equal("US West (Oregon)", output.Region);
             Assert.Equal(ProxyType.System, output.Proxy.ProxyType);
             if (!_networkUp)
             {

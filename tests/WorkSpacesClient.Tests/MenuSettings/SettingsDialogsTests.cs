@@ -11,6 +11,7 @@ using WorkSpacesClient.Common.UseCases.HardwareAccelerationUseCase;
 using WorkSpacesClient.Common.UseCases.ProxyUseCase;
 using WorkSpacesClient.Common.UseCases.SendFeedbackUseCase;
 using WorkSpacesClient.Common.UseCases.StreamingSettingsUseCase;
+using WorkSpacesClient.Windows.UseCases.ProxyUseCase;
 using Xunit;
 
 namespace WorkSpacesClient.Tests.MenuSettings
@@ -74,6 +75,15 @@ namespace WorkSpacesClient.Tests.MenuSettings
             Assert.Equal((ProxyType.Custom, "127.0.0.5", "3128", true),
                 (reopened.Proxy.ProxyType, reopened.Proxy.ProxyAddress, reopened.Proxy.ProxyPort, reopened.Proxy.UseProxyForWSPTCP));
             Assert.Equal(ProxyType.FixedProxy, Settings.For(device).GetProxySettings().ProxyType);
+
+            // The dialog's view model is one instance: a refused save is not shown again when the dialog reopens.
+            var viewModel = new ProxyViewModel();
+            var dialog = new ProxyPresenter(Settings.For(device));
+            dialog.SetInput(viewModel);
+            dialog.SetData(new ProxySettings { ProxyType = ProxyType.Custom, ProxyAddress = " ", ProxyPort = "3128" });
+            Assert.Equal("Error", viewModel[nameof(ProxyViewModel.ProxyAddress)]);
+            dialog.BeginUseCase().Wait();
+            Assert.Equal(("127.0.0.5", ""), (viewModel.ProxyAddress, viewModel[nameof(ProxyViewModel.ProxyAddress)]));
         }
 
         [Fact]

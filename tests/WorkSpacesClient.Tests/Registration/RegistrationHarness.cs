@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Events;
 using WorkSpacesClient.Common.Services.Storage;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase;
 using WorkSpacesClient.Common.UseCases.RegistrationUseCase;
@@ -23,7 +24,7 @@ namespace WorkSpacesClient.Tests.Registration
         {
             Services = new WorkSpacesServicesStandIn();
             Settings = NewSettings();
-            Registration = new RegistrationInteractor(Services, Settings, new ClientCustomizationCache());
+            Registration = new RegistrationInteractor(Services, Settings, new ClientCustomizationCache(), Cobranding);
             _updateWorker = new DesktopUpdateWorker();
             Update = new DesktopUpdateInteractor(Device, new DesktopUpdateGateway(_updateWorker,
                 new DesktopUpdateInfoWorker(Device, new FileWorker(), Events, Settings), new DesktopUpdateNetworkWorker()), Events);
@@ -35,6 +36,7 @@ namespace WorkSpacesClient.Tests.Registration
         public WorkSpacesServicesStandIn Services { get; }
         public SettingPersistenceInteractor Settings { get; }
         public RegistrationInteractor Registration { get; }
+        public CobrandingInteractor Cobranding { get; } = new CobrandingInteractor();
         public DesktopUpdateInteractor Update { get; }
         public Router Router { get; } = new Router();
 

@@ -1,4 +1,5 @@
 using WorkSpacesClient.Common.Services.Localization;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
 using WorkSpacesClient.Common.UseCases.ShellUseCase;
@@ -24,6 +25,11 @@ namespace WorkSpacesClient.Tests.Registration
             var current = await harness.NewSettings().GetCurrentRegistration();
             Assert.Equal(("WSpdx+ABC123", "wspdx", "example-corp"), (current.RegistrationCode, current.RegionKey, current.OrgName));
             Assert.Contains("WSpdx+ABC123", File.ReadAllText(Path.Combine(harness.Device.BaseDirectory, "Data", "UserSettings.json")));
+
+            await presenter.SubmitRegistration("WSdub+ZXC789");
+            var assets = (PlatformWsAssetsDto)output.Last(c => c.Name == "SetWsAssets").Args[0];
+            Assert.Equal((true, "help@example-wsp.example"), (assets.IsCoBranded, assets.ItSupportEmailAddress));
+            Assert.Same(assets, harness.Cobranding.GetCachedAssets());
         }
 
         [Theory]

@@ -57,7 +57,9 @@ namespace WorkSpacesClient.Tests.SignIn
 
         public ClientCustomizationCache Branding { get; } = new ClientCustomizationCache();
 
-        public BeginPreSessionPresenter BeginPreSession() => new BeginPreSessionPresenter(Router, Settings, Services, Branding);
+        public CobrandingInteractor Cobranding { get; } = new CobrandingInteractor();
+
+        public BeginPreSessionPresenter BeginPreSession() => new BeginPreSessionPresenter(Router, Settings, Services, Branding, Cobranding);
 
         public WarpDriveAuthenticationPresenter WarpDrive() => new WarpDriveAuthenticationPresenter(Manager, SettingsInteractor, Services,
             Services, Settings, new CobrandingInteractor(), new ClientCustomizationCache(), Router, Device, Update);

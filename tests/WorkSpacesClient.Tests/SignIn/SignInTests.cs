@@ -42,6 +42,12 @@ namespace WorkSpacesClient.Tests.SignIn
             await harness.BeginPreSession().BeginUseCase();
 
             Assert.Equal("it-help@example.com", harness.Branding.CachedBranding?.DeviceTypeWindows.SupportEmail);
+            Assert.Null(harness.Cobranding.GetCachedAssets());
+
+            await harness.Register("WSdub+ZXC789");
+            await harness.BeginPreSession().BeginUseCase();
+            Assert.Null(harness.Branding.CachedBranding);
+            Assert.Equal("https://help.example-wsp.example/", harness.Cobranding.GetCachedAssets()?.SupportLinkUrl);
         }
 
         [Fact]

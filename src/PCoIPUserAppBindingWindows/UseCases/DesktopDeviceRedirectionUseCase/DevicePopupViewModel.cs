@@ -250,18 +250,18 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
             {
                 case RedirectedDeviceType.Audio:
                 case RedirectedDeviceType.AudioIn:
-                    return "Assets/icon/device_audio.png";
+                    return "/Assets/icon/device_audio.png";
                 case RedirectedDeviceType.Camera:
                 case RedirectedDeviceType.VideoDevice:
-                    return "Assets/icon/device_video.png";
+                    return "/Assets/icon/device_video.png";
                 case RedirectedDeviceType.Storage:
-                    return "Assets/icon/device_storage.png";
+                    return "/Assets/icon/device_storage.png";
                 case RedirectedDeviceType.Scanner:
-                    return "Assets/icon/device_scanner.png";
+                    return "/Assets/icon/device_scanner.png";
                 case RedirectedDeviceType.SmartCard:
-                    return "Assets/icon/device_smartcard.png";
+                    return "/Assets/icon/device_smartcard.png";
                 case RedirectedDeviceType.Other:
-                    return "Assets/icon/device_usb_other.png";
+                    return "/Assets/icon/device_usb_other.png";
                 default:
                     return null;
             }

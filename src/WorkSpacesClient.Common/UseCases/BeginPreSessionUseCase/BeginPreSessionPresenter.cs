@@ -2,6 +2,7 @@ using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
 using WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService;
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
@@ -18,15 +19,17 @@ namespace WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase
         private readonly ISettingPersistenceInteractor _settingPersistenceInteractor;
         private readonly IRegistrationGateway _registrationGateway;
         private readonly ClientCustomizationCache _customizationCache;
+        private readonly ICobrandingInteractor _cobrandingInteractor;
         private WarpdriveSuccessAuthCredentials _warpDriveAuthInfo;
 
         public BeginPreSessionPresenter(IBeginPreSessionRouter router, ISettingPersistenceInteractor settingPersistenceInteractor,
-            IRegistrationGateway registrationGateway, ClientCustomizationCache customizationCache)
+            IRegistrationGateway registrationGateway, ClientCustomizationCache customizationCache, ICobrandingInteractor cobrandingInteractor)
         {
             _router = router;
             _settingPersistenceInteractor = settingPersistenceInteractor;
             _registrationGateway = registrationGateway;
             _customizationCache = customizationCache;
+            _cobrandingInteractor = cobrandingInteractor;
         }
 
         public StartUpConfigDto StartUpConfigDto { get; set; }
@@ -54,6 +57,7 @@ namespace WorkSpacesClient.Common.UseCases.BeginPreSessionUseCase
 
                 var directory = await _registrationGateway.LookupRegistrationCodeAsync(config.RegistrationCode).ConfigureAwait(true);
                 _customizationCache.CachedBranding = directory.Branding;
+                _cobrandingInteractor.SetCachedAssets(directory.WsAssets);
                 var methods = directory.AuthMethods.Select(ToMethod).Where(method => method != null).ToList();
                 Log.Info("Registration {0} signs in with: {1}", config.RegistrationCode, string.Join(", ", directory.AuthMethods));
                 _router.NavigateToAuthenticationUseCase(methods, config);

@@ -6,5 +6,7 @@ namespace WorkSpacesClient.Common.UseCases.CoBrandingUseCase
         private PlatformWsAssetsDto _cachedAssets;
 
         public PlatformWsAssetsDto GetCachedAssets() => _cachedAssets;
+
+        public void SetCachedAssets(PlatformWsAssetsDto assets) => _cachedAssets = assets;
     }
 }

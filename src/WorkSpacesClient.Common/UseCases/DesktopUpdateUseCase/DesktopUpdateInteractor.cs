@@ -31,7 +31,9 @@ namespace WorkSpacesClient.Common.UseCases.DesktopUpdateUseCase
         {
             try
             {
-                var offeredVersion = await _gateway.RefreshFeed(_device.GetUpdateUrl(region), region.Name).ConfigureAwait(false);
+                // A relative update URL (the local feed) lies beside the program.
+                var updateUrl = new Uri(new Uri(_device.BaseDirectory), _device.GetUpdateUrl(region)).AbsoluteUri;
+                var offeredVersion = await _gateway.RefreshFeed(updateUrl, region.Name).ConfigureAwait(false);
                 Log.Info("The update feed of {0} offers {1}; this client is {2}", region.Name, offeredVersion ?? "nothing",
                     _device.ProductVersion);
                 return Version.TryParse(offeredVersion, out var offered) &&

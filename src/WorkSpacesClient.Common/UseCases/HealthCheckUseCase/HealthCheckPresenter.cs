@@ -1,3 +1,4 @@
+using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.InSession;
@@ -47,7 +48,7 @@ namespace WorkSpacesClient.Common.UseCases.HealthCheckUseCase
             var isStreaming = _stateManager.WorkspaceAppStates[WorkspaceAppState.InSession];
             var proxySettings = _settingsInteractor.GetProxySettings();
 
-            output.SetRegion(regionName);
+            output.SetRegion(Region.GetFriendlyName(regionName));
             output.SetIsStreaming(isStreaming);
             output.SetIsAuthenticated(isStreaming);
             output.DcvConnectionGatewayType = session?.DcvConnectionEndpoint?.gatewayType.ToString();

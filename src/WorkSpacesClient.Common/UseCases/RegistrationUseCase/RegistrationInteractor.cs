@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService;
 using WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase;
@@ -15,13 +16,16 @@ namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase
         private readonly IRegistrationGateway _registrationGateway;
         private readonly ISettingPersistenceInteractor _settingPersistenceInteractor;
         private readonly ClientCustomizationCache _customizationCache;
+        private readonly ICobrandingInteractor _cobrandingInteractor;
 
         public RegistrationInteractor(IRegistrationGateway registrationGateway,
-            ISettingPersistenceInteractor settingPersistenceInteractor, ClientCustomizationCache customizationCache)
+            ISettingPersistenceInteractor settingPersistenceInteractor, ClientCustomizationCache customizationCache,
+            ICobrandingInteractor cobrandingInteractor)
         {
             _registrationGateway = registrationGateway;
             _settingPersistenceInteractor = settingPersistenceInteractor;
             _customizationCache = customizationCache;
+            _cobrandingInteractor = cobrandingInteractor;
         }
 
         /// <summary>The registration behind the code, now current; throws <see cref="RegistrationException"/> when refused.</summary>
@@ -36,6 +40,7 @@ namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase
             Log.Info("Registration code {0}: region {1}, directory {2}, sign-in {3}", registration.RegistrationCode,
                 registration.Region, registration.DirectoryId, string.Join(",", registration.AuthMethods));
             _customizationCache.CachedBranding = registration.Branding;
+            _cobrandingInteractor.SetCachedAssets(registration.WsAssets);
             await _settingPersistenceInteractor.SetCurrentRegistration(new RegistrationCodePersistenceEntity
             {
                 RegistrationCode = registration.RegistrationCode,

@@ -60,7 +60,7 @@ namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase
                 Output?.ShowErrorWithRetry(LocalizedStrings.REGISTRATION_SERVICE_UNAVAILABLE);
                 return;
             }
-            Output?.SetWsAssets(null, registration.Branding);
+            Output?.SetWsAssets(registration.WsAssets, registration.Branding);
             _router.NavigateToBeginPresessionUseCase(true, new StartUpConfigDto { RegistrationCode = registration.RegistrationCode });
         }
 

@@ -1,5 +1,6 @@
 using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure;
+using WorkSpacesClient.Common.UseCases.AboutWorkspaceUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker;
 using WorkSpacesClient.Common.UseCases.CommonGateways.WsBroker.PerformResourceAction;
 using WorkSpacesClient.Common.UseCases.HealthCheckUseCase;
@@ -48,6 +49,7 @@ namespace WorkSpacesClient.Common.UseCases.SelfServiceUseCase.WorkspaceInfoUseCa
                 ResourceType = workspace.ResourceType.ToString(),
                 protocol = workspace.Protocol,
                 protocolInfo = endpoint == null ? string.Empty : $" ({endpoint.transport})",
+                BellatiaTermsUrl = Region.IsAirGapped(session.RegistrationCode?.Region?.Name) ? null : AboutWorkspacePresenter.TermsAndConditionsUrl,
                 SessionIds = workspace.SessionId == null ? Array.Empty<string>() : new[] { workspace.SessionId },
                 HealthCheckStatus = HealthCheckResultType.InProgress,
                 DcvConnectionGatewayType = endpoint?.gatewayType.ToString(),

@@ -1,3 +1,4 @@
+using WorkSpacesClient.Common.UseCases.CoBrandingUseCase;
 using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationService;
 
 namespace WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.RegistrationService
@@ -14,5 +15,8 @@ namespace WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.Registratio
         public List<string> AuthMethods { get; set; } = new List<string>();
 
         public ClientBrandingDto Branding { get; set; }
+
+        /// <summary>The directory's legacy co-branding (logo, banner, IT support), where it has one.</summary>
+        public PlatformWsAssetsDto WsAssets { get; set; }
     }
 }

@@ -101,6 +101,7 @@ namespace WorkSpacesClient.Windows.UseCases.ProxyUseCase
 
         public void SetData(ProxySettings proxySettings)
         {
+            _validationResult = ValidationResult.Success;
             bool isProxyDisabled      = false;
             bool isSystemProxyEnabled = false;
             bool isCustomProxyEnabled = false;
