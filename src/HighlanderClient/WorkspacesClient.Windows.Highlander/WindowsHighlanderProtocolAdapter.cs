@@ -18,7 +18,6 @@ using WorkSpacesClient.Common.Infrastructure.Services;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.InSession.Audio;
 using WorkSpacesClient.Common.InSession.Highlander;
-using WorkSpacesClient.Common.InSession.Highlander.Exceptions;
 using WorkSpacesClient.Common.InSession.Highlander.Message;
 using WorkSpacesClient.Common.InSession.Plugins;
 using WorkSpacesClient.Common.Protocol;

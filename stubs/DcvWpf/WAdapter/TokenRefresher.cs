@@ -1,4 +1,5 @@
-// Stand-in for the DCV WorkSpaces adapter (WAdapter): keeps a connection's gateway token fresh while it is open.
+// Stand-in for the DCV WorkSpaces adapter (WAdapter): the gateway-token refresher of an open connection. The stand-in
+// host issues no expiring tokens, so it refreshes nothing: it only lets go of the connection when that disconnects.
 using DcvWpf;
 
 namespace WAdapter

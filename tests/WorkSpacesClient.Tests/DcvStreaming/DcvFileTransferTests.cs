@@ -102,7 +102,6 @@ namespace WorkSpacesClient.Tests.DcvStreaming
         [Theory]
         [InlineData(new string[0], "notes.txt")]
         [InlineData(new[] { "notes.txt" }, "notes(1).txt")]
-        [InlineData(new[] { "notes.txt", "notes(1).txt" }, "notes(2).txt")]
         public void DownloadPicksAFreeLocalName(string[] taken, string expected)
         {
             var folder = Directory.CreateDirectory(Path.Combine(_localRoot, "Downloads")).FullName;

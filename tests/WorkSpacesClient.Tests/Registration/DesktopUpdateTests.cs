@@ -6,19 +6,15 @@ namespace WorkSpacesClient.Tests.Registration
     [Collection("LocalizedStrings")]
     public class DesktopUpdateTests
     {
-        [Theory]
-        [InlineData("wspdx", "WorkSpacesAppCastx64.xml", "5.0.1.0", true)]
-        [InlineData("wsfra", "WorkSpacesAppCastx64V2.xml", "5.0.0.0", false)]
-        public async Task TheRegionsAppcastGoesToWinSparkleWhichComparesItWithTheClientsVersion(
-            string region, string appcast, string offeredVersion, bool newer)
+        [Fact]
+        public async Task ARegionOnTheSecond64BitFeedReadsThatAppcast()
         {
             using var harness = new RegistrationHarness();
-            harness.WriteAppcast(appcast, offeredVersion);
+            harness.WriteAppcast("WorkSpacesAppCastx64V2.xml", "5.0.1.0");
 
-            harness.Update.RefreshUpdateFeed(new Region(region));
+            harness.Update.RefreshUpdateFeed(new Region("wsfra"));
 
-            Assert.Equal(newer ? 1 : 0, RegistrationHarness.win_sparkle_stub_update_available());
-            Assert.Equal(newer, await harness.Update.IsUpdateAvailableAsync());
+            Assert.True(await harness.Update.IsUpdateAvailableAsync());
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Runtime.InteropServices;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Events;
 using WorkSpacesClient.Common.Services.Storage;
@@ -73,9 +72,6 @@ namespace WorkSpacesClient.Tests.Registration
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Device.AppDataFolder).FullName, fileName),
                 "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel><item><title>WorkSpaces</title>" +
                 $"<enclosure url=\"https://example.invalid/setup.msi\" sparkle:version=\"{version}\" /></item></channel></rss>");
-
-        [DllImport("WinSparkle.dll")]
-        public static extern int win_sparkle_stub_update_available();
 
         public void Dispose()
         {

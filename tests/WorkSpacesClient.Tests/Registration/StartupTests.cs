@@ -12,10 +12,10 @@ namespace WorkSpacesClient.Tests.Registration
             using var harness = new RegistrationHarness();
             await harness.Startup(Array.Empty<string>()).BeginUseCase();
             await harness.Registration.RegisterAsync("WSdub+ZXC789");
-            await harness.Startup(new[] { "--username", "carol" }).BeginUseCase();
+            await harness.Startup(Array.Empty<string>()).BeginUseCase();
 
             Assert.Equal(new[] { "Registration", "BeginPreSession" }, harness.Router.Pages);
-            Assert.Equal(("WSdub+ZXC789", "carol"), (harness.Router.Config.RegistrationCode, harness.Router.Config.UserName));
+            Assert.Equal("WSdub+ZXC789", harness.Router.Config.RegistrationCode);
         }
 
         [Fact]
@@ -24,11 +24,11 @@ namespace WorkSpacesClient.Tests.Registration
             using var harness = new RegistrationHarness();
             await harness.Registration.RegisterAsync("WSdub+ZXC789");
 
-            await harness.Startup(new[] { "--regcode", "WSdub+ZXC789" }, "workspaces://bob@SLiad+QWE456").BeginUseCase();
+            await harness.Startup(new[] { "--regcode", "WSdub+ZXC789" }, "workspaces://SLiad+QWE456").BeginUseCase();
             await harness.Startup(new[] { "--regcode", "WSxxx+UNKNOWN" }).BeginUseCase();
 
             Assert.Equal(new[] { "BeginPreSession", "Registration" }, harness.Router.Pages);
-            Assert.Equal(("SLiad+QWE456", "bob"), (harness.Router.Config.RegistrationCode, harness.Router.Config.UserName));
+            Assert.Equal("SLiad+QWE456", harness.Router.Config.RegistrationCode);
             Assert.Equal("SLiad+QWE456", (await harness.NewSettings().GetCurrentRegistration()).RegistrationCode);
         }
 
@@ -36,8 +36,8 @@ namespace WorkSpacesClient.Tests.Registration
         public void TheLinkGatewayReadsQueryKeysAndAnSSOCallback()
         {
             var link = new UriSchemeGateway();
-            link.SetUri("workspaces://?regcode=WSpdx%2BABC123&username=alice");
-            Assert.Equal(("WSpdx+ABC123", "alice"), (link.GetStartUpConfig().RegistrationCode, link.GetStartUpConfig().UserName));
+            link.SetUri("workspaces://?regcode=WSpdx%2BABC123");
+            Assert.Equal("WSpdx+ABC123", link.GetStartUpConfig().RegistrationCode);
             link.SetUri("workspaces://?code=c0de&state=st4te&provider=ExampleIdP");
             var sso = link.GetStartUpConfig();
             Assert.Equal((null, "c0de", "st4te", "ExampleIdP"), (sso.RegistrationCode, sso.AuthCode, sso.AuthState, sso.AuthProvider));

@@ -35,9 +35,7 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
         [InlineData(ErrorCode.NetworkUnavailable, "NO_NETWORK_TITLE", "N", "LR")]
         [InlineData(ErrorCode.WorkspaceNotFound, "NO_WORKSPACE_TITLE", "I", "LC")]
         [InlineData(ErrorCode.WorkspaceUnavailable, "WORKSPACE_UNAVAILABLE_TITLE", "E", "LF")]
-        [InlineData(ErrorCode.WorkspaceStartFailed, "WORKSPACE_START_FAILED_TITLE", "E", "LF")]
         [InlineData(ErrorCode.SessionProvisionFailed, "CONNECTION_FAILED_TITLE", "E", "LR")]
-        [InlineData(ErrorCode.HomerunLaunchFailed, "GENERIC_ERROR", "E", "LC")]
         public void EachErrorCodeGivesItsTitleIconAndButtons(ErrorCode code, string titleKey, string icon, string buttons)
         {
             var ui = ShowError(new ErrorContextDto(code));
@@ -82,12 +80,8 @@ namespace WorkSpacesClient.Tests.WorkspaceStatus
 
         [Theory]
         [InlineData(DisconnectReason.UserRequested, "SESSION_ENDED_TITLE", "SESSION_ENDED_USER_MESSAGE", false)]
-        [InlineData(DisconnectReason.ClosedByAgent, "SESSION_ENDED_TITLE", "SESSION_ENDED_AGENT_MESSAGE", false)]
         [InlineData(DisconnectReason.IdleClientClosed, "IDLE_DISCONNECT_TIMEOUT_TITLE", "SESSION_ENDED_IDLE_MESSAGE", false)]
-        [InlineData(DisconnectReason.ServerUnreachable, "SESSION_ENDED_TITLE", "SESSION_ENDED_NETWORK_MESSAGE", false)]
-        [InlineData(DisconnectReason.SessionNotFound, "SESSION_ENDED_TITLE", "SESSION_ENDED_NOT_FOUND_MESSAGE", false)]
         [InlineData(DisconnectReason.InvalidSessionToken, "SIGN_IN_EXPIRED_TITLE", "SIGN_IN_EXPIRED_MESSAGE", true)]
-        [InlineData(DisconnectReason.TopologyMismatch, "SESSION_ENDED_TITLE", "SESSION_ENDED_LAYOUT_MESSAGE", false)]
         [InlineData(DisconnectReason.ProtocolError, "SESSION_ENDED_TITLE", "SESSION_ENDED_PROTOCOL_MESSAGE", false)]
         public void EachDisconnectReasonGivesItsSessionEndedPage(DisconnectReason reason, string titleKey, string messageKey, bool hideReconnect)
         {

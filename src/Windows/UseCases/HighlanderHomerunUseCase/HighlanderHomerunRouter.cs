@@ -1,19 +1,13 @@
 using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
-using WorkSpacesClient.Common.Infrastructure.Errors;
 using WorkSpacesClient.Common.Services.Localization;
-using WorkSpacesClient.Common.Services.UrlLauncher;
-using WorkSpacesClient.Common.Services.Utilities;
-using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.UserBehaviorService;
 using WorkSpacesClient.Common.UseCases.ErrorUseCase;
 using WorkSpacesClient.Common.UseCases.HighlanderHomerunUseCase;
-using WorkSpacesClient.Common.UseCases.HighlanderLaunchUseCase;
 using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.UseCases.ErrorUseCase;
 using WorkSpacesClient.Windows.UseCases.RegistrationUseCase;
 using WorkSpacesClient.Windows.InSession;
 using WorkSpacesClient.Common.Infrastructure;
-using WorkSpacesClient.Common.UseCases.HostedApplicationLaunchUseCase;
 using WorkSpacesClient.Common.UseCases.RegistrationUseCase;
 
 namespace WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase

@@ -46,7 +46,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate
         public void BeginReauthenticate()
         {
             var session = _sessionManager.CurrentSession;
-            var config = new StartUpConfigDto { RegistrationCode = session?.RegistrationCode?.Code, UserName = session?.CachedUsername };
+            var config = new StartUpConfigDto { RegistrationCode = session?.RegistrationCode?.Code };
             if (!string.IsNullOrEmpty(session?.CachedAuthCode))
             {
                 ProceedTo(new BaseAuthenticationMethod[] { new ReconnectAuthenticationMethod() }, config);

@@ -4,7 +4,6 @@ namespace WorkSpacesClient.Common.UseCases.StartupUseCase
     public class StartUpConfigDto
     {
         public string RegistrationCode { get; set; }
-        public string UserName { get; set; }
 
         /// <summary>The SSO callback's authorization code, state and provider, when the link is one.</summary>
         public string AuthCode { get; set; }

@@ -2,7 +2,7 @@ using WorkSpacesClient.Common.UseCases.StartupUseCase;
 
 namespace WorkSpacesClient.Common.UseCases.UriSchemeUseCase
 {
-    /// <summary>Reads the command line the client was started with: <c>--regcode CODE</c> and <c>--username NAME</c>.</summary>
+    /// <summary>Reads the command line the client was started with: <c>--regcode CODE</c> and <c>--homerun FILE</c>.</summary>
     public class CliGateway
     {
         private StartUpConfigDto _startUpConfig;
@@ -16,11 +16,10 @@ namespace WorkSpacesClient.Common.UseCases.UriSchemeUseCase
             }
 
             var registrationCode = Value("regcode");
-            var userName = Value("username");
             var homerunFile = Value("homerun");
-            _startUpConfig = registrationCode == null && userName == null && homerunFile == null
+            _startUpConfig = registrationCode == null && homerunFile == null
                 ? null
-                : new StartUpConfigDto { RegistrationCode = registrationCode, UserName = userName, HomerunFile = homerunFile };
+                : new StartUpConfigDto { RegistrationCode = registrationCode, HomerunFile = homerunFile };
         }
 
         /// <summary>What the command line asked for, or null when it asked for nothing.</summary>

@@ -4,8 +4,8 @@ using WorkSpacesClient.Common.UseCases.StartupUseCase;
 namespace WorkSpacesClient.Common.UseCases.UriSchemeUseCase
 {
     /// <summary>
-    /// Reads the workspaces:// link the client was started with: <c>workspaces://[user@]registrationcode</c>, or the
-    /// query keys <c>regcode</c> and <c>username</c>; an SSO callback carries <c>code</c>, <c>state</c> and <c>provider</c>.
+    /// Reads the workspaces:// link the client was started with: <c>workspaces://registrationcode</c>, or the
+    /// query key <c>regcode</c>; an SSO callback carries <c>code</c>, <c>state</c> and <c>provider</c>.
     /// </summary>
     public class UriSchemeGateway
     {
@@ -28,11 +28,9 @@ namespace WorkSpacesClient.Common.UseCases.UriSchemeUseCase
                 var parts = pair.Split('=', 2);
                 query[parts[0]] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : string.Empty;
             }
-            var at = authority.LastIndexOf('@');
             _startUpConfig = new StartUpConfigDto
             {
-                RegistrationCode = authority.Length > at + 1 ? authority.Substring(at + 1) : query.GetValueOrDefault("regcode"),
-                UserName = at > 0 ? authority.Substring(0, at) : query.GetValueOrDefault("username"),
+                RegistrationCode = authority.Length > 0 ? authority : query.GetValueOrDefault("regcode"),
                 AuthCode = query.GetValueOrDefault("code"),
                 AuthState = query.GetValueOrDefault("state"),
                 AuthProvider = query.GetValueOrDefault("provider")

@@ -1,7 +1,0 @@
-namespace WorkSpacesClient.Common.Services.UrlLauncher
-{
-    /// <summary>Opens links outside the client.</summary>
-    public interface IUrlLauncher
-    {
-    }
-}
