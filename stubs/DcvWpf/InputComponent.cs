@@ -69,6 +69,7 @@ namespace DcvWpf
         public void TriggerKeyboardShortcut(DCVShortcut shortcut)
         {
             _connection.EnsureConnected();
+            _connection.InputReceived();
             lock (_sync)
             {
                 _sent.Add(shortcut);
@@ -82,6 +83,7 @@ namespace DcvWpf
         /// </summary>
         internal bool PressLocally(DCVShortcut pressed)
         {
+            _connection.InputReceived();
             KeyValuePair<DCVShortcut, Action> match;
             lock (_sync)
             {

@@ -1,11 +1,13 @@
 // Stands in for the SWIG module class of the WSP (Highlander) client SDK: an in-process host that keeps the
-// session state it is told and raises the registered callbacks as the SDK would (connected, host ready,
-// network connected, screen layout, its first frame into the client's buffers, the option channel's policies,
-// disconnected), on its own thread and in order. Its policies are the `name=value` lines of the connection's
-// configuration file, else the plain host's own set.
+// session state and input it is told and raises the registered callbacks as the SDK would (connected, host ready,
+// network connected, its pointer shape, screen layout, its first frame into the client's buffers, the option
+// channel's policies, the webcam negotiation when they allow video-in, a tone as session audio while connected,
+// each registered plugin's init, disconnected), on its own thread and in order. Its policies are the
+// `name=value` lines of the connection's configuration file, else the plain host's own set.
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text.Json;
+using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.InSession.Highlander.Message;
 
 namespace WorkSpacesClient.Binding.Windows.Highlander
@@ -21,7 +23,17 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
         private const int DisconnectedByClient = 0;
         private const int NotConnected = -1;
         private const string ControlSchemeChannelOption = "control_scheme_channel";
+        private const string VideoInProtocolPolicy = "c_video_in_protocol";
         private const uint DesktopColor = 0xFF3A6EA5;
+        private const byte ColorCursorFormat = 0;
+        private const int CursorSize = 32;
+        private const int AudioSampleRate = 44100;
+        private const int AudioChannels = 2;
+        private const int AudioBlockFrames = AudioSampleRate / 50;
+        private const double ToneFrequency = 440;
+        private const int ProposedVideoWidth = 640;
+        private const int ProposedVideoHeight = 480;
+        private static readonly TimeSpan AudioBlockPeriod = TimeSpan.FromMilliseconds(1000.0 * AudioBlockFrames / AudioSampleRate);
         private static readonly Dictionary<string, int> DefaultPolicies = new Dictionary<string, int>
         {
             { "plugin_clipboard", 1 }, { "plugin_printer", 1 }, { "plugin_timezone", 1 }, { "plugin_usb", 1 },
@@ -33,6 +45,7 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
         private static readonly Dictionary<int, Plugin> Plugins = new Dictionary<int, Plugin>();
         private static readonly Dictionary<int, Plugin> ControlPlugins = new Dictionary<int, Plugin>();
         private static readonly List<IntPtr> LayoutAllocations = new List<IntPtr>();
+        private static readonly HashSet<int> HeldKeys = new HashSet<int>();
 
         private static Task _hostThread = Task.CompletedTask;
         private static double _meanDispatchMilliseconds;
@@ -42,8 +55,15 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
         private static IntPtr _frameBuffers;
         private static int _frameBufferCount;
         private static CGCLVideoProperties _videoInProperties;
+        private static bool _videoInAcquired;
         private static long _audioInBytes;
         private static long _videoInBytes;
+        private static Timer _audioTimer;
+        private static long _audioFramesSent;
+        private static int _pointerX;
+        private static int _pointerY;
+        private static int _heldButtons;
+        private static int _scrolled;
 
         private static CsCallback_AudioDataCallback _audioDataCallback;
         private static CsCallback_ConnectionCallback _connectionCallback;
@@ -128,6 +148,12 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
 
                 _connected = true;
                 _screenLayout = connectionParams.screen_layout;
+                _videoInProperties = null;
+                _videoInAcquired = false;
+                _audioInBytes = _videoInBytes = _audioFramesSent = 0;
+                HeldKeys.Clear();
+                _heldButtons = _scrolled = 0;
+                _audioTimer = new Timer(_ => RunOnHostThread(SendAudioBlock), null, AudioBlockPeriod, AudioBlockPeriod);
             }
 
             var layout = _screenLayout;
@@ -137,9 +163,15 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
                 _connectionCallback?.Invoke();
                 _hostStateCallback?.Invoke(HOST_STATE_CODE_READY);
                 _networkStateCallback?.Invoke(CONNECTED);
+                RaiseCursorShape();
                 RaiseScreenLayoutChanged(layout);
                 DrawFrames(layout);
-                SendPolicies(configFile);
+                var policies = ReadPolicies(configFile);
+                SendPolicies(policies);
+                if (policies.GetValueOrDefault(VideoInProtocolPolicy) == 1 && policies.GetValueOrDefault(MessageConstant.POLICY_PREFIX + "video_in") > 0)
+                {
+                    NegotiateVideoIn();
+                }
             });
             return 0;
         }
@@ -154,6 +186,11 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
                 }
 
                 _connected = false;
+                _audioTimer?.Dispose();
+                _audioTimer = null;
+                Log.Info($"WSP host: session ended after {_audioFramesSent} audio frames sent, {_audioInBytes} audio-in and {_videoInBytes} video-in bytes received"
+                    + $" (webcam {_videoInProperties?.width}x{_videoInProperties?.height}), pointer at {_pointerX},{_pointerY}, buttons {_heldButtons},"
+                    + $" scrolled {_scrolled}, {HeldKeys.Count} key(s) held");
             }
 
             RunOnHostThread(() =>
@@ -189,18 +226,36 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
 
         public static void send_key(int key, int isKeyPressed)
         {
+            TakeInput(() =>
+            {
+                if (isKeyPressed != 0)
+                {
+                    HeldKeys.Add(key);
+                }
+                else
+                {
+                    HeldKeys.Remove(key);
+                }
+            });
         }
 
         public static void send_mouse_button(int x, int y, int index, int isPress)
         {
+            TakeInput(() =>
+            {
+                (_pointerX, _pointerY) = (x, y);
+                _heldButtons = isPress != 0 ? _heldButtons | (1 << index) : _heldButtons & ~(1 << index);
+            });
         }
 
         public static void send_mouse_position(int x, int y)
         {
+            TakeInput(() => (_pointerX, _pointerY) = (x, y));
         }
 
         public static void send_mouse_scroll(int x, int y)
         {
+            TakeInput(() => _scrolled += y);
         }
 
         public static bool set_option(string name, string value)
@@ -260,35 +315,37 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             Interlocked.Add(ref _audioInBytes, size);
         }
 
+        /// <summary>Takes webcam frames only once it has acquired the webcam.</summary>
         public static void cgcl_send_video(IntPtr data, uint size)
         {
-            if (data == IntPtr.Zero || !IsConnected())
+            lock (Sync)
             {
-                return;
-            }
+                if (data == IntPtr.Zero || !_connected || !_videoInAcquired)
+                {
+                    return;
+                }
 
-            Interlocked.Add(ref _videoInBytes, size);
+                _videoInBytes += size;
+            }
         }
 
+        /// <summary>The client's answer to the host's proposal: the webcam resolution it will send.</summary>
         public static void cgcl_propose_video_in_properties(CGCLVideoProperties properties)
         {
-            _videoInProperties = properties;
+            lock (Sync)
+            {
+                _videoInProperties = properties;
+            }
         }
 
         public static void plugin_register(Plugin plugin, SWIGTYPE_p_f_p_q_const__PluginClientCallbacks_unsigned_char__p_void init, SWIGTYPE_p_f_p_void_p_q_const__unsigned_char_unsigned_int__void inbound)
         {
-            lock (Sync)
-            {
-                Plugins[plugin.channel_id] = plugin;
-            }
+            Register(Plugins, plugin, init);
         }
 
         public static void control_plugin_register(Plugin plugin, SWIGTYPE_p_f_p_q_const__PluginClientCallbacks_unsigned_char__p_void init, SWIGTYPE_p_f_p_void_p_q_const__unsigned_char_unsigned_int__void inbound)
         {
-            lock (Sync)
-            {
-                ControlPlugins[plugin.channel_id] = plugin;
-            }
+            Register(ControlPlugins, plugin, init);
         }
 
         public static void plugin_deregister(int channelId)
@@ -305,6 +362,37 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             {
                 ControlPlugins.Remove(plugin.channel_id);
             }
+        }
+
+        /// <summary>Records the plugin and, on the host's thread, calls its init with the channel so the plugin gets its handle (this host offers it no channel callbacks).</summary>
+        private static void Register(Dictionary<int, Plugin> registry, Plugin plugin, SWIGTYPE_p_f_p_q_const__PluginClientCallbacks_unsigned_char__p_void init)
+        {
+            lock (Sync)
+            {
+                registry[plugin.channel_id] = plugin;
+            }
+
+            var initPointer = SWIGTYPE_p_f_p_q_const__PluginClientCallbacks_unsigned_char__p_void.getCPtr(init);
+            if (initPointer != IntPtr.Zero)
+            {
+                var initialize = Marshal.GetDelegateForFunctionPointer<CsCallback_PluginInit>(initPointer);
+                RunOnHostThread(() => initialize(IntPtr.Zero, (byte)plugin.channel_id));
+            }
+        }
+
+        /// <summary>Input is taken on the host's thread, in the order it was sent, while a session is open.</summary>
+        private static void TakeInput(Action keep)
+        {
+            RunOnHostThread(() =>
+            {
+                lock (Sync)
+                {
+                    if (_connected)
+                    {
+                        keep();
+                    }
+                }
+            });
         }
 
         private static bool IsConnected()
@@ -446,7 +534,7 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             }
         }
 
-        private static void SendPolicies(string configFile)
+        private static void SendPolicies(Dictionary<string, int> policies)
         {
             var callback = _notificationCallback;
             lock (Sync)
@@ -458,8 +546,117 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
                 }
             }
 
-            var message = JsonSerializer.Serialize(new { MessageType = MessageConstant.POLICY_MESSAGE_TYPE, Policies = ReadPolicies(configFile) });
+            var message = JsonSerializer.Serialize(new { MessageType = MessageConstant.POLICY_MESSAGE_TYPE, Policies = policies });
             callback(NOTIFICATION_OPTION_CHANNEL, message);
+        }
+
+        /// <summary>Proposes the host's webcam resolution, confirms the one the client answers with and acquires the webcam.</summary>
+        private static void NegotiateVideoIn()
+        {
+            WithVideoProperties(ProposedVideoWidth, ProposedVideoHeight, pointer => _proposeVideoInCallback?.Invoke(pointer));
+            CGCLVideoProperties taken;
+            lock (Sync)
+            {
+                taken = _connected ? _videoInProperties : null;
+            }
+
+            if (taken == null)
+            {
+                return;
+            }
+
+            WithVideoProperties(taken.width, taken.height, pointer => _confirmVideoInCallback?.Invoke(pointer));
+            var acquired = _acquireVideoInCallback?.Invoke() == true;
+            lock (Sync)
+            {
+                _videoInAcquired = acquired && _connected;
+            }
+        }
+
+        private static void WithVideoProperties(int width, int height, Action<IntPtr> use)
+        {
+            var pointer = Marshal.AllocHGlobal(Marshal.SizeOf<NativeVideoProperties>());
+            try
+            {
+                Marshal.StructureToPtr(new NativeVideoProperties { width = width, height = height }, pointer, false);
+                use(pointer);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pointer);
+            }
+        }
+
+        /// <summary>The session's audio: the next block of a 440 Hz tone, 32-bit float stereo at 44.1 kHz, counted from the session's start.</summary>
+        private static void SendAudioBlock()
+        {
+            var callback = _audioDataCallback;
+            long first;
+            lock (Sync)
+            {
+                if (callback == null || !_connected)
+                {
+                    return;
+                }
+
+                first = _audioFramesSent;
+                _audioFramesSent += AudioBlockFrames;
+            }
+
+            var samples = new float[AudioBlockFrames * AudioChannels];
+            for (var frame = 0; frame < AudioBlockFrames; frame++)
+            {
+                var value = (float)(0.1 * Math.Sin(2 * Math.PI * ToneFrequency * (first + frame) / AudioSampleRate));
+                for (var channel = 0; channel < AudioChannels; channel++)
+                {
+                    samples[frame * AudioChannels + channel] = value;
+                }
+            }
+
+            var size = samples.Length * sizeof(float);
+            var pointer = Marshal.AllocHGlobal(size);
+            try
+            {
+                Marshal.Copy(samples, 0, pointer, samples.Length);
+                callback(pointer, size);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pointer);
+            }
+        }
+
+        /// <summary>The host's pointer: a 32x32 arrow in 32-bit BGRA, rows top-down, hot spot at its tip.</summary>
+        private static void RaiseCursorShape()
+        {
+            var callback = _mouseCursorCallback;
+            if (callback == null)
+            {
+                return;
+            }
+
+            var pixels = new byte[CursorSize * CursorSize * 4];
+            for (var y = 0; y < CursorSize * 3 / 4; y++)
+            {
+                for (var x = 0; x <= y / 2; x++)
+                {
+                    var shade = x == 0 || x == y / 2 || y == CursorSize * 3 / 4 - 1 ? (byte)0 : (byte)255;
+                    var pixel = (y * CursorSize + x) * 4;
+                    pixels[pixel] = pixels[pixel + 1] = pixels[pixel + 2] = shade;
+                    pixels[pixel + 3] = 255;
+                }
+            }
+
+            var pointer = Marshal.AllocHGlobal(pixels.Length);
+            try
+            {
+                Marshal.Copy(pixels, 0, pointer, pixels.Length);
+                callback(ColorCursorFormat, 1, pointer, 0, 0, CursorSize, CursorSize, (uint)pixels.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pointer);
+            }
         }
 
         private static Dictionary<string, int> ReadPolicies(string configFile)

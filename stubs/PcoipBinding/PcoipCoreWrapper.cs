@@ -124,6 +124,7 @@ namespace WorkSpacesClient.Binding.Windows.PCoIP
             }
 
             Raise(() => RaiseConnectionState(PCoIPClientConnectState.PCOIP_CLIENT_CONNECTED, ePCOIP_DISCONNECT_CAUSE.PCOIP_DISCONNECT_CAUSE_UNKNOWN));
+            Raise(RaiseCursorShape);
             Raise(() => RaiseKeyboardState(null));
             Raise(() => RaiseTopology(onlyIfNotRaised: true));
             Raise(RaiseUsbDevices);

@@ -35,6 +35,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
         private string _wspConfigFile;
         private HighlanderPluginLoader _highlanderPluginLoader;
         private IOutputAudioEngine _outputAudioEngine;
+        private readonly HostConnectedEvent _hostConnectedEvent;
         
         // Callbacks for the Highlander Adapter to wire in and receive data from the AVPlugins
         private CsCallback_ImageDeltaCallback            _imageCallback;
@@ -75,6 +76,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
             base(windowManager, sessionManager, device, highlanderWrapper, parser) {
             _windowManager = windowManager;
             _outputAudioEngine = audioEngine;
+            _hostConnectedEvent = hostConnectedEvent;
             _wspConfigFile = System.IO.Path.Combine(_device.BaseDirectory, Common.Constants.Constants.HighlanderConstants.HighlanderConfigIniFile);
             SetLogLocation();
 
@@ -269,6 +271,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
             base.HostStateCallback(reasonCode);
             if (reasonCode == 1) {
                 _highlanderPluginLoader.StopSmartCardPlugin();
+                _hostConnectedEvent.RaiseHostConnected();
             }
         }
 

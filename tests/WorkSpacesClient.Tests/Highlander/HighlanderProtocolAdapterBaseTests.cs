@@ -83,6 +83,8 @@ namespace WorkSpacesClient.Tests.Highlander
         [InlineData(false, 7, DisconnectReason.ClosedByAgent, false)]
         public void DisconnectionClosesTheSessionWithTheReasonTheCodeGives(bool requested, int code, DisconnectReason reason, bool reconnectable)
         {
+            var resource = new PreparedHighlanderResource();
+            _adapter.SetResource(resource);
             _adapter.Initialize();
             _adapter.Connected();
             _adapter.HostState(HostReady);
@@ -97,7 +99,7 @@ namespace WorkSpacesClient.Tests.Highlander
             Assert.Equal(ProtocolState.Closed, _states.Last());
             Assert.Equal(1, _loader.CleanUps);
             Assert.Single(_windows.Named(nameof(IWindowManager.CloseInSession)), c => c.StartsWith($"CloseInSession({reason},", StringComparison.Ordinal));
-            Assert.Equal(reconnectable, _adapter.GetAutoReconnectState().ReconnectEnabled);
+            Assert.Equal((reconnectable, resource), (_adapter.GetAutoReconnectState().ReconnectEnabled, _adapter.GetAutoReconnectState().Resource));
             _adapter.DisconnectSession();
             Assert.Equal(requested ? 1 : 0, _sdk.Named("cgcl_disconnect").Length);
         }
@@ -194,7 +196,11 @@ namespace WorkSpacesClient.Tests.Highlander
             public string Path { get; private set; }
             public List<(int, Rectangle?)> Refreshed { get; } = new List<(int, Rectangle?)>();
 
-            public override void InitializeConnectionUsingWsBrokerResource() => Begin("broker");
+            public override void InitializeConnectionUsingWsBrokerResource()
+            {
+                Begin("broker");
+                _wsbrokerResource = null; // as the Windows adapter does once connected
+            }
             public override void InitializeConnection() => Begin("summary");
             public override void InitializeTripleConnectionViaConfig() => Begin("config");
             public void Connected() => ConnectionCallback();

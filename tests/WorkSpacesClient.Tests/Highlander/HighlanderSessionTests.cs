@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using WorkSpacesClient.Binding.Windows.Highlander;
 using WorkSpacesClient.Binding.Windows.Highlander.Adapters;
 using WorkSpacesClient.Common.InSession;
+using WorkSpacesClient.Common.InSession.Audio;
 using WorkSpacesClient.Common.InSession.Highlander;
 using WorkSpacesClient.Common.InSession.Highlander.Message;
 using WorkSpacesClient.Common.InSession.Plugins;
@@ -35,7 +36,7 @@ namespace WorkSpacesClient.Tests.Highlander
         {
             Directory.CreateDirectory(_device.AppDataFolder);
             var config = Path.Combine(_device.BaseDirectory, "wsp.ini");
-            File.WriteAllLines(config, new[] { "[policies]", "plugin_clipboard=1", "plugin_usb=0" });
+            File.WriteAllLines(config, new[] { "[policies]", "plugin_clipboard=1", "plugin_usb=0", "plugin_video_in=1", "c_video_in_protocol=1" });
             var (windows, windowCalls) = Recorder.Create<IWindowManager>((name, args) => name switch
             {
                 nameof(IWindowManager.ExecuteOnMainThread) => Run((Action)args[0]),
@@ -43,10 +44,22 @@ namespace WorkSpacesClient.Tests.Highlander
                 nameof(IWindowManager.GetImageBuffer) => _imageBuffer,
                 _ => null
             });
+            var samples = new List<float>();
+            var (audio, audioCalls) = Recorder.Create<IOutputAudioEngine>((name, args) =>
+            {
+                if (name == nameof(IOutputAudioEngine.AddFrames))
+                {
+                    var frames = new float[(int)args[1] / sizeof(float)];
+                    Marshal.Copy((IntPtr)args[0], frames, 0, frames.Length);
+                    lock (samples) samples.AddRange(frames);
+                }
+
+                return null;
+            });
             var loader = new RecordingLoader(windows);
             var wrapper = (IHighlanderWrapper)Activator.CreateInstance(
                 typeof(HighlanderPluginLoader).Assembly.GetType("WorkSpacesClient.Windows.InSession.Highlander.WindowsHighlanderWrapper"), true);
-            using var adapter = new BindingAdapter(windows, wrapper, loader, config);
+            using var adapter = new BindingAdapter(windows, wrapper, loader, config, audio);
             var states = new List<ProtocolState>();
             adapter.ProtocolStateChanged += (_, state) => { lock (states) states.Add(state); };
 
@@ -57,9 +70,16 @@ namespace WorkSpacesClient.Tests.Highlander
             Assert.Single(windowCalls.Named(nameof(IWindowManager.OnStreamingStarted)));
             Assert.Equal($"RefreshScreen(0,{new Rectangle(0, 0, Width, Height)})", windowCalls.Named(nameof(IWindowManager.RefreshScreen)).Single());
             Assert.NotEqual(0, Marshal.ReadInt32(_imageBuffer, (Width * Height - 1) * 4));
-            Assert.Equal(new Dictionary<string, int> { { "plugin_clipboard", 1 }, { "plugin_usb", 0 } }, loader.Policies);
+            Assert.Equal(new Dictionary<string, int> { { "plugin_clipboard", 1 }, { "plugin_usb", 0 }, { "plugin_video_in", 1 }, { "c_video_in_protocol", 1 } }, loader.Policies);
             Assert.Empty(loader.AvailablePlugins);
             Assert.True(adapter.IsStreaming(out _));
+            Assert.True(SpinWait.SpinUntil(() => adapter.WebcamAcquired && audioCalls.Named(nameof(IOutputAudioEngine.AddFrames)).Length > 1, 5000));
+            Assert.All(audioCalls.Named(nameof(IOutputAudioEngine.AddFrames)), call => Assert.Equal(0, int.Parse(call.Split(',', ')')[1]) % (2 * sizeof(float))));
+            lock (samples)
+            {
+                Assert.All(samples, sample => Assert.InRange(sample, -1f, 1f));
+                Assert.Contains(samples, sample => sample != 0);
+            }
 
             adapter.DisconnectSession();
 
@@ -94,15 +114,19 @@ namespace WorkSpacesClient.Tests.Highlander
         {
             private readonly IWindowManager _windows;
             private readonly string _config;
+            private readonly IOutputAudioEngine _audio;
             private readonly List<Delegate> _callbacks = new List<Delegate>();
 
-            public BindingAdapter(IWindowManager windows, IHighlanderWrapper wrapper, HighlanderPluginLoaderBase loader, string config)
+            public BindingAdapter(IWindowManager windows, IHighlanderWrapper wrapper, HighlanderPluginLoaderBase loader, string config, IOutputAudioEngine audio)
                 : base(windows, null, null, wrapper, new HighlanderMessageParser())
             {
                 _windows = windows;
                 _config = config;
+                _audio = audio;
                 _higlanderPluginLoaderBase = loader;
             }
+
+            public bool WebcamAcquired { get; private set; }
 
             public override void InitializeConnectionUsingWsBrokerResource() => throw new InvalidOperationException();
 
@@ -117,6 +141,9 @@ namespace WorkSpacesClient.Tests.Highlander
                 HighlanderWrapper.register_notification_callback(Keep<CsCallback_NotificationCallback>(NotificationCallBack));
                 HighlanderWrapper.register_screen_layout_changed_callback(Keep<CsCallback_ScreenLayoutChangedCallback>(ScreenLayoutChanged));
                 HighlanderWrapper.register_screen_delta_callback(Keep<CsCallback_ScreenDeltaCallback>(ScreenDeltaCallback));
+                HighlanderWrapper.register_audio_data_callback(Keep<CsCallback_AudioDataCallback>((data, size) => _audio.AddFrames(data, size)));
+                HighlanderWrapper.cgcl_register_propose_video_in_properties_callback(Keep<CsCallback_CGCLProposeVideoPropertiesCallback>(VideoInPropertiesProposed));
+                HighlanderWrapper.cgcl_register_acquire_actuated_video_in_callback(Keep<CsCallback_CGCLAcquireActuatedVideoInCallback>(() => WebcamAcquired = true));
                 var topologies = _windows.GetProtocolTopologies();
                 _state.Begin();
                 HighlanderWrapper.cgcl_connect(new CGCLConnectionParams
@@ -148,6 +175,10 @@ namespace WorkSpacesClient.Tests.Highlander
 
                 _sizeCallbackOnce = true;
             }
+
+            // As the Windows adapter answers a proposal (the webcam plugin is not loaded here): the resolution goes back to the host.
+            private static void VideoInPropertiesProposed(IntPtr properties) =>
+                HighlanderWrapper.cgcl_propose_video_in_properties(new CGCLVideoProperties(properties, false));
 
             private T Keep<T>(T callback) where T : Delegate
             {

@@ -4,6 +4,7 @@ using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.InSession;
 using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.Protocol.ProtocolAdapter;
+using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.Services.Storage;
 using WorkSpacesClient.Common.UseCases.CommonGateways.Tracker;
 using WorkSpacesClient.Common.UseCases.MenuUseCase;
@@ -174,6 +175,7 @@ namespace WorkSpacesClient.Tests.InSession
             Assert.True(NewSettings().IsWindowFullScreen);
             Assert.True(_adapter.TopologyRequests > requests);
             Assert.Equal(("MENU_EXIT_FULL_SCREEN", true), (FullScreenItem().TextId, _menu.IsVisible(MenuIdentifier.FullScreenNotOnSelectedMonitors)));
+            Assert.NotEqual(FullScreenItem().TextId, LocalizedStrings.LocalizationManager[FullScreenItem().TextId]);
 
             var second = _manager.Windows[1];
             _manager.ToggleFullScreenMode();

@@ -36,6 +36,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
         private long _streamingLatency = -1;
         private bool _pluginsLoaded;
         private bool _reconnectable;
+        private PreparedHighlanderResource _reconnectResource;
         private Timer _rttTimer;
 
         protected readonly IDevice _device;
@@ -80,6 +81,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
         public void SetResource(PreparedHighlanderResource resource)
         {
             _wsbrokerResource = resource;
+            _reconnectResource = resource;
         }
 
         public void SetResource(HighlanderResourceSummary resource)
@@ -143,7 +145,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
 
         public AutoReconnectState GetAutoReconnectState()
         {
-            return new AutoReconnectState { ReconnectEnabled = _reconnectable, Resource = _wsbrokerResource };
+            return new AutoReconnectState { ReconnectEnabled = _reconnectable, Resource = _reconnectResource };
         }
 
         public void RequestTopology()

@@ -556,6 +556,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
 
                 // Sync windows' topologies with DCV WindowsClient library
                 _currentConnection.Display.SyncRenderingContainers(contentControls.ToArray());
+                OnTopologyChanged();
                 _windowManager.SetCtrlAltDelHandler(SendCtrlAltDel);
             });
 
