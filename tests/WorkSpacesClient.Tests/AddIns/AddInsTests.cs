@@ -13,7 +13,6 @@ using WorkSpacesClient.Common.Utils;
 using WorkSpacesClient.Windows.UseCases.AddInsUseCase;
 using WorkSpacesServices;
 using Xunit;
-using Recorder = WorkSpacesClient.Tests.Highlander.Recorder;
 
 namespace WorkSpacesClient.Tests.AddIns;
 
@@ -72,6 +71,6 @@ public class AddInsTests
         state.UpdateAppState(WorkspaceAppState.InSession, true);
 
         Assert.Equal(new[] { "ShowAddInWindow connect-ccp", "ShowAddInWindow helpdesk", "CloseAddInWindow connect-ccp", "BringToFront ", "ShowAddInWindow helpdesk" }, calls);
-        Assert.Equal(2, router.Calls.Count(c => c == $"ShowError(RCU_ADDIN_NO_BROWSER,Help desk,{LocalizedStrings.ADDIN_NO_BROWSER_MESSAGE})"));
+        Assert.Equal(2, router.Calls.Count(c => c.ToString() == $"ShowError(RCU_ADDIN_NO_BROWSER,Help desk,{LocalizedStrings.ADDIN_NO_BROWSER_MESSAGE})"));
     }
 }

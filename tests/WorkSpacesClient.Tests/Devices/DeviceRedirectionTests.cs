@@ -7,7 +7,6 @@ using WorkSpacesClient.Tests.MenuSettings;
 using WorkSpacesClient.Windows.InSession.Dcv;
 using WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase;
 using Xunit;
-using Recorder = WorkSpacesClient.Tests.Highlander.Recorder;
 
 namespace WorkSpacesClient.Tests.Devices;
 
@@ -56,7 +55,7 @@ public sealed class DeviceRedirectionTests : IDisposable
             var presenter = Presenter(plugin);
 
             await presenter.BeginUseCase();
-            Assert.Equal(new[] { "ShowRememberDevicesStateCheckbox(True)", "ShowDeviceDriverInstallUi(False)", "SetRememberDevicesStateProperty(False)" }, _output.Calls.Take(3));
+            Assert.Equal(new[] { "ShowRememberDevicesStateCheckbox(True)", "ShowDeviceDriverInstallUi(False)", "SetRememberDevicesStateProperty(False)" }, _output.Calls.Take(3).Select(c => c.ToString()));
             Assert.Equal(new[] { "VideoDevice Front camera Local", "VideoDevice USB camera Local", "AudioIn Microphone Remote" }, Shown);
 
             await Save(d => d.DeviceType == RedirectedDeviceType.VideoDevice, true);
@@ -65,7 +64,7 @@ public sealed class DeviceRedirectionTests : IDisposable
             Assert.Equal((true, true, "Front camera", false), (r.RememberStateSettings, r.VideoInSettings.Enabled, r.VideoInSettings.DeviceName, r.AudioInSettings.Enabled));
 
             presenter.Dispose();
-            Assert.Equal(new[] { "Start()", "Stop()" }, _watcher.Calls.Where(c => c.EndsWith("()")));
+            Assert.Equal(new[] { "Start()", "Stop()" }, _watcher.Calls.Select(c => c.ToString()).Where(c => c.EndsWith("()")));
             Assert.Null(_changed);
         }
         finally

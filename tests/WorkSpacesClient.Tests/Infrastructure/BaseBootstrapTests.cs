@@ -39,18 +39,9 @@ namespace WorkSpacesClient.Tests.Infrastructure
                 foreach (var type in typeof(BaseBootstrap).Assembly.GetTypes()
                              .Where(t => t.IsInterface && (PlatformInterfaces.Contains(t.Name) || t.Name.EndsWith("Router"))))
                 {
-                    builder.Register(c => DispatchProxy.Create(type, typeof(PlatformDouble))).As(type);
+                    builder.Register(c => DispatchProxy.Create(type, typeof(Recorder))).As(type);
                 }
             }
-        }
-
-        /// <summary>A platform object that answers every call with the default value.</summary>
-        public class PlatformDouble : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void)
-                    ? Activator.CreateInstance(targetMethod.ReturnType)
-                    : null;
         }
 
         private sealed class TestAppConfig : IAppConfig

@@ -37,11 +37,6 @@ namespace WorkSpacesClient.Tests.MenuSettings
             public void ShowErrorWithRetry(string localizedMessage) { }
         }
 
-        private sealed class TestSessionManager : ISessionManager
-        {
-            public Session CurrentSession { get; set; }
-        }
-
         private readonly TestDevice _device = new TestDevice();
         private readonly WorkSpacesServicesStandIn _services =
             new WorkSpacesServicesStandIn(Path.Combine(AppContext.BaseDirectory, WorkSpacesServicesStandIn.SeedFileName));
@@ -64,7 +59,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
 
         private Output Run(string region)
         {
-            var sessions = new TestSessionManager
+            var sessions = new SessionManager
             {
                 CurrentSession = region == null ? null : new Session { RegistrationCode = new RegistrationCode { Region = new Region(region) } }
             };

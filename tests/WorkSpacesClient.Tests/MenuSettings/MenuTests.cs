@@ -19,7 +19,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
         }
 
         private readonly TestDevice _device = new TestDevice();
-        private readonly List<string> _calls = new List<string>();
+        private readonly List<Call> _calls = new List<Call>();
         private readonly MenuOutput _output = new MenuOutput();
         private readonly StateManager _stateManager = new StateManager();
         private readonly MenuInteractor _interactor;
@@ -51,7 +51,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
         {
             var item = Item(id);
             _presenter.OnMenuItemClick(new ActionContext { ActionName = item.ActionName, ActionHandler = item.ActionHandler });
-            return _calls.Last();
+            return _calls.Last().ToString();
         }
 
         private static List<string> VisibleChildren(MenuDto menu) =>
@@ -95,7 +95,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
             Assert.Equal("ToggleFullScreenOnSelectedMonitorsMode()", Click(MenuIdentifier.FullScreenNotOnSelectedMonitors));
             Assert.Equal("ToggleFullScreenMode()", Click(MenuIdentifier.FullScreen));
             Assert.Equal("DisconnectWorkspace()", Click(MenuIdentifier.Disconnect));
-            Assert.Equal("NavigateToDeviceRedirectionUseCase(ActionContext)", Click(MenuIdentifier.DeviceRedirection));
+            Assert.Equal($"NavigateToDeviceRedirectionUseCase({typeof(ActionContext)})", Click(MenuIdentifier.DeviceRedirection));
             Assert.Equal("NavigateToRebootUseCase()", Click(MenuIdentifier.Reboot));
 
             _stateManager.UpdateAppState(WorkspaceAppState.InSession, false);

@@ -40,11 +40,6 @@ namespace WorkSpacesClient.Tests.MenuSettings
             public void SetData(AboutWorkspaceContentDto dto) => About = dto;
         }
 
-        private sealed class TestSessionManager : ISessionManager
-        {
-            public Session CurrentSession { get; set; }
-        }
-
         private static T Begin<T>(T presenter, Output output) where T : PresenterBase
         {
             dynamic p = presenter;
@@ -155,7 +150,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
         public void AboutShowsVersionDownloadLinkAndTermsOutsideAirGappedRegions(string region, bool showsTerms)
         {
             using var device = new TestDevice();
-            var sessions = new TestSessionManager { CurrentSession = new Session { RegistrationCode = new RegistrationCode { Region = new Region(region) } } };
+            var sessions = new SessionManager { CurrentSession = new Session { RegistrationCode = new RegistrationCode { Region = new Region(region) } } };
             var output = new Output();
             Begin(new AboutWorkspacePresenter(device, sessions), output);
 

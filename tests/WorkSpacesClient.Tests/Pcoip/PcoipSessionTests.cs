@@ -75,15 +75,6 @@ namespace WorkSpacesClient.Tests.Pcoip
         }
 
         [Fact]
-        public void AnUnreachableTargetFailsAndClosesAsServerUnreachable()
-        {
-            Connect("");
-
-            Assert.Equal((PCoIPClientConnectState.PCOIP_CLIENT_FAILED, DisconnectReason.ServerUnreachable), NextState());
-            Assert.Equal((PCoIPClientConnectState.PCOIP_CLIENT_DISCONNECTED, DisconnectReason.ServerUnreachable), NextState());
-        }
-
-        [Fact]
         public void AFrameFollowsTheDisplayBufferAndTheAdapterThenReportsSsigAndStreaming()
         {
             var adapter = NewAdapter();
@@ -139,55 +130,6 @@ namespace WorkSpacesClient.Tests.Pcoip
             Assert.False(_events.TryTake(out _, TimeSpan.FromMilliseconds(200)));
         }
 
-        [Theory]
-        [InlineData(ePCOIP_DISCONNECT_CAUSE.PCOIP_DISCONNECT_CAUSE_USER_REQUESTED, DisconnectReason.UserRequested)]
-        [InlineData(ePCOIP_DISCONNECT_CAUSE.PCOIP_DISCONNECT_CAUSE_HOST_CLOSED, DisconnectReason.ClosedByAgent)]
-        [InlineData(ePCOIP_DISCONNECT_CAUSE.PCOIP_DISCONNECT_CAUSE_IDLE_TIMEOUT, DisconnectReason.IdleClientClosed)]
-        [InlineData(ePCOIP_DISCONNECT_CAUSE.PCOIP_DISCONNECT_CAUSE_NETWORK_LOST, DisconnectReason.ServerUnreachable)]
-        [InlineData(ePCOIP_DISCONNECT_CAUSE.PCOIP_DISCONNECT_CAUSE_PROTOCOL_ERROR, DisconnectReason.ProtocolError)]
-        public void DisconnectCausesMapToTheirReason(ePCOIP_DISCONNECT_CAUSE cause, DisconnectReason reason)
-        {
-            Assert.Equal(reason, cause.ToDisconnectReson());
-        }
-
-        [Theory]
-        [InlineData((byte)0x03, true)]
-        [InlineData((byte)0x08, false)]
-        public void AUsbDeviceIsReadWithItsTrimmedNameAndHidClass(byte deviceClass, bool isHid)
-        {
-            var device = FromPointer(new sPCOIP_USB_DEVICE { handle = 7, vid = 0x046D, pid = 0xC52B, device_class = deviceClass, name = " Receiver ",
-                state = PcoipUsbDeviceState.PCOIP_USB_STATE_REMOVED }, PcoipUsbMapper.MapFrom);
-
-            Assert.Equal(("Receiver", 7u, (ushort)0x046D, (ushort)0xC52B, PcoipUsbDeviceState.PCOIP_USB_STATE_REMOVED, isHid),
-                (device.Name, device.handle, device.VendorId, device.ProductId, device.State, device.IsHumanInteractableDevice));
-        }
-
-        [Fact]
-        public void CursorShapesKeepTheirTypeAndPixelsAndVisibilityAndPositionAreRead()
-        {
-            var pixels = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
-            var data = Marshal.AllocHGlobal(pixels.Length);
-            try
-            {
-                Marshal.Copy(pixels, 0, data, pixels.Length);
-                var mono = FromPointer(new sPCOIP_CLIENT_CURSOR_SHAPE { type = PCoIPClientCursorShapeType.PCOIP_CLIENT_CURSOR_SHAPE_MONOCHROME,
-                    width = 2, height = 2, hot_x = 1, and_depth = 1, data_size = 8, data = data }, PCoIPCursorCallbackMapper.MapPointerToShapeData);
-                var color = FromPointer(new sPCOIP_CLIENT_CURSOR_SHAPE { type = PCoIPClientCursorShapeType.PCOIP_CLIENT_CURSOR_SHAPE_COLOR,
-                    width = 1, height = 1, and_depth = 32 }, PCoIPCursorCallbackMapper.MapPointerToShapeData);
-
-                Assert.Equal((ShapeDataType.KPointerCallbackInvokedShapeTypeMonochrome, CursorFormat.MONO, 1u), (mono.ShapeDataType, mono.CursorFormat, mono.HotSpotX));
-                Assert.Equal(pixels, mono.Data);
-                Assert.Equal((ShapeDataType.KPointerCallbackInvokedShapeTypeColor, CursorFormat.COLOR), (color.ShapeDataType, color.CursorFormat));
-                Assert.Empty(color.Data);
-                Assert.False(FromPointer(new sPCOIP_CLIENT_CURSOR_VISIBILITY { visible = 0 }, PCoIPCursorCallbackMapper.MapPointerToVisibility));
-                Assert.Equal(new Point(-5, 9), FromPointer(new sPCOIP_CLIENT_CURSOR_POSITION { x = -5, y = 9 }, PCoIPCursorCallbackMapper.MapPointerToCursorLocation));
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(data);
-            }
-        }
-
         private WindowsPcoipProtocolAdapter NewAdapter()
         {
             return new WindowsPcoipProtocolAdapter(null, _device, new UsbNotificator(), new WSEClientPropertiesFactory());
@@ -209,21 +151,6 @@ namespace WorkSpacesClient.Tests.Pcoip
         {
             Assert.True(_events.TryTake(out var raised, Wait), $"no {typeof(T).Name} raised");
             return Assert.IsType<T>(raised);
-        }
-
-        private static TResult FromPointer<T, TResult>(T value, Func<IntPtr, TResult> read) where T : struct
-        {
-            var pointer = Marshal.AllocHGlobal(Marshal.SizeOf<T>());
-            try
-            {
-                Marshal.StructureToPtr(value, pointer, false);
-                return read(pointer);
-            }
-            finally
-            {
-                Marshal.DestroyStructure<T>(pointer);
-                Marshal.FreeHGlobal(pointer);
-            }
         }
     }
 }

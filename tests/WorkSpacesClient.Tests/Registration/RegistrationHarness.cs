@@ -1,4 +1,3 @@
-using System.Reflection;
 using WorkSpacesClient.Common.Infrastructure;
 using WorkSpacesClient.Common.Infrastructure.Events;
 using WorkSpacesClient.Common.Services.Storage;
@@ -77,26 +76,6 @@ namespace WorkSpacesClient.Tests.Registration
         {
             _updateWorker.Dispose();
             Device.Dispose();
-        }
-    }
-
-    public record Call(string Name, object[] Args);
-
-    public class Recorder : DispatchProxy
-    {
-        private List<Call> _calls;
-
-        public static T Create<T>(List<Call> calls) where T : class
-        {
-            var proxy = Create<T, Recorder>();
-            ((Recorder)(object)proxy)._calls = calls;
-            return proxy;
-        }
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            _calls.Add(new Call(targetMethod.Name, args));
-            return null;
         }
     }
 

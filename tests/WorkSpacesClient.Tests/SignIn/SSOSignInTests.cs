@@ -15,27 +15,27 @@ namespace WorkSpacesClient.Tests.SignIn
     {
         private const string SsoCode = "SLiad+QWE456";
 
-        private static (SSOAuthenticationPresenter, Page) SignInPage(SignInHarness harness)
+        private static (SSOAuthenticationPresenter, Recorder) SignInPage(SignInHarness harness)
         {
             var method = new SSOAuthenticationMethod();
             var config = new StartUpConfigDto { RegistrationCode = SsoCode };
             harness.Manager.ProceedTo(new[] { method }, config);
             var presenter = new SSOAuthenticationPresenter(harness.Manager, harness.Services, harness.Settings, new CobrandingInteractor(),
                 new ClientCustomizationCache(), harness.Router, harness.Update);
-            var (output, page) = Page.Create<ISSOAuthenticationPresenterOutput>();
+            var (output, page) = Recorder.Create<ISSOAuthenticationPresenterOutput>();
             presenter.SetInput(output);
             presenter.Initialise(method, config);
             return (presenter, page);
         }
 
         /// <summary>The page as the real view model is: it serves the pipe and stops it when the presenter cleans up.</summary>
-        private static async Task<(SSOAuthenticationPresenter, Page, SSOUrl, Task)> ServingSignInPage(SignInHarness harness)
+        private static async Task<(SSOAuthenticationPresenter, Recorder, SSOUrl, Task)> ServingSignInPage(SignInHarness harness)
         {
             var (presenter, page) = SignInPage(harness);
             await presenter.BeginUseCase();
             var signInUrl = (SSOUrl)page.Last("SetSignInUrl")[0];
             var handler = new SSOAuthenticationIpcHandler(presenter, new SynchronizationContext());
-            page.Answer = name =>
+            page.Answer = (name, _) =>
             {
                 if (name == "CleanAuthResources")
                 {

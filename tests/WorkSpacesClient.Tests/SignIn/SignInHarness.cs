@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -120,45 +119,6 @@ namespace WorkSpacesClient.Tests.SignIn
             Methods = methods.ToList();
             Config = startUpConfigDto;
             Calls.Add("Authenticate");
-        }
-    }
-
-    /// <summary>A page (presenter output) that records the calls it gets and answers them with <see cref="Answer"/>.</summary>
-    public class Page : DispatchProxy
-    {
-        public List<(string Name, object[] Args)> Calls { get; } = new List<(string, object[])>();
-        public Func<string, object> Answer { get; set; } = _ => null;
-
-        public static (T Output, Page Page) Create<T>()
-        {
-            var output = DispatchProxy.Create<T, Page>();
-            return (output, (Page)(object)output);
-        }
-
-        public object[] Last(string name) => Calls.LastOrDefault(call => call.Name == name).Args;
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            lock (Calls)
-            {
-                Calls.Add((targetMethod.Name, args));
-            }
-            var answer = Answer(targetMethod.Name);
-            if (answer != null || targetMethod.ReturnType == typeof(void))
-            {
-                return answer;
-            }
-            if (targetMethod.ReturnType == typeof(Task))
-            {
-                return Task.CompletedTask;
-            }
-            if (targetMethod.ReturnType.IsGenericType && targetMethod.ReturnType.GetGenericTypeDefinition() == typeof(Task<>))
-            {
-                var result = targetMethod.ReturnType.GetGenericArguments()[0];
-                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
-                    .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
-            }
-            return targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
         }
     }
 }

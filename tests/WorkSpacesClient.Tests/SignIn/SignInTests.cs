@@ -63,15 +63,15 @@ namespace WorkSpacesClient.Tests.SignIn
         }
 
         /// <summary>Signs in on the WarpDrive page; the page hands over the smart card's certificate the user picked, if any.</summary>
-        private static async Task<(Page Page, Uri SignInPage)> SignInOnThePage(SignInHarness harness, string code, string directory, string user,
+        private static async Task<(Recorder Page, Uri SignInPage)> SignInOnThePage(SignInHarness harness, string code, string directory, string user,
             object smartCardCertificate = null)
         {
             var method = new WarpDriveAuthenticationMethod();
             var config = new StartUpConfigDto { RegistrationCode = code };
             harness.Manager.ProceedTo(new[] { method }, config);
             var presenter = harness.WarpDrive();
-            var (output, page) = Page.Create<IWarpDriveAuthenticationPresenterOutput>();
-            page.Answer = name => name switch
+            var (output, page) = Recorder.Create<IWarpDriveAuthenticationPresenterOutput>();
+            page.Answer = (name, _) => name switch
             {
                 "EvaluateJavaScriptAsync" => Task.FromResult("\"" + user + "\""),
                 "RetrievePasswordAsync" => Task.FromResult(StringUtils.ToSecureString("Passw0rd!")),
@@ -123,7 +123,7 @@ namespace WorkSpacesClient.Tests.SignIn
         {
             using var harness = new SignInHarness();
             await harness.Register(DeviceCode);
-            var (output, page) = Page.Create<IWarpDriveAuthenticationPresenterOutput>();
+            var (output, page) = Recorder.Create<IWarpDriveAuthenticationPresenterOutput>();
             var presenter = harness.WarpDrive();
             presenter.SetInput(output);
             presenter.Initialise(new WarpDriveAuthenticationMethod());
@@ -299,7 +299,7 @@ namespace WorkSpacesClient.Tests.SignIn
             harness.Router.Calls.Clear();
             var resource = new PcoipAllocatedResource { ResourceId = "ws-r5s4t3u2v" };
             var presenter = harness.SmartCardPin();
-            presenter.SetInput(Page.Create<ISmartCardPinPresenterOutput>().Output);
+            presenter.SetInput(Recorder.Create<ISmartCardPinPresenterOutput>().Proxy);
             presenter.SetAllocatedResource(new BrokerAllocateResourceResponseDto { PcoipResource = resource });
 
             presenter.EnteredPin(StringUtils.ToSecureString(pin));
