@@ -26,7 +26,6 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
         private const string VideoInProtocolPolicy = "c_video_in_protocol";
         private const uint DesktopColor = 0xFF3A6EA5;
         private const byte ColorCursorFormat = 0;
-        private const int CursorSize = 32;
         private const int AudioSampleRate = 44100;
         private const int AudioChannels = 2;
         private const int AudioBlockFrames = AudioSampleRate / 50;
@@ -626,36 +625,13 @@ namespace WorkSpacesClient.Binding.Windows.Highlander
             }
         }
 
-        /// <summary>The host's pointer: a 32x32 arrow in 32-bit BGRA, rows top-down, hot spot at its tip.</summary>
+        /// <summary>The host's pointer, raised as a colour shape.</summary>
         private static void RaiseCursorShape()
         {
             var callback = _mouseCursorCallback;
-            if (callback == null)
+            if (callback != null)
             {
-                return;
-            }
-
-            var pixels = new byte[CursorSize * CursorSize * 4];
-            for (var y = 0; y < CursorSize * 3 / 4; y++)
-            {
-                for (var x = 0; x <= y / 2; x++)
-                {
-                    var shade = x == 0 || x == y / 2 || y == CursorSize * 3 / 4 - 1 ? (byte)0 : (byte)255;
-                    var pixel = (y * CursorSize + x) * 4;
-                    pixels[pixel] = pixels[pixel + 1] = pixels[pixel + 2] = shade;
-                    pixels[pixel + 3] = 255;
-                }
-            }
-
-            var pointer = Marshal.AllocHGlobal(pixels.Length);
-            try
-            {
-                Marshal.Copy(pixels, 0, pointer, pixels.Length);
-                callback(ColorCursorFormat, 1, pointer, 0, 0, CursorSize, CursorSize, (uint)pixels.Length);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(pointer);
+                HostPointer.WithArrow((pixels, length) => callback(ColorCursorFormat, 1, pixels, 0, 0, HostPointer.Size, HostPointer.Size, (uint)length));
             }
         }
 

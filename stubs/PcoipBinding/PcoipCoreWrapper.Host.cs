@@ -18,7 +18,6 @@ namespace WorkSpacesClient.Binding.Windows.PCoIP
         private const uint KanaScanCode = 0x70;
         private const byte HidDeviceClass = 0x03;
         private const int DesktopColor = unchecked((int)0xFF3A6EA5);
-        private const int CursorSize = 32;
 
         // The host's desktop until the client requests its own layout.
         private static readonly sPCOIP_CLIENT_DISPLAY_TOPOLOGY HostDesktop = new sPCOIP_CLIENT_DISPLAY_TOPOLOGY { width = 1920, height = 1080 };
@@ -151,25 +150,32 @@ namespace WorkSpacesClient.Binding.Windows.PCoIP
 
         private static void RaiseCursorPosition(sPCOIP_CLIENT_CURSOR_POSITION position, long sentTimestamp)
         {
-            CsCallback_pcoip_client_cursor callback;
-            IntPtr userArg;
-            lock (Sync)
+            if (RaiseCursorUpdate(PCoIPClientCursorUpdate.PCOIP_CLIENT_CURSOR_POS_UPDATE, position))
             {
-                if (!_connected)
-                {
-                    return;
-                }
-
-                callback = _cursorCallback;
-                userArg = _cursorUserArg;
+                MeasureRoundTrip(sentTimestamp);
             }
-
-            WithPointer(new[] { position }, pointer => callback?.Invoke(PCoIPClientCursorUpdate.PCOIP_CLIENT_CURSOR_POS_UPDATE, pointer, userArg));
-            MeasureRoundTrip(sentTimestamp);
         }
 
-        /// <summary>The host's pointer, shown: a 32x32 arrow in 32-bit BGRA, rows top-down, hot spot at its tip.</summary>
+        /// <summary>The host's pointer, shown, then its shape.</summary>
         private static void RaiseCursorShape()
+        {
+            if (!RaiseCursorUpdate(PCoIPClientCursorUpdate.PCOIP_CLIENT_CURSOR_VISIBILITY_UPDATE, new sPCOIP_CLIENT_CURSOR_VISIBILITY { visible = 1 }))
+            {
+                return;
+            }
+
+            HostPointer.WithArrow((pixels, length) => RaiseCursorUpdate(PCoIPClientCursorUpdate.PCOIP_CLIENT_CURSOR_SHAPE_UPDATE, new sPCOIP_CLIENT_CURSOR_SHAPE
+            {
+                type = PCoIPClientCursorShapeType.PCOIP_CLIENT_CURSOR_SHAPE_COLOR,
+                width = HostPointer.Size,
+                height = HostPointer.Size,
+                data_size = (uint)length,
+                data = pixels
+            }));
+        }
+
+        /// <summary>Raises one cursor update to the registered callback while connected; false when not connected.</summary>
+        private static bool RaiseCursorUpdate<T>(PCoIPClientCursorUpdate update, T value) where T : struct
         {
             CsCallback_pcoip_client_cursor callback;
             IntPtr userArg;
@@ -177,45 +183,15 @@ namespace WorkSpacesClient.Binding.Windows.PCoIP
             {
                 if (!_connected)
                 {
-                    return;
+                    return false;
                 }
 
                 callback = _cursorCallback;
                 userArg = _cursorUserArg;
             }
 
-            var pixels = new byte[CursorSize * CursorSize * 4];
-            for (var y = 0; y < CursorSize * 3 / 4; y++)
-            {
-                for (var x = 0; x <= y / 2; x++)
-                {
-                    var shade = x == 0 || x == y / 2 || y == CursorSize * 3 / 4 - 1 ? (byte)0 : (byte)255;
-                    var pixel = (y * CursorSize + x) * 4;
-                    pixels[pixel] = pixels[pixel + 1] = pixels[pixel + 2] = shade;
-                    pixels[pixel + 3] = 255;
-                }
-            }
-
-            var data = Marshal.AllocHGlobal(pixels.Length);
-            try
-            {
-                Marshal.Copy(pixels, 0, data, pixels.Length);
-                WithPointer(new[] { new sPCOIP_CLIENT_CURSOR_VISIBILITY { visible = 1 } },
-                    pointer => callback?.Invoke(PCoIPClientCursorUpdate.PCOIP_CLIENT_CURSOR_VISIBILITY_UPDATE, pointer, userArg));
-                var shape = new sPCOIP_CLIENT_CURSOR_SHAPE
-                {
-                    type = PCoIPClientCursorShapeType.PCOIP_CLIENT_CURSOR_SHAPE_COLOR,
-                    width = CursorSize,
-                    height = CursorSize,
-                    data_size = (uint)pixels.Length,
-                    data = data
-                };
-                WithPointer(new[] { shape }, pointer => callback?.Invoke(PCoIPClientCursorUpdate.PCOIP_CLIENT_CURSOR_SHAPE_UPDATE, pointer, userArg));
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(data);
-            }
+            WithPointer(new[] { value }, pointer => callback?.Invoke(update, pointer, userArg));
+            return true;
         }
 
         private static void MeasureRoundTrip(long? sentTimestamp)
