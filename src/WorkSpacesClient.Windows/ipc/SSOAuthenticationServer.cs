@@ -62,6 +62,14 @@ public class SSOAuthenticationServer
         _cancellationTokenSource.Cancel();
     }
 
+    private void CallerArrived()
+    {
+        lock (_lock)
+        {
+            _serving = true;
+        }
+    }
+
     private void CallerLeft()
     {
         lock (_lock)
@@ -92,10 +100,7 @@ public class SSOAuthenticationServer
 
         public Task<object> CreateContextAsync(TProtocol input, TProtocol output, CancellationToken cancellationToken)
         {
-            lock (_owner._lock)
-            {
-                _owner._serving = true;
-            }
+            _owner.CallerArrived();
             return Task.FromResult<object>(null);
         }
 
