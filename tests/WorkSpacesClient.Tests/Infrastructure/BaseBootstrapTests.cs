@@ -6,6 +6,7 @@ using Xunit;
 
 namespace WorkSpacesClient.Tests.Infrastructure
 {
+    [Collection("Log")]
     public class BaseBootstrapTests
     {
         /// <summary>The Common interfaces the Windows program implements (its registrations load WPF).</summary>

@@ -3,6 +3,8 @@ using Xunit;
 
 namespace WorkSpacesClient.Tests.Infrastructure
 {
+    /// <summary>The log folder is the process's: the tests that set it run one at a time.</summary>
+    [Collection("Log")]
     public class LogTests
     {
         [Fact]

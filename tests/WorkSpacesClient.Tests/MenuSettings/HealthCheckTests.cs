@@ -57,7 +57,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
             return port;
         }
 
-        private Output Run(string region)
+        private async Task<Output> Run(string region)
         {
             var sessions = new SessionManager
             {
@@ -66,7 +66,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
             var presenter = new HealthCheckPresenter(Settings.For(_device), sessions, _stateManager, _services, new NetworkProbeGateway());
             var output = new Output();
             presenter.SetInput(output);
-            presenter.BeginUseCase().Wait();
+            await presenter.BeginUseCase();
             Assert.Equal(Enumerable.Repeat(InProgress, 7), output.Statuses.First());
             return output;
         }
@@ -84,11 +84,11 @@ namespace WorkSpacesClient.Tests.MenuSettings
         [InlineData(false, true, TcpBlocked, Success)]
         [InlineData(true, false, Success, UdpBlocked)]
         [InlineData(false, false, Failure, Failure)]
-        public void ChecksTheEndpointAndStreamingPortsTheRegionPointsAt(bool tcpOpen, bool udpOpen,
+        public async Task ChecksTheEndpointAndStreamingPortsTheRegionPointsAt(bool tcpOpen, bool udpOpen,
             HealthCheckResultType tcp, HealthCheckResultType udp)
         {
             PointRegionAt("wspdx", tcpOpen, udpOpen);
-            var output = Run("wspdx");
+            var output = await Run("wspdx");
             var last = output.Statuses.Last();
 
             Assert.Equal("US West (Oregon)", output.Region);
@@ -99,29 +99,32 @@ namespace WorkSpacesClient.Tests.MenuSettings
                 return;
             }
             Assert.Equal(new[] { Success, Success, Success, tcp, udp }, last.Take(5));
-            // The round trip is measured only through an open port; how long it takes depends on the machine.
+            // The round trip is measured only through an open port; how long it takes depends on the machine, and a slow one fails it.
             Assert.Equal(tcpOpen, last[5] != Unavailable);
-            Assert.Equal(tcpOpen && udpOpen ? Success : tcpOpen || udpOpen ? Warning : Failure, last[6]);
+            var slow = last[5] == Failure;
+            Assert.Equal(tcpOpen && udpOpen && last[5] == Success ? Success : !tcpOpen && !udpOpen || slow ? Failure : Warning, last[6]);
             Assert.Equal(tcpOpen, int.TryParse(output.RoundTripTime, out _));
         }
 
         [Fact]
-        public void WithoutARegionOnlyTheNetworkAndInternetAreChecked()
+        public async Task WithoutARegionOnlyTheNetworkAndInternetAreChecked()
         {
-            var last = Run(null).Statuses.Last();
+            var last = (await Run(null)).Statuses.Last();
             Assert.Equal(_networkUp ? new[] { Success, Success } : new[] { Failure, Unavailable }, last.Take(2));
             Assert.Equal(Enumerable.Repeat(Unavailable, 4), last.Skip(2).Take(4));
         }
 
         [Fact]
-        public void InSessionOnlyTheRoundTripTimeIsMeasured()
+        public async Task InSessionOnlyTheRoundTripTimeIsMeasured()
         {
             PointRegionAt("wsdub", true, true);
             _stateManager.UpdateAppState(WorkspaceAppState.InSession, true);
-            var output = Run("wsdub");
+            var output = await Run("wsdub");
 
             Assert.True(output.IsStreaming);
-            Assert.Equal(new[] { Unavailable, Unavailable, Unavailable, Unavailable, Unavailable, Success, Warning }, output.Statuses.Last());
+            Assert.Equal(Enumerable.Repeat(Unavailable, 5), output.Statuses.Last().Take(5));
+            Assert.NotEqual(Unavailable, output.Statuses.Last()[5]);
+            Assert.Equal(output.Statuses.Last()[5] == Failure ? Failure : Warning, output.Statuses.Last()[6]);
             Assert.NotNull(output.RoundTripTime);
         }
     }
