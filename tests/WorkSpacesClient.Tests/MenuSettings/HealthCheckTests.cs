@@ -101,8 +101,7 @@ namespace WorkSpacesClient.Tests.MenuSettings
             Assert.Equal(new[] { Success, Success, Success, tcp, udp }, last.Take(5));
             // The round trip is measured only through an open port; how long it takes depends on the machine, and a slow one fails it.
             Assert.Equal(tcpOpen, last[5] != Unavailable);
-            var slow = last[5] == Failure;
-            Assert.Equal(tcpOpen && udpOpen && last[5] == Success ? Success : !tcpOpen && !udpOpen || slow ? Failure : Warning, last[6]);
+            Assert.Equal(tcpOpen && udpOpen && last[5] == Success ? Success : !tcpOpen && !udpOpen || last[5] == Failure ? Failure : Warning, last[6]);
             Assert.Equal(tcpOpen, int.TryParse(output.RoundTripTime, out _));
         }
 
@@ -120,11 +119,12 @@ namespace WorkSpacesClient.Tests.MenuSettings
             PointRegionAt("wsdub", true, true);
             _stateManager.UpdateAppState(WorkspaceAppState.InSession, true);
             var output = await Run("wsdub");
+            var last = output.Statuses.Last();
 
             Assert.True(output.IsStreaming);
-            Assert.Equal(Enumerable.Repeat(Unavailable, 5), output.Statuses.Last().Take(5));
-            Assert.NotEqual(Unavailable, output.Statuses.Last()[5]);
-            Assert.Equal(output.Statuses.Last()[5] == Failure ? Failure : Warning, output.Statuses.Last()[6]);
+            Assert.Equal(Enumerable.Repeat(Unavailable, 5), last.Take(5));
+            Assert.NotEqual(Unavailable, last[5]);
+            Assert.Equal(last[5] == Failure ? Failure : Warning, last[6]);
             Assert.NotNull(output.RoundTripTime);
         }
     }

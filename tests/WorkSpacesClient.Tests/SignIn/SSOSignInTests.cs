@@ -57,10 +57,7 @@ namespace WorkSpacesClient.Tests.SignIn
                 var handedOver = new SSOAuthenticationClient().HandOver(SignInHarness.PageAuthCode("d-9067000002", "bob", "Passw0rd!"),
                     signInUrl.State, "example-sso");
                 await serving.WaitAsync(TimeSpan.FromSeconds(10));
-                for (var i = 0; i < 100 && !harness.Router.Calls.Contains("Complete"); i++)
-                {
-                    await Task.Delay(20);
-                }
+                await harness.SignInCompleted();
 
                 Assert.True(handedOver, "hand-over " + attempt);
                 Assert.Contains("state=" + signInUrl.State, signInUrl.Url);

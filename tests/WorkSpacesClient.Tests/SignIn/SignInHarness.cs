@@ -65,6 +65,15 @@ namespace WorkSpacesClient.Tests.SignIn
 
         public SmartCardPinPresenter SmartCardPin() => new SmartCardPinPresenter(Router, Services, Sessions, new CobrandingInteractor(), new ClientCustomizationCache());
 
+        /// <summary>Waits up to two seconds for the sign-in to complete: a page's answer is handled off the caller's thread.</summary>
+        public async Task SignInCompleted()
+        {
+            for (var i = 0; i < 100 && !Router.Calls.Contains("Complete"); i++)
+            {
+                await Task.Delay(20);
+            }
+        }
+
         /// <summary>The auth code the stand-in's sign-in pages put in their redirect for what the user typed.</summary>
         public static string PageAuthCode(string directoryId, string user, string password) =>
             Convert.ToBase64String(Encoding.UTF8.GetBytes(directoryId + "\n" + user + "\n" + password));

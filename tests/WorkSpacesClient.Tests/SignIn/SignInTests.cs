@@ -88,10 +88,7 @@ namespace WorkSpacesClient.Tests.SignIn
                 Uri.EscapeDataString(SignInHarness.PageAuthCode(directory, user, "Passw0rd!")));
             Assert.True(presenter.ShouldStopNavigating(success));
             presenter.WebPageNavigating(success);
-            for (var i = 0; i < 100 && !harness.Router.Calls.Contains("Complete"); i++)
-            {
-                await Task.Delay(20);
-            }
+            await harness.SignInCompleted();
             return (page, signInPage);
         }
 
