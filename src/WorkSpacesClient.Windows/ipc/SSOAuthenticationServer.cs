@@ -1,4 +1,5 @@
 using System;
+using System.IO.Pipes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -42,6 +43,8 @@ public class SSOAuthenticationServer
             new TBinaryProtocol.Factory(), new TBinaryProtocol.Factory(), NullLoggerFactory.Instance);
         _server.SetEventHandler(new ServeEventHandler(this));
         Log.Info("Starting SSO authentication server on pipe {0}", _pipeName);
+        // Thrift's serve loop logs a pipe it cannot create and tries again: creating it once here ends Start with that failure
+        new NamedPipeServerStream(_pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous).Dispose();
         await Task.Run(() => _server.ServeAsync(_cancellationTokenSource.Token)).ConfigureAwait(false);
     }
 

@@ -94,5 +94,14 @@ namespace WorkSpacesClient.Tests.SignIn
                 signInUrl.State, "example-sso"));
             Assert.Equal(new[] { "SSO" }, harness.Router.Calls);
         }
+
+        [Fact]
+        public async Task SSOServer_PipeCannotBeCreated_StartFailsForThePageToShowItsError()
+        {
+            var handler = new SSOAuthenticationIpcHandler(null, new SynchronizationContext());
+
+            // a name longer than this platform lets a pipe have
+            await Assert.ThrowsAnyAsync<ArgumentException>(() => handler.StartServer(new string('s', 300)).WaitAsync(TimeSpan.FromSeconds(10)));
+        }
     }
 }

@@ -115,12 +115,15 @@ namespace WorkSpacesClient.Tests.SignIn
             Assert.False(string.IsNullOrEmpty(session.CachedAuthCode));
         }
 
-        [Fact]
-        public async Task WarpDrive_ConnectionAliasAndRememberMeOff_ShowsRegionAndDropsCookies()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task WarpDrive_ConnectionAliasAndRememberMeOff_ShowsRegionAndDropsCookies(bool pageNavigatedAway)
         {
             using var harness = new SignInHarness();
             await harness.Register(DeviceCode);
-            var (output, page) = Recorder.Create<IWarpDriveAuthenticationPresenterOutput>();
+            var (output, page) = Recorder.Create<IWarpDriveAuthenticationPresenterOutput>((name, _) => pageNavigatedAway && name == "EvaluateJavaScriptAsync"
+                ? Task.FromException<string>(new InvalidOperationException("the page navigated away")) : null);
             var presenter = harness.WarpDrive();
             presenter.SetInput(output);
             presenter.Initialise(new WarpDriveAuthenticationMethod());

@@ -26,7 +26,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 
         public void FileTransferView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ViewModel.SetView(this);
+            ViewModel?.SetView(this);
         }
 
         private IFileStorageComponent fileStorage;

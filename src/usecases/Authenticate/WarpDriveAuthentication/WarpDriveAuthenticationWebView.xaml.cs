@@ -296,7 +296,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
 
         private void WarpDriveAuthenticationWebView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs args)
         {
-            this.ViewModel.SetView(this);
+            this.ViewModel?.SetView(this);
         }
 
         private void WarpDriveViewer_CertificateSelected(object sender, CertificateSelectedEventArgs e)

@@ -32,7 +32,7 @@ public partial class SSOAuthenticationView : UserControl, SSOAuthenticationView.
 
     private void SSOAuthenticationView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        ViewModel.SetView(this);
+        ViewModel?.SetView(this);
     }
 
     void IDisposable.Dispose()

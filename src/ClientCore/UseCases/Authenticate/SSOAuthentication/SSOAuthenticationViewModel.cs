@@ -226,7 +226,7 @@ public class SSOAuthenticationViewModel : WindowsViewModelBase<ISSOAuthenticatio
         Presenter?.Retry();
     }
 
-    private void StartAuthHandler()
+    private async void StartAuthHandler()
     {
         try
         {
@@ -236,7 +236,7 @@ public class SSOAuthenticationViewModel : WindowsViewModelBase<ISSOAuthenticatio
             {
                 throw new NullReferenceException("SSO authState is null or empty");
             }
-            _ssoAuthHandler.StartServer(authState);
+            await _ssoAuthHandler.StartServer(authState).ConfigureAwait(true);
         }
         catch
         {

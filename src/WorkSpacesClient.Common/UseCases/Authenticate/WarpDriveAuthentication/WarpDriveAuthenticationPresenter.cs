@@ -192,9 +192,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
             var request = new BrokerAuthenticateRequestDto { AuthCode = authCode };
             try
             {
-                request.UserName = (await Output.EvaluateJavaScriptAsync(UserNameScript).ConfigureAwait(true))?.Trim('"');
-                request.Password = await Output.RetrievePasswordAsync(PasswordElementId).ConfigureAwait(true);
-                request.SmartCardCertificate = Output.RetrieveSmartCardCert()?.RawData;
+                // the cookies go first: the page's scripts below may fail once it has navigated away
                 if (_registration?.RememberMe != true)
                 {
                     Output.DeleteCookies();
@@ -203,6 +201,9 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
                 {
                     Log.Info("Keeping {0} sign-in cookie(s)", Output.Cookies?.Count() ?? 0);
                 }
+                request.UserName = (await Output.EvaluateJavaScriptAsync(UserNameScript).ConfigureAwait(true))?.Trim('"');
+                request.Password = await Output.RetrievePasswordAsync(PasswordElementId).ConfigureAwait(true);
+                request.SmartCardCertificate = Output.RetrieveSmartCardCert()?.RawData;
             }
             catch (Exception ex)
             {

@@ -88,7 +88,7 @@ namespace WorkSpacesClient.Windows.UI.WebControl
             if (waitingTimeInMillis > 0)
             {
                 Log.Debug($"WebView2[{settingsGroupName}] waits for {waitingTimeInMillis} milli seconds for previous webview2 control to be finalized");
-                Thread.Sleep(waitingTimeInMillis);
+                await Task.Delay(waitingTimeInMillis).ConfigureAwait(true);
             }
             if (WebView2DisposedLookup.ContainsKey(settingsGroupName))
             {

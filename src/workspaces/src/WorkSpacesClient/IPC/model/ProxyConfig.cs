@@ -185,11 +185,11 @@ namespace WorkSpacesClient.Windows.ipc.model
         {
           hashcode = (hashcode * 397) + ProxyType.GetHashCode();
         }
-        if (__isset.proxyAddress)
+        if ((ProxyAddress != null) && __isset.proxyAddress)
         {
           hashcode = (hashcode * 397) + ProxyAddress.GetHashCode();
         }
-        if (__isset.proxyPort)
+        if ((ProxyPort != null) && __isset.proxyPort)
         {
           hashcode = (hashcode * 397) + ProxyPort.GetHashCode();
         }

@@ -181,15 +181,15 @@ namespace WorkSpacesClient.Windows.ipc.model
     public override int GetHashCode() {
       int hashcode = 157;
       unchecked {
-        if (__isset.authCode)
+        if ((AuthCode != null) && __isset.authCode)
         {
           hashcode = (hashcode * 397) + AuthCode.GetHashCode();
         }
-        if (__isset.authState)
+        if ((AuthState != null) && __isset.authState)
         {
           hashcode = (hashcode * 397) + AuthState.GetHashCode();
         }
-        if (__isset.authProvider)
+        if ((AuthProvider != null) && __isset.authProvider)
         {
           hashcode = (hashcode * 397) + AuthProvider.GetHashCode();
         }

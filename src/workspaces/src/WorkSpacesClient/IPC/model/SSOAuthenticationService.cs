@@ -220,7 +220,7 @@ public class SSOAuthenticationService {
     public override int GetHashCode() {
       int hashcode = 157;
       unchecked {
-        if (__isset.authDetails)
+        if ((AuthDetails != null) && __isset.authDetails)
         {
           hashcode = (hashcode * 397) + AuthDetails.GetHashCode();
         }

@@ -51,6 +51,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         private string _releaseNotesButtonText;
         private string _changeRegistrationCodeText;
         private string _connectionAliasRegionText;
+        private string _connectionAliasRegionName;
         private bool _showErrorPage;
         private string _errorMessage;
         private string _default_logo_path;
@@ -314,8 +315,8 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
                     Metric.Emit(Operation.GetCobrandingAssets, MetricName.PcaV1, 1);
                 }
                 TopLogoPath = platformWsAssets?.WorkSpaceBrandedUrlFullPath;
-                _view?.SetLegalText(platformWsAssets.BannerDescription,
-                    platformWsAssets.IsCoBranded,
+                _view?.SetLegalText(platformWsAssets?.BannerDescription,
+                    platformWsAssets?.IsCoBranded == true,
                     legalTextViewer);
             }
         }
@@ -353,6 +354,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         public void ShowConnectionAliasRegion(string regionName)
         {
             IsConnectionAlias = true;
+            _connectionAliasRegionName = regionName;
 
             ConnectionAliasRegionText =
                 string.Format(LocalizedStrings.MRR_ONE_WAY_DATA_SYNC, regionName);
@@ -387,7 +389,9 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         {
             RememberMeText = LocalizedStrings.KEEP_ME_LOGGED_IN;
             ChangeRegistrationCodeText = LocalizedStrings.CHANGE_REGISTRATION_CODE;
-            ConnectionAliasRegionText = string.Empty;
+            ConnectionAliasRegionText = IsConnectionAlias
+                ? string.Format(LocalizedStrings.MRR_ONE_WAY_DATA_SYNC, _connectionAliasRegionName)
+                : string.Empty;
             PrimaryLabel = LocalizationHelper.GetUpdateBannerPrimaryLabel(_device.ProductVersion);
             SecondaryLabel = LocalizationHelper.GetUpdateBannerSecondaryLabel();
             ReleaseNotesButtonText = LocalizationHelper.GetUpdateBannerReleaseNotesButtonText();
