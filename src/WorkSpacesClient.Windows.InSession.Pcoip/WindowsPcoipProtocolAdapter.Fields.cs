@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using InSession.WSE;
 using WorkSpacesClient.Binding.Windows.PCoIP;
 using WorkSpacesClient.Common.Entity;
@@ -22,6 +23,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
         private readonly IWSEClientPropertiesFactory _wseClientPropertiesFactory;
         private readonly ProtocolMetricsCalculator metricHelper;
         private readonly List<UsbDevice> _usbDevices;
+        private GCHandle _keyboardGCHandle;
 
         // Kept in fields so the garbage collector does not free delegates the native core still calls.
         private readonly CsCallback_pcoip_client_connection_state connectionStateCallback;

@@ -89,13 +89,16 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
             }
 
             var id = usbDevice.handle.ToString();
-            var device = _usbDevices.FirstOrDefault(c => c.Id == id);
+            var device = GetUsbDevices().FirstOrDefault(c => c.Id == id);
             if (usbDevice.State == PcoipUsbDeviceState.PCOIP_USB_STATE_PRESENT)
             {
                 if (device == null)
                 {
                     // Device was not already in our list, so add it as available
-                    _usbDevices.Add(new UsbDevice(usbDevice.Name, id, false, usbDevice.IsHumanInteractableDevice));
+                    lock (_usbDevices)
+                    {
+                        _usbDevices.Add(new UsbDevice(usbDevice.Name, id, false, usbDevice.IsHumanInteractableDevice));
+                    }
                 }
                 else
                 {
@@ -110,12 +113,21 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                 Log.Info($"Device: {usbDevice.Name} is unauthorized for redirection on the host. Skipping device.");
             }
 
+            // a device we know of that the host no longer authorizes stays listed, disabled
+            if (usbDevice.State == PcoipUsbDeviceState.PCOIP_USB_STATE_UNAUTHORIZED && device != null)
+            {
+                device.Disabled = true;
+            }
+
             if (usbDevice.State == PcoipUsbDeviceState.PCOIP_USB_STATE_REMOVED)
             {
                 if (device != null) // don't worry about devices that were unauthorized.
                 {
                     // if a device is removed, remove it from our device list
-                    _usbDevices.Remove(device);
+                    lock (_usbDevices)
+                    {
+                        _usbDevices.Remove(device);
+                    }
                 }
             }
 
@@ -160,8 +172,8 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
             PcoipCoreWrapper.pcoip_client_connection_state_callback_register(connectionStateCallback, IntPtr.Zero);
             PcoipCoreWrapper.pcoip_client_display_topology_callback_register(topologyCallback, IntPtr.Zero);
-            var keyboardGCHandle = GCHandle.Alloc(new object());
-            var keyboardGCHandleAsIntPtr = (IntPtr)keyboardGCHandle;
+            _keyboardGCHandle = GCHandle.Alloc(new object());
+            var keyboardGCHandleAsIntPtr = (IntPtr)_keyboardGCHandle;
             PcoipCoreWrapper.pcoip_client_keyboard_state_callback_register(_keyboardStateCallback, keyboardGCHandleAsIntPtr);
             PcoipCoreWrapper.pcoip_client_cursor_callback_register(_cursorCallback, IntPtr.Zero);
             PcoipCoreWrapper.pcoip_client_usb_device_callback_register(_usbDeviceCallback, IntPtr.Zero);
@@ -252,6 +264,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                     _updateWorkspaceLockKeyStatesAction = null;
                     _inSessionMetricTracker.Stop();
                     PcoipCoreWrapper.pcoip_client_disconnect();
+                    _keyboardGCHandle.Free();
                 }
             }
 
@@ -721,12 +734,15 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
         public IEnumerable<UsbDevice> GetUsbDevices()
         {
-            return _usbDevices;
+            lock (_usbDevices)
+            {
+                return _usbDevices.ToList();
+            }
         }
 
         public bool EnableUsbDevice(string id)
         {
-            var device = _usbDevices.FirstOrDefault(c => c.Id == id);
+            var device = GetUsbDevices().FirstOrDefault(c => c.Id == id);
             if (device == null || device.Redirected)
             {
                 return false;
@@ -743,7 +759,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
         public bool DisableUsbDevice(string id)
         {
-            var device = _usbDevices.FirstOrDefault(c => c.Id == id);
+            var device = GetUsbDevices().FirstOrDefault(c => c.Id == id);
             if (device == null || !device.Redirected)
             {
                 return false;
@@ -775,6 +791,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
             var pcoipUsbDriverInstallerProcessPath = Path.Combine(Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "pcoipusb"), "install-pcoip-usb-driver.ps1");
             var powerShellPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "WindowsPowerShell", "v1.0", "powershell.exe");
+            int exitCode;
             using (Process process = new Process())
             {
                 process.StartInfo.FileName = powerShellPath;
@@ -783,10 +800,11 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                 process.StartInfo.Verb = "runas";
                 process.Start();
                 process.WaitForExit();
+                exitCode = process.ExitCode;
             }
 
             Log.Info("Installing PCoIP USB drivers completed");
-            return Task.FromResult(true);
+            return Task.FromResult(exitCode == 0);
         }
 
         private int GetCurrentWindowHandlesCount()

@@ -390,7 +390,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
                 Verb = "runas" //https://learn.microsoft.com/en-us/dotnet/framework/winforms/advanced/how-to-identify-from-within-an-application-that-elevation-is-required
             };
 
-            Process process = new() {
+            using Process process = new() {
                 StartInfo = processStartInfo,
             };
 

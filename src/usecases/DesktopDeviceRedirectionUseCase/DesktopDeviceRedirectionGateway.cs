@@ -167,7 +167,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
                 _persistedPeripheralSettings.VideoInSettings.DeviceName = "";
             }
 
-            foreach (var usbDevice in deviceList.Where(c => c.DeviceType != RedirectedDeviceType.VideoDevice))
+            foreach (var usbDevice in deviceList.Where(c => c.DeviceType != RedirectedDeviceType.VideoDevice && c.DeviceType != RedirectedDeviceType.AudioIn))
             {
                 if (usbDevice.DeviceRedirectToRemote)
                 {

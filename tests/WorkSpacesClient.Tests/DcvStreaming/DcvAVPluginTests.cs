@@ -42,6 +42,24 @@ namespace WorkSpacesClient.Tests.DcvStreaming
             Assert.Equal(StreamingStatus.Available, _connection.Webcam.CurrentStatus);
         }
 
+        [Fact]
+        public void AWebcamWhoseAttachFailsIsReportedAndNotRecordedAsAttached()
+        {
+            var devices = _connection.Webcam.Devices.ToArray();
+            // the library's webcam component, its device held by another program: the attach fails once under way
+            var (webcam, _) = Recorder.Create<IStreamingComponent>((name, _) => name switch
+            {
+                "get_CurrentStatus" => StreamingStatus.Available,
+                "get_Devices" => devices,
+                "AttachAsync" => Task.Run(() => throw new InvalidOperationException("The device is in use.")),
+                _ => null,
+            });
+            var plugin = new DcvAVPlugin(_connection.Audio, webcam, null, false, false);
+
+            Assert.False(plugin.SetVideoDevice("1"));
+            Assert.Null(plugin.GetAttachedWebcam());
+        }
+
         [Theory]
         [InlineData("USB camera", "USB camera")]
         [InlineData("Camera of another desk", "Front camera")]

@@ -12,7 +12,7 @@ namespace WorkSpacesClient.Tests.DcvStreaming
     /// File transfer between a local folder and the in-process workspace's disk through the first commit's
     /// FileTransferOperator and NotificationManager. Off Windows the Downloads folder lookup (shell32) and the
     /// WPF collection synchronisation in NotificationManager's constructor cannot run, so the Downloads folder is
-    /// preset and the manager is built without that constructor.
+    /// preset and the manager is built without that constructor, its list and lock set as the constructor sets them.
     /// </summary>
     [Collection(DcvHost.Name)]
     public class DcvFileTransferTests : IDisposable
@@ -30,6 +30,7 @@ namespace WorkSpacesClient.Tests.DcvStreaming
             _notifications = (NotificationManager)RuntimeHelpers.GetUninitializedObject(typeof(NotificationManager));
             typeof(NotificationManager).GetProperty(nameof(NotificationManager.NotificationsList))!
                 .SetValue(_notifications, new ObservableCollection<Notification>());
+            typeof(NotificationManager).GetField("sync", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(_notifications, new object());
             DcvHost.StartStreaming(_connection);
             _operator = new FileTransferOperator(_connection.FileStorage, _notifications);
             _operator.RefreshNeeded += dir => _refreshed.TrySetResult(dir);

@@ -194,6 +194,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
             DisplayedDevices.Clear();
             NotUseableDevices.Clear();
             _rawDeviceList = deviceList;
+            _populating = true;
 
             foreach (DeviceRedirectionDTO rawDevice in deviceList)
             {
@@ -218,6 +219,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
                 }
             }
 
+            _populating = false;
             Message = DisplayedDevices.Count == 0 ? LocalizedStrings.NO_USB_DEVICES_DETECTED : LocalizedStrings.DEVICE_REDIRECT_DIALOG_MESSAGE;
             DeviceListDirty();
         }
@@ -270,6 +272,11 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
         #region Command Methods
         public void UseExclusive(RedirectedDeviceType type, string deviceId)
         {
+            // the presenter's states are shown as they are; only the user's choice takes the others' camera
+            if (_populating)
+            {
+                return;
+            }
             var video = DisplayedDevices.Where(d => d.Type == type && d.DeviceId != deviceId);
             foreach (DeviceViewModel deviceViewModel in video)
             {
@@ -311,6 +318,8 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
         public override string DialogTitle => LocalizedStrings.DEVICE_REDIRECT_DIALOG_TITLE;
 
         private bool _isDialogClosed { get; set; }
+
+        private bool _populating;
 
     }
 

@@ -53,6 +53,9 @@ namespace WorkSpacesClient.Windows.WindowManager
             [DllImport("Gdi32.dll")]
             internal static extern IntPtr CreateRectRgn(int x1, int y1, int x2, int y2);
 
+            [DllImport("Gdi32.dll")]
+            internal static extern bool DeleteObject(IntPtr hObject);
+
             [DllImport("user32.dll", EntryPoint = "GetWindowLongA", SetLastError = true)]
             internal static extern uint GetWindowLong(IntPtr hWnd, int nIndex);
 
@@ -722,8 +725,8 @@ namespace WorkSpacesClient.Windows.WindowManager
 
             // Calculate primary screen DPI
             PresentationSource.FromVisual(Application.Current.MainWindow);
-            double scaling = (SystemParameters.PrimaryScreenWidth * 96.0) / SystemParameters.WorkArea.Width;
-            double dpiHeightFactor = (SystemParameters.PrimaryScreenHeight * 96.0) / SystemParameters.WorkArea.Height;
+            double scaling = Screen.PrimaryScreen.Bounds.Width / SystemParameters.PrimaryScreenWidth;
+            double dpiHeightFactor = Screen.PrimaryScreen.Bounds.Height / SystemParameters.PrimaryScreenHeight;
 
             var allScreens = Screen.AllScreens;
             for (var i = 0; i < Screen.AllScreens.Length; ++i)
@@ -981,7 +984,9 @@ namespace WorkSpacesClient.Windows.WindowManager
                         rect.Right - left,
                         rect.Bottom - top);
 
-                    if (NativeMethods.CombineRgn(combinedRegion, combinedRegion, region, 2/*RGN_OR*/) == 0)
+                    var combined = NativeMethods.CombineRgn(combinedRegion, combinedRegion, region, 2/*RGN_OR*/);
+                    NativeMethods.DeleteObject(region);
+                    if (combined == 0)
                     {
                         Log.Warning("Cannot combine window regions");
                         regionCombinationSuccessful = false;
@@ -1008,6 +1013,7 @@ namespace WorkSpacesClient.Windows.WindowManager
             {
                 Log.Warning("Cannot create full-screen wrapper, ex=" + ex.Message);
                 _fullScreenWindow = null;
+                NativeMethods.DeleteObject(combinedRegion);
                 return;
             }
 
@@ -1020,6 +1026,7 @@ namespace WorkSpacesClient.Windows.WindowManager
                 Log.Warning("Cannot show full-screen wrapper, ex=" + ex.Message);
                 _fullScreenWindow.Close();
                 _fullScreenWindow = null;
+                NativeMethods.DeleteObject(combinedRegion);
                 return;
             }
 
@@ -1035,7 +1042,13 @@ namespace WorkSpacesClient.Windows.WindowManager
                 if (NativeMethods.SetWindowRgn(fullScreenWindowHwnd, combinedRegion, true) == 0)
                 {
                     Log.Warning("Cannot set window region on the wrapper");
+                    NativeMethods.DeleteObject(combinedRegion);
                 }
+            }
+            else
+            {
+                // the system owns only a region it set on a window
+                NativeMethods.DeleteObject(combinedRegion);
             }
 
             if (!NativeMethods.MoveWindow(fullScreenWindowHwnd, left, top, right - left, bottom - top, false))

@@ -202,7 +202,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             }
 
             Log.Debug($"Attaching device {selectedDevice.DeviceID}: {selectedDevice.DeviceName}");
-            _webcam.AttachAsync(selectedDevice);
+            _webcam.AttachAsync(selectedDevice).GetAwaiter().GetResult();
 
             _attachedWebcam = selectedDevice;
             _requestedWebcamDeviceName = null;

@@ -306,6 +306,10 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
         {
             Plugin?.Dispose();
             ExternalApis.FreeLibrary(_libraryPointer);
+            if (_coreInitGcHandle.IsAllocated)
+            {
+                _coreInitGcHandle.Free();
+            }
         }
     }
 }

@@ -297,6 +297,13 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
             fileStorage.MoveItemAsync(e.item, newPath, default)
                 .ContinueWith(t =>
                 {
+                    if (!t.Result.Success)
+                    {
+                        Metric.Emit(Operation.FT_RENAME_OBJECT, MetricResult.FAILURE,
+                            KeyValuePair.Create(Dimension.FT_ERROR, fileTransferOperator.SanitizeMessage(t.Result.Message)));
+                        (sender as FileTransferViewItem).SetRenameOperationResult(t.Result.Message);
+                        return;
+                    }
                     Metric.Emit(Operation.FT_RENAME_OBJECT, MetricResult.SUCCESS);
                     GotoDir(CurrentDirPath);
                 });

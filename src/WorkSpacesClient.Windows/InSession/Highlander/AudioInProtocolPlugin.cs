@@ -77,15 +77,18 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
 
             // Pin the byte array so it's not moved by the GC while we are copying it,
             // then free it up once we're done.
+            var pinnedArray = GCHandle.Alloc(e.Buffer, GCHandleType.Pinned);
             try
             {
-                var pinnedArray = GCHandle.Alloc(e.Buffer, GCHandleType.Pinned);
                 HighlanderWrapper.cgcl_send_audio(pinnedArray.AddrOfPinnedObject(), (uint)e.BytesRecorded);
-                pinnedArray.Free();
             }
             catch (Exception exception)
             {
                 Log.Debug($"Exception while sending audio input: {exception.Message}");
+            }
+            finally
+            {
+                pinnedArray.Free();
             }
         }
 
@@ -93,7 +96,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
         {
             if (e.Exception != null)
             {
-                SwitchAudioInChannel();
+                TrySwitchAudioInChannel();
             }
         }
 
@@ -213,7 +216,19 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
             var candidateDevice = WaveIn.GetCapabilities(0).GetId();
             if (candidateDevice != _currentDevice)
             {
+                TrySwitchAudioInChannel();
+            }
+        }
+
+        // Called from the recorder's events and the window hook: a failed restart stays logged and is not thrown there.
+        private void TrySwitchAudioInChannel()
+        {
+            try
+            {
                 SwitchAudioInChannel();
+            }
+            catch (MmException)
+            {
             }
         }
     }

@@ -44,7 +44,7 @@ namespace WorkSpacesClient.Windows.InSession.Mouse
         {
             var width = (int)shapeData.Width;
             var height = (int)shapeData.Height;
-            var sourceStride = shapeData.ApplyEdgeBuffer ? (width + 15) / 16 * 2 : Math.Max(1, width / 8);
+            var sourceStride = shapeData.ApplyEdgeBuffer ? (width + 15) / 16 * 2 : Math.Max(1, (width + 7) / 8);
             var targetStride = DeviceIndependentBitmap.Stride(width, 1);
             var andData = DeviceIndependentBitmap.ToBottomUpRows(shapeData.AndData, sourceStride, height, targetStride);
             var xorData = DeviceIndependentBitmap.ToBottomUpRows(shapeData.XorData, sourceStride, height, targetStride);

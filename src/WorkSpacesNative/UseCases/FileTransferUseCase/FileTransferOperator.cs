@@ -73,11 +73,14 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
         /// <param name="dirOnRemote"></param>
         public void Upload(string file, string dirOnRemote)
         {
-            if (!CountFolderUploads.ContainsKey(dirOnRemote))
+            lock (CountFolderUploads)
             {
-                CountFolderUploads.Add(dirOnRemote, 0);
+                if (!CountFolderUploads.ContainsKey(dirOnRemote))
+                {
+                    CountFolderUploads.Add(dirOnRemote, 0);
+                }
+                CountFolderUploads[dirOnRemote]++;
             }
-            CountFolderUploads[dirOnRemote]++;
 
             var uploadNotification = notificationManager.CreateUpload(dirOnRemote, Path.GetFileName(file));
 
@@ -97,19 +100,23 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
                     Metric.Emit(Operation.T_FILE_TRANSFER_UPLOAD, MetricResult.Failure, new KeyValuePair<Dimension, string>(Dimension.ErrorData, SanitizeMessage(t.Result.Message)));
                     uploadNotification.Error(t.Result.Message);
                 }
-                if (!CountFolderUploads.ContainsKey(dirOnRemote))
+                lock (CountFolderUploads)
                 {
-                    Log.Error($"A non requested upload finished");
-                    Metric.Emit(Operation.T_FILE_TRANSFER_UPLOAD, MetricResult.Failure, new KeyValuePair<Dimension, string>(Dimension.ErrorData, "A non requested upload finished"));
-                    return;
-                }
+                    if (!CountFolderUploads.ContainsKey(dirOnRemote))
+                    {
+                        Log.Error($"A non requested upload finished");
+                        Metric.Emit(Operation.T_FILE_TRANSFER_UPLOAD, MetricResult.Failure, new KeyValuePair<Dimension, string>(Dimension.ErrorData, "A non requested upload finished"));
+                        return;
+                    }
 
-                CountFolderUploads[dirOnRemote]--;
-                if (CountFolderUploads[dirOnRemote] <= 0)
-                {
+                    CountFolderUploads[dirOnRemote]--;
+                    if (CountFolderUploads[dirOnRemote] > 0)
+                    {
+                        return;
+                    }
                     CountFolderUploads.Remove(dirOnRemote);
-                    RefreshNeeded(dirOnRemote);
                 }
+                RefreshNeeded(dirOnRemote);
             });
         }
 

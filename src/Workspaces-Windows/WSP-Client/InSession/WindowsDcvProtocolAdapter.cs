@@ -92,6 +92,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
         static internal bool TeamsOptimizationEnabled { get; private set; }
         private WorkSpacesWindowsDataChannel workSpacesDataChannel = null;
         private NotificationManager _notificationManager;
+        private PropertyChangedEventHandler _fileStoragePropertyChanged;
         private static WindowsDcvProtocolAdapter _self;
 
         public event EventHandler<ProtocolState> ProtocolStateChanged;
@@ -338,6 +339,10 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             // Handling WarningEvents shared by DCV
             _currentConnection.Info.PropertyChanged += (s, e) =>
             {
+                if (e.PropertyName != nameof(ConnectionInfo.ClosureTimeIdleWarningUTC))
+                {
+                    return;
+                }
 
                 if (!_currentConnection.Info.ClosureTimeIdleWarningUTC.HasValue)
                 {
@@ -1303,6 +1308,8 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             _connectionConfiguration.Port = (uint)extendedDCVEndpoint.port;
             _connectionConfiguration.WebPort = (uint)(ushort.TryParse(extendedDCVEndpoint.tcpPort, out var parsedPort) ? parsedPort : extendedDCVEndpoint.port);
             _connectionConfiguration.WebUrlPath = extendedDCVEndpoint.additionalEndpointAttributes?.routingPath?.TrimEnd('/') ?? "";
+            _connectionConfiguration.ClientExtensionData = extendedDCVEndpoint.gatewayAuthToken;
+            _connectionConfiguration.Proxy = GetProxyFromBrokerResource(extendedDCVEndpoint);
             UpdateMetadata(ref _connectionConfiguration, extendedDCVEndpoint);
         }
 
@@ -1449,9 +1456,9 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             }
 
             var probing = DcvWpf.Dcv.ProbeEndpointsAsync(probed.ToArray(), 5_000 /* Initial timeout set to 5s */);
-            probing.Wait();
+            Task.WaitAny(probing);
 
-            if ((probing.IsCompleted && probing.Result.Length == 0) || probing.IsFaulted)
+            if (probing.IsFaulted || (probing.IsCompleted && probing.Result.Length == 0))
             {
                 Log.Warning("No endpoints are reachable. A connection may not be able to be established.");
                 return [];
@@ -1620,7 +1627,8 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 InSessionPermission.FileTransfer,
                 _currentConnection.FileStorage.IsFileStorageAvailable);
 
-            _currentConnection.FileStorage.PropertyChanged += (s, e) =>
+            _currentConnection.FileStorage.PropertyChanged -= _fileStoragePropertyChanged;
+            _fileStoragePropertyChanged = (s, e) =>
             {
                 if (_currentConnection == null) // Already disconnected
                 {
@@ -1635,6 +1643,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                         _currentConnection.FileStorage.IsFileStorageAvailable);
                 }
             };
+            _currentConnection.FileStorage.PropertyChanged += _fileStoragePropertyChanged;
         }
 
         bool ISessionMetricsAdapter.IsSsigCompleted(out long latency)

@@ -49,7 +49,10 @@ public class NotificationManager: INotifyPropertyChanged
 
         var notification = new Notification(string.Format(LocalizedStrings.FILE_TRANSFER_UPLOAD_NOTIFICATION, filename, dirOnRemote));
 
-        NotificationsList.Add(notification);
+        lock (sync)
+        {
+            NotificationsList.Add(notification);
+        }
         NotificationsCount = NotificationsList.Count;
 
         return notification;
@@ -64,7 +67,10 @@ public class NotificationManager: INotifyPropertyChanged
 
         var notification = new Notification(string.Format(LocalizedStrings.FILE_TRANSFER_DOWNLOAD_NOTIFICATION, pathOnRemote));
 
-        NotificationsList.Add(notification);
+        lock (sync)
+        {
+            NotificationsList.Add(notification);
+        }
         NotificationsCount = NotificationsList.Count;
 
         return notification;
@@ -72,7 +78,10 @@ public class NotificationManager: INotifyPropertyChanged
 
     public void RemoveNotification(Notification notification)
     {
-        NotificationsList.Remove(notification);
+        lock (sync)
+        {
+            NotificationsList.Remove(notification);
+        }
         NotificationsCount = NotificationsList.Count;
     }
 }
