@@ -101,7 +101,12 @@ namespace WorkSpacesClient.Windows.Infrastructure.Diagnostics
             {
                 if (TryValidateInstanceName(instanceName, "Process", "% Processor Time"))
                 {
-                    return instanceName;
+                    // the bare name may be another process of the same executable
+                    using var idCounter = new System.Diagnostics.PerformanceCounter("Process", "ID Process", instanceName, readOnly: true);
+                    if ((int)idCounter.NextValue() == processId)
+                    {
+                        return instanceName;
+                    }
                 }
             }
             

@@ -97,9 +97,9 @@ public class WindowsBrowser : BrowserBase
         try
         {
             //https://learn.microsoft.com/en-us/windows/win32/shell/launch#unsafe-protocols
-            var fileExtsKey = Registry.CurrentUser
-                .OpenSubKey(MICROSOFT_WINDOWS_CURRENTVERSION_EXPLORER_REGISTRY_KEY)
-                .GetValue(PROG_ID) ?? "";
+            using var userChoiceKey = Registry.CurrentUser
+                .OpenSubKey(MICROSOFT_WINDOWS_CURRENTVERSION_EXPLORER_REGISTRY_KEY);
+            var fileExtsKey = userChoiceKey.GetValue(PROG_ID) ?? "";
            
             browserKey = Registry.ClassesRoot.OpenSubKey(
                 $@"{fileExtsKey}\{BROWSER_KEY_PATH}");
@@ -153,6 +153,7 @@ public class WindowsBrowser : BrowserBase
             // the key is at SOFTWARE\Clients\StartMenuInternet
             keys = Registry.LocalMachine.OpenSubKey(CLIENTS_START_MENU_INTERNET_REGISTERY_KEY);
         }
+        using var startMenuInternetKey = keys;
         var installedBrowsers = new List<BrowserInfo>();
        
         if (keys != null)
@@ -161,7 +162,7 @@ public class WindowsBrowser : BrowserBase
             var browserList = new StringBuilder();
             for (int i = 0; i < subkeyNames?.Length; i++)
             {
-                var basekey = keys.OpenSubKey(subkeyNames[i]);
+                using var basekey = keys.OpenSubKey(subkeyNames[i]);
                 if (basekey == null)
                 {
                     Log.Warning("Failed to open registry key for browser: " + subkeyNames[i]);
@@ -171,7 +172,7 @@ public class WindowsBrowser : BrowserBase
                 // On the shell key we don't there may not be subkeys. For example in Chrome
                 // there is no subkeys but in Edge using to run the browser (app id, activation kind, etc)
                 // follows by checking the command
-                var shellKey = basekey.OpenSubKey(BROWSER_KEY_PATH);
+                using var shellKey = basekey.OpenSubKey(BROWSER_KEY_PATH);
                 if (shellKey == null)
                 {
                     Log.Warning("Failed to open path registry key for browser: " + subkeyNames[i]);
@@ -279,15 +280,25 @@ public class WindowsBrowser : BrowserBase
             // Give browser some time to spawn before looking for the process
             await Task.Delay(BROWSER_PROCESS_LAUNCH_WAIT_MILLISECONDS).ConfigureAwait(false);
             var processes = Process.GetProcessesByName(processName) ?? Array.Empty<Process>();
-            // an answer to exited process window-handle pitfall: https://social.msdn.microsoft.com/Forums/vstudio/en-US/caefb0e9-b7c9-4b49-a1bf-81f7b775b8e9/finding-a-process-by-processhasexited?forum=csharpgeneral
-            // If a process hasn’t exited and you list all processes again, the old pointer to the process object is still there but it will be reused for the newer process with the same process-id
-            foreach (var process in processes.Where(p => !p.HasExited))
+            try
             {
-                process.Refresh();
-                var hwnd = process.MainWindowHandle;
-                if (hwnd != IntPtr.Zero)
+                // an answer to exited process window-handle pitfall: https://social.msdn.microsoft.com/Forums/vstudio/en-US/caefb0e9-b7c9-4b49-a1bf-81f7b775b8e9/finding-a-process-by-processhasexited?forum=csharpgeneral
+                // If a process hasn’t exited and you list all processes again, the old pointer to the process object is still there but it will be reused for the newer process with the same process-id
+                foreach (var process in processes.Where(p => !p.HasExited))
                 {
-                    return new WindowIdentity(hwnd);
+                    process.Refresh();
+                    var hwnd = process.MainWindowHandle;
+                    if (hwnd != IntPtr.Zero)
+                    {
+                        return new WindowIdentity(hwnd);
+                    }
+                }
+            }
+            finally
+            {
+                foreach (var process in processes)
+                {
+                    process.Dispose();
                 }
             }
         } while (++tryCount <= FIND_WINDOW_MAX_TRY);

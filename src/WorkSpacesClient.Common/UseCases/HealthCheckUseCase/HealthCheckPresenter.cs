@@ -50,7 +50,7 @@ namespace WorkSpacesClient.Common.UseCases.HealthCheckUseCase
 
             output.SetRegion(Region.GetFriendlyName(regionName));
             output.SetIsStreaming(isStreaming);
-            output.SetIsAuthenticated(isStreaming);
+            output.SetIsAuthenticated(session != null);
             output.DcvConnectionGatewayType = session?.DcvConnectionEndpoint?.gatewayType.ToString();
             await output.InitializeAsync(proxySettings).ConfigureAwait(true);
 

@@ -67,6 +67,7 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
                 {
                     _mainWindow.PopUpClosed();
                     presenter.Dispose();
+                    currentLifetimeScope.Dispose();
                 }
                 catch (Exception ex)
                 {

@@ -26,6 +26,9 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
         public virtual void SetDialogWindow(IDialogWindow window)
         {
             _dialogWindow = window;
+            // a view model shown again (a single instance) follows the language again
+            LocalizedStrings.LocalizationManager.PropertyChanged -= OnLanguageChanged;
+            LocalizedStrings.LocalizationManager.PropertyChanged += OnLanguageChanged;
             if (window is DialogWindow extendedWindow)
             {
                 (extendedWindow).Closed -= DialogWindow_Closed;
@@ -35,6 +38,7 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
 
         private void DialogWindow_Closed(object sender, EventArgs e)
         {
+            LocalizedStrings.LocalizationManager.PropertyChanged -= OnLanguageChanged;
             // Trigger the event to notify the presenter
             OnDialogWindowClosed?.Invoke(sender, e);
         }

@@ -476,6 +476,7 @@ namespace WorkSpacesClient.Windows.UseCases.BaseWorkspaceStatusUseCase
         }
         private void StartCountDown()
         {
+            _timer?.Stop();
             _timer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(1)

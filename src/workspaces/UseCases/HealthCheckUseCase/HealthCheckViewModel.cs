@@ -133,8 +133,8 @@ namespace WorkSpacesClient.Windows.UseCases.HealthCheckUseCase
             NetworkCheckString = LocalizedStrings.CONNECTION_IN_PROGRESS_NETWORK;
             InternetCheckString = LocalizedStrings.CONNECTION_IN_PROGRESS_INTERNET;
             WorkSpacesCheckString = LocalizedStrings.CONNECTION_IN_PROGRESS_WORKSPACES;
-            TcpCheckString = LocalizedStrings.CONNECTION_IN_PROGRESS_TCP;
-            UdpCheckString = LocalizedStrings.CONNECTION_IN_PROGRESS_UDP;
+            TcpCheckString = string.Format(LocalizedStrings.CONNECTION_IN_PROGRESS_TCP, PORT_TCP);
+            UdpCheckString = string.Format(LocalizedStrings.CONNECTION_IN_PROGRESS_UDP, PORT_UDP);
             RoundTripTimeCheckString = LocalizedStrings.CONNECTION_IN_PROGRESS_ROUND_TRIP_TIME;
 
 
@@ -469,7 +469,7 @@ namespace WorkSpacesClient.Windows.UseCases.HealthCheckUseCase
                     string.Format("{0} {1}", textField, LocalizedStrings.CONNECTION_ROUTED_THROUGH_AGA) : textField;
                 NetworkCheckTextColor= textColor;
                 Dispatcher.CurrentDispatcher.Invoke(() => NetworkCheckIcon = newImage);
-            } else
+            } else if (healthCheckName.Equals(HealthCheckName.RoundTripTime))
             {
                 RoundTripTimeCheckString = textField;
                 RoundTripTimeCheckTextColor = textColor;

@@ -123,7 +123,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
                     }
                     return unicastIpAddrCol.FirstOrDefault(s => s.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)?.Address.ToString();
                 })
-                .FirstOrDefault();
+                .FirstOrDefault(ip => ip != null);
             } catch(NetworkInformationException exception) {
                 WorkSpacesClient.Common.Infrastructure.Diagnostics.Log.Debug($"GetAllNetworkInterfaces fails: {exception}");
             }

@@ -254,6 +254,8 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
             Presenter.RemoveRegistration(SelectedRegistrationData.RegistrationCode);
             _cacheRegistrationCode.RemoveAt(_registrationsSelectedIndex);
             RegistrationDataList.RemoveAt(_registrationsSelectedIndex);
+            // nothing is selected until the user picks another registration
+            _isRemoveEnabled = false;
             _removalConfirmationView.Close();
         }
 
@@ -357,7 +359,13 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
         {
             if (_registrationsSelectedIndex >= 0 && _registrationsSelectedIndex < _cacheRegistrationCode.Count())
             {
-                KeepMeLoginVisbility = await Presenter.GetRemoteRememberMeAdminSetting(_cacheRegistrationCode[_registrationsSelectedIndex].RegistrationCode);
+                var selectedIndex = _registrationsSelectedIndex;
+                var visible = await Presenter.GetRemoteRememberMeAdminSetting(_cacheRegistrationCode[selectedIndex].RegistrationCode);
+                // a lookup for an earlier selection may end after the current one's
+                if (selectedIndex == _registrationsSelectedIndex)
+                {
+                    KeepMeLoginVisbility = visible;
+                }
             }
         }
 

@@ -9,7 +9,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
     {
         public static bool RegistryValueExists(RegistryRealm machineOrUser, string registryRoot, string valueName)
         {
-            RegistryKey? rk = machineOrUser == RegistryRealm.HKCU ? Registry.CurrentUser.OpenSubKey(registryRoot) :
+            using RegistryKey? rk = machineOrUser == RegistryRealm.HKCU ? Registry.CurrentUser.OpenSubKey(registryRoot) :
                               machineOrUser == RegistryRealm.HKLM ? Registry.LocalMachine.OpenSubKey(registryRoot) :
                               throw new InvalidOperationException(@"parameter registryRoot must be either ""HKLM"" or ""HKCU""");
             var val    = rk?.GetValue(valueName);

@@ -11,9 +11,13 @@ namespace WorkSpacesClient.Windows.UseCases.CommonInteractors
             try
             {
                 using var searcher = new ManagementObjectSearcher($"SELECT {property} FROM {wmiClass}");
-                foreach (var item in searcher.Get())
+                using var results = searcher.Get();
+                foreach (var item in results)
                 {
-                    return item[property]?.ToString()?.Trim() ?? string.Empty;
+                    using (item)
+                    {
+                        return item[property]?.ToString()?.Trim() ?? string.Empty;
+                    }
                 }
             }
             catch (Exception ex)
