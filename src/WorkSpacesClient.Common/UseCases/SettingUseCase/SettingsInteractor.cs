@@ -150,7 +150,10 @@ namespace WorkSpacesClient.Common.UseCases.SettingUseCase
                 }
             }
             // The file transfer menu item shows while the session allows file transfer.
-            _menuInteractor?.UpdateMenuVisibility(MenuIdentifier.FileTransfer, allowed);
+            if (permission == InSessionPermission.FileTransfer)
+            {
+                _menuInteractor?.UpdateMenuVisibility(MenuIdentifier.FileTransfer, allowed);
+            }
         }
 
         public void ResetInSessionPermissions()

@@ -563,6 +563,12 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 _currentConnection.Display.SyncRenderingContainers(contentControls.ToArray());
                 OnTopologyChanged();
                 _windowManager.SetCtrlAltDelHandler(SendCtrlAltDel);
+
+                // The awaited layout is in place: a display that kept streaming through it streams again.
+                if (State == ProtocolState.WaitingForNewLayout && _currentConnection.Display.StreamingStatus == DisplayStreamingStatus.Started)
+                {
+                    State = ProtocolState.Streaming;
+                }
             });
 
             requestTopologyRetryCount = 0;

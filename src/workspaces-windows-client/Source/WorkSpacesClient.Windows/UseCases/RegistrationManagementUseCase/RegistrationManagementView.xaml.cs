@@ -256,6 +256,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
             RegistrationDataList.RemoveAt(_registrationsSelectedIndex);
             // nothing is selected until the user picks another registration
             _isRemoveEnabled = false;
+            _isSaveEnabled = false;
             _removalConfirmationView.Close();
         }
 
@@ -350,6 +351,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
             RightSideVisibility = false;
             _cacheRegistrationCode.Clear();
             _registrationDataList.Clear();
+            _isSaveEnabled = false;
         }
 
         /// <summary>
