@@ -48,10 +48,10 @@ namespace WorkSpacesClient.Tests.Registration
             Recorded<RegistrationManagementPresenter, IRegistrationManagementPresenterOutput>(
                 new RegistrationManagementPresenter(Settings, sessionManager, Services));
 
-        private static (TP, List<Call>) Recorded<TP, TOut>(TP presenter) where TP : PresenterBase<TOut> where TOut : class, IPresenterOutputBase
+        private static (TPresenter, List<Call>) Recorded<TPresenter, TOutput>(TPresenter presenter) where TPresenter : PresenterBase<TOutput> where TOutput : class, IPresenterOutputBase
         {
             var calls = new List<Call>();
-            presenter.SetInput(Recorder.Create<TOut>(calls));
+            presenter.SetInput(Recorder.Create<TOutput>(calls));
             return (presenter, calls);
         }
 

@@ -7,7 +7,7 @@ namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase
 {
     public interface IRegistrationPresenterOutput : IPresenterOutputBase
     {
-        void SetRegistrationList(IEnumerable<RegistrationPersistenceDto> RegistrationCodes);
+        void SetRegistrationList(IEnumerable<RegistrationPersistenceDto> registrations);
 
         void SetWsAssets(PlatformWsAssetsDto assets, ClientBrandingDto cobrandingDto);
 

@@ -28,7 +28,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
     internal class RegistrationManagementViewModel
         : DialogViewModelBase<IRegistrationManagementPersenterInput>, IRegistrationManagementPresenterOutput
     {
-        private List<RegistrationPersistenceDto>                      _cacheRegistrationCode = new();
+        private List<RegistrationPersistenceDto>                      _cachedRegistrations = new();
         private CloseDialogWithouSavingView                           _closeDialogWithoutSavingView;
         private bool                                                  _closeCanceled;
         private RemovalConfirmationView                            _removalConfirmationView;
@@ -125,18 +125,18 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
             {
                 // Update right side registration information display.
                 if (value >= 0 && value < _registrationDataList.Count())
-                    CustomeDescriptionText = string.IsNullOrEmpty(_cacheRegistrationCode[value].CustomDescription)
+                    CustomeDescriptionText = string.IsNullOrEmpty(_cachedRegistrations[value].CustomDescription)
                                              ? ""
-                                             : _cacheRegistrationCode[value].CustomDescription;
+                                             : _cachedRegistrations[value].CustomDescription;
 
                 //Update Cards list order, Only if there are items in the list
                 if (_registrationsSelectedIndex >= 0 && _registrationsSelectedIndex < _registrationDataList.Count())
                 {
-                    var tempCustomDescription = _cacheRegistrationCode[_registrationsSelectedIndex].CustomDescription;
+                    var previousCustomDescription = _cachedRegistrations[_registrationsSelectedIndex].CustomDescription;
                     RegistrationDataList[_registrationsSelectedIndex].CustomDescription
-                        = string.IsNullOrEmpty(tempCustomDescription)
-                              ? _cacheRegistrationCode[_registrationsSelectedIndex].RegistrationCode
-                              : tempCustomDescription;
+                        = string.IsNullOrEmpty(previousCustomDescription)
+                              ? _cachedRegistrations[_registrationsSelectedIndex].RegistrationCode
+                              : previousCustomDescription;
                 }
 
                 if (value >= 0 && value < _registrationDataList.Count())
@@ -144,7 +144,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
                     _isRemoveEnabled = value != 0;
                     _isSaveEnabled = false;
 
-                    IsRememberMeChecked = _cacheRegistrationCode[value].RememberMeSetting;
+                    IsRememberMeChecked = _cachedRegistrations[value].RememberMeSetting;
                 }
 
                 KeepMeLoginVisbility = false;
@@ -252,7 +252,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
         private void RemovalConfirmed()
         {
             Presenter.RemoveRegistration(SelectedRegistrationData.RegistrationCode);
-            _cacheRegistrationCode.RemoveAt(_registrationsSelectedIndex);
+            _cachedRegistrations.RemoveAt(_registrationsSelectedIndex);
             RegistrationDataList.RemoveAt(_registrationsSelectedIndex);
             // nothing is selected until the user picks another registration
             _isRemoveEnabled = false;
@@ -267,18 +267,18 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
 
         public void SaveRegistrationSetting()
         {
-            // Update _cacheRegistrationCode if User made some changes.
-            bool isRememberMeCheckChanged = _isRememberMeChecked;
-            bool isOldRememberMeChecked   = _cacheRegistrationCode[RegistrationsSelectedIndex].RememberMeSetting;
-            if (Presenter.ShowRememberMeAlert(isOldRememberMeChecked, isRememberMeCheckChanged) )
+            // Update _cachedRegistrations if User made some changes.
+            bool isNewRememberMeChecked = _isRememberMeChecked;
+            bool isOldRememberMeChecked   = _cachedRegistrations[RegistrationsSelectedIndex].RememberMeSetting;
+            if (Presenter.ShowRememberMeAlert(isOldRememberMeChecked, isNewRememberMeChecked) )
             {
                 // If the user has made any changes, show Remember Registration Confirmation Dialog.
                 MessageBox.Show(LocalizedStrings.REMEMBER_ME_CHANGED_CONFIRMATION_MESSAGE, LocalizedStrings.CONFIRMATION_DIALOG_TITLE,
                                 MessageBoxButton.OK,     MessageBoxImage.Warning);
             }
 
-            _cacheRegistrationCode[RegistrationsSelectedIndex].CustomDescription = CustomeDescriptionText;
-            _cacheRegistrationCode[RegistrationsSelectedIndex].RememberMeSetting = _isRememberMeChecked;
+            _cachedRegistrations[RegistrationsSelectedIndex].CustomDescription = CustomeDescriptionText;
+            _cachedRegistrations[RegistrationsSelectedIndex].RememberMeSetting = _isRememberMeChecked;
             _registrationDataList[RegistrationsSelectedIndex].CustomDescription
                 = string.IsNullOrEmpty(CustomeDescriptionText)
                       ? SelectedRegistrationData.RegistrationCode
@@ -287,7 +287,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
             if (RegistrationsSelectedIndex == 0)
                 Presenter.UpdateRememberMeForCurrentSession(isOldRememberMeChecked);
 
-            Presenter.SaveRegistrationChange(_cacheRegistrationCode[RegistrationsSelectedIndex]);
+            Presenter.SaveRegistrationChange(_cachedRegistrations[RegistrationsSelectedIndex]);
             _isSaveEnabled = false;
         }
 
@@ -302,10 +302,10 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
             _isSaveEnabled = true;
         }
 
-        public void PopulateRegistrationList(IEnumerable<RegistrationPersistenceDto> RegistrationList)
+        public void PopulateRegistrationList(IEnumerable<RegistrationPersistenceDto> registrations)
         {
-            var list = RegistrationList.ToList();
-            _cacheRegistrationCode = list;
+            var list = registrations.ToList();
+            _cachedRegistrations = list;
 
             _registrationDataList.Clear();
 
@@ -331,9 +331,9 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
 
         private void SetRegistrationListHeaderTitle()
         {
-            if (_cacheRegistrationCode == null) return;
+            if (_cachedRegistrations == null) return;
 
-            if (_cacheRegistrationCode.Any())
+            if (_cachedRegistrations.Any())
                 RegistrationListViewHeaderText = LocalizedStrings.SAVED_REGISTRATION_TITLE;
             else
                 RegistrationListViewHeaderText = SaveRegistration
@@ -349,7 +349,7 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
         public void ClearRegistrationData()
         {
             RightSideVisibility = false;
-            _cacheRegistrationCode.Clear();
+            _cachedRegistrations.Clear();
             _registrationDataList.Clear();
             _isSaveEnabled = false;
         }
@@ -359,10 +359,10 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationManagementUseCase
         /// </summary>
         private async void SetKeepMeLoginVisibilityFromRemote()
         {
-            if (_registrationsSelectedIndex >= 0 && _registrationsSelectedIndex < _cacheRegistrationCode.Count())
+            if (_registrationsSelectedIndex >= 0 && _registrationsSelectedIndex < _cachedRegistrations.Count())
             {
                 var selectedIndex = _registrationsSelectedIndex;
-                var visible = await Presenter.GetRemoteRememberMeAdminSetting(_cacheRegistrationCode[selectedIndex].RegistrationCode);
+                var visible = await Presenter.GetRemoteRememberMeAdminSetting(_cachedRegistrations[selectedIndex].RegistrationCode);
                 // a lookup for an earlier selection may end after the current one's
                 if (selectedIndex == _registrationsSelectedIndex)
                 {

@@ -119,12 +119,11 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationUseCase
                     try
                     {
                         if (!OperatingSystem.IsWindows()) return;
-                        var startInfo = new ProcessStartInfo()
+                        Process.Start(new ProcessStartInfo()
                         {
                             FileName = WINDOWS_RELNOTES_LINK,
                             UseShellExecute = true
-                        };
-                        Process.Start(startInfo);
+                        });
                     }
                     catch(Exception e)
                     {
@@ -242,18 +241,18 @@ namespace WorkSpacesClient.Windows.UseCases.RegistrationUseCase
         private bool _isRegisterButtonEnabled =>
             !string.IsNullOrWhiteSpace(_registrationInputText) && registrationState != RegistrationState.Started;
 
-        public void SetRegistrationList(IEnumerable<RegistrationPersistenceDto> RegistrationCodes)
+        public void SetRegistrationList(IEnumerable<RegistrationPersistenceDto> registrations)
         {
             AliasIntroTextVisibility = Visibility.Hidden;
-            RegistrationData = new ObservableCollection<RegistrationCodeDescriptor>(RegistrationCodes.Select(r=>
+            RegistrationData = new ObservableCollection<RegistrationCodeDescriptor>(registrations.Select(r=>
             new RegistrationCodeDescriptor
             {
                 Description = r.CustomRegistrationData(),
                 RegCode = r.RegistrationCode
             }));
-            if(RegistrationCodes.Count() >= 2)
+            if(registrations.Count() >= 2)
             {
-                AliasIntroTextVisibility = (RegistrationCodes.Any(rc => !string.IsNullOrEmpty(rc.CustomDescription))) ? Visibility.Hidden : Visibility.Visible;
+                AliasIntroTextVisibility = (registrations.Any(rc => !string.IsNullOrEmpty(rc.CustomDescription))) ? Visibility.Hidden : Visibility.Visible;
             }
             ChangeStringAccordingToRegList();
         }

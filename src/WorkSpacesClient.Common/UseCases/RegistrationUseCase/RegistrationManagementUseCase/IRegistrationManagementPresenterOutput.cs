@@ -5,7 +5,7 @@ namespace WorkSpacesClient.Common.UseCases.RegistrationUseCase.RegistrationManag
 {
     public interface IRegistrationManagementPresenterOutput : IPresenterOutputBase
     {
-        void PopulateRegistrationList(IEnumerable<RegistrationPersistenceDto> RegistrationList);
+        void PopulateRegistrationList(IEnumerable<RegistrationPersistenceDto> registrations);
 
         void PopulateSaveRegistration(bool saveRegistration);
 
