@@ -5,7 +5,6 @@ using WorkSpacesClient.Common.UseCases.CommonGateways.ApiGateway.CustomizationSe
 using WorkSpacesClient.Common.UseCases.CommonInteractors.AuthenticateInteractor.Methods;
 using WorkSpacesClient.Common.UseCases.StartupUseCase;
 using WorkSpacesClient.Windows.ipc;
-using WorkSpacesClient.Windows.ipc.model;
 using WorkSpacesClient.Windows.UseCases.Authenticate.SSOAuthentication;
 using Xunit;
 

@@ -113,7 +113,7 @@ namespace WorkSpacesClient.Tests.SignIn
         public PcoipAllocatedResource PcoipResource { get; private set; }
 
         public void NavigateToAuthenticationCompleteUseCase() => Calls.Add("Complete");
-        public void NavigateToBeginPreSessionUseCase(WarpdriveSuccessAuthCredentials wsc) { WarpDriveCredentials = wsc; Calls.Add("BeginPreSession"); }
+        public void NavigateToBeginPreSessionUseCase(WarpdriveSuccessAuthCredentials credentials) { WarpDriveCredentials = credentials; Calls.Add("BeginPreSession"); }
         public void NavigateToRegisterUseCase() => Calls.Add("Register");
         public void NavigateToReauthenticate() => Calls.Add("Reauthenticate");
         public void NavigateToWarpDrive(WarpDriveAuthenticationMethod method, StartUpConfigDto startUpConfigDto) => Calls.Add("WarpDrive");

@@ -1,4 +1,3 @@
-using System.Security;
 using WorkSpacesClient.Common.Entity;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
 using WorkSpacesClient.Common.UseCases.Authenticate.DeviceAuthentication;

@@ -9,7 +9,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate
     {
         void NavigateToAuthenticationCompleteUseCase();
 
-        void NavigateToBeginPreSessionUseCase(WarpdriveSuccessAuthCredentials wsc);
+        void NavigateToBeginPreSessionUseCase(WarpdriveSuccessAuthCredentials credentials);
 
         void NavigateToRegisterUseCase();
 

@@ -6,6 +6,6 @@ namespace WorkSpacesClient.Common.UseCases.SmartCardPinUseCase
 {
     public interface ISmartCardPinPresenterOutput : IPresenterOutputBase
     {
-        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string legalTextViewer);
+        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string assetsDirectoryUrl);
     }
 }

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using WorkSpacesClient.Common.Constants;
@@ -103,8 +102,7 @@ namespace WorkSpacesClient.Windows.UI.WebControl
             {
                 try
                 {
-                    var webViewEnvironment = await CreateWebView2Environment(browserExeFolder, userDataFolder).ConfigureAwait(true);
-                    _webViewEnv = webViewEnvironment;
+                    _webViewEnv = await CreateWebView2Environment(browserExeFolder, userDataFolder).ConfigureAwait(true);
                     await EnsureCoreWebView2Async(_webViewEnv).ConfigureAwait(true);
                     webView2Exception = null;
                     break;
@@ -197,8 +195,8 @@ namespace WorkSpacesClient.Windows.UI.WebControl
             if (WebView2DisposedLookup.ContainsKey(settingGroupName))
             {
                 var now = DateTime.Now;
-                var prevProcessStartTime = WebView2DisposedLookup.First(x => settingGroupName.Equals(x.Key, StringComparison.InvariantCultureIgnoreCase)).Value;
-                var elapsedTime = now > prevProcessStartTime ? now - prevProcessStartTime : TimeSpan.FromMilliseconds(0);
+                var previousDisposeTime = WebView2DisposedLookup.First(x => settingGroupName.Equals(x.Key, StringComparison.InvariantCultureIgnoreCase)).Value;
+                var elapsedTime = now > previousDisposeTime ? now - previousDisposeTime : TimeSpan.FromMilliseconds(0);
                 return (int)Math.Max(MaxWaitingTimeForDisposeWebView2.TotalMilliseconds - elapsedTime.TotalMilliseconds, 0);
             }
 
@@ -269,7 +267,7 @@ namespace WorkSpacesClient.Windows.UI.WebControl
             {
                 if (CoreWebView2 == null) return false;
 
-                var result = await ExecuteScriptAsync("1+1").ConfigureAwait(true);
+                await ExecuteScriptAsync("1+1").ConfigureAwait(true);
                 Metric.Emit(Operation.WebView2ExecuteScriptStatus, MetricResult.Success,
                     new KeyValuePair<Dimension, string>(Dimension.SettingsGroupName, settingsGroupName));
 
@@ -404,10 +402,8 @@ namespace WorkSpacesClient.Windows.UI.WebControl
                     break;
 
             }
-            var environment = await CoreWebView2Environment.CreateAsync(browserExecutableFolder, userDataFolder,
+            return await CoreWebView2Environment.CreateAsync(browserExecutableFolder, userDataFolder,
                 new CoreWebView2EnvironmentOptions(proxyArguments)).ConfigureAwait(true);
-
-            return environment;
         }
 
         private static string GetCurrentProcessDirectory()
@@ -607,8 +603,8 @@ namespace WorkSpacesClient.Windows.UI.WebControl
             if (certCollection.Count > 0) // user successfully selected certificate
             {
                 X509Certificate2 selectedCertificate = certCollection[0];
-                var CoreWebView2ClientCertificateEntry = x509CertificatesMap[selectedCertificate];
-                result = new KeyValuePair<X509Certificate2, CoreWebView2ClientCertificate>(selectedCertificate, CoreWebView2ClientCertificateEntry);
+                var clientCertificate = x509CertificatesMap[selectedCertificate];
+                result = new KeyValuePair<X509Certificate2, CoreWebView2ClientCertificate>(selectedCertificate, clientCertificate);
 
                 return true;
             }

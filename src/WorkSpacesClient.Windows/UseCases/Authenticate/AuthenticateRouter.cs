@@ -40,13 +40,13 @@ public class AuthenticateRouter : IAuthenticateRouter
             IPrepareWorkspacePresenterInput, IPrepareWorkspacePresenterOutput>();
     }
 
-    public void NavigateToBeginPreSessionUseCase(WarpdriveSuccessAuthCredentials wsc)
+    public void NavigateToBeginPreSessionUseCase(WarpdriveSuccessAuthCredentials credentials)
     {
         _navigationService
             .NavigateTo<BeginPreSessionUseCase.BeginPreSessionViewModel, Common.UseCases.BeginPreSessionUseCase.BeginPreSessionPresenter,
                 Common.UseCases.BeginPreSessionUseCase.IBeginPreSessionPresenterInput,
                 Common.UseCases.BeginPreSessionUseCase.IBeginPreSessionPresenterOutput>(
-                (vm, p) => { p.SetWarpDriveAuthInfo(wsc); });
+                (vm, p) => { p.SetWarpDriveAuthInfo(credentials); });
     }
 
     public void NavigateToRegisterUseCase()

@@ -14,7 +14,6 @@ using WorkSpacesClient.Windows.UI;
 using WorkSpacesClient.WindowsCommon.Infrastructure;
 using System.Windows.Media.Imaging;
 
-using Action = System.Action;
 
 namespace WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase
 {
@@ -91,7 +90,7 @@ namespace WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase
         public SmartCardPinViewModel()
         {
             ChangeRegistrationCodeCommand = new RelayCommand(ReturnToRegisterPage);
-            PinEnteredCommand = new RelayCommand(OnRegisterClicked);
+            PinEnteredCommand = new RelayCommand(OnPinEntered);
             OpenItSupportUrlCommand = new RelayCommand(OpenItSupportUrl);
             OpenItSupportEmailAddressCommand = new RelayCommand(OpenItSupportEmailAddress);
             LinkIcon = new BitmapImage(new Uri(LinkIconPath, UriKind.RelativeOrAbsolute));
@@ -99,7 +98,7 @@ namespace WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase
             PhoneIcon = new BitmapImage(new Uri(PhoneIconPath, UriKind.RelativeOrAbsolute));
         }
 
-        public void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto? cobrandingDto, string legalTextViewer)
+        public void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto? cobrandingDto, string assetsDirectoryUrl)
         {
             if (cobrandingDto != null && cobrandingDto.DeviceTypeWindows != null)
             {
@@ -110,8 +109,7 @@ namespace WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase
                 }
                 else
                 {
-                    string fullPath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets"), DEFAULT_LOGO_NAME);
-                    LogoPath = fullPath;
+                    LogoPath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets"), DEFAULT_LOGO_NAME);
                 }
 
                 if (!string.IsNullOrEmpty(cobrandingDto?.DeviceTypeWindows.SupportLink))
@@ -138,7 +136,7 @@ namespace WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase
             }
         }
 
-        private void OnRegisterClicked()
+        private void OnPinEntered()
         {
             Presenter.EnteredPin(SecurePassword);
         }
@@ -152,12 +150,12 @@ namespace WorkSpacesClient.Windows.UseCases.SmartCardPinUseCase
         {
             try
             {
-                var ItSupportUrlString = ItSupportUrl;
-                if (!Uri.IsWellFormedUriString(ItSupportUrlString, UriKind.Absolute))
+                var supportUrl = ItSupportUrl;
+                if (!Uri.IsWellFormedUriString(supportUrl, UriKind.Absolute))
                 {
-                    ItSupportUrlString = Uri.EscapeUriString("http://" + ItSupportUrlString);
+                    supportUrl = Uri.EscapeUriString("http://" + supportUrl);
                 }
-                WindowsDevice.ExecuteUrl(ItSupportUrlString);
+                WindowsDevice.ExecuteUrl(supportUrl);
             }
             catch (Exception ex)
             {

@@ -13,7 +13,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
 
         void UncloakPage();
 
-        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string legalTextViewer);
+        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string assetsDirectoryUrl);
 
         void ShowTimeOutError();
 

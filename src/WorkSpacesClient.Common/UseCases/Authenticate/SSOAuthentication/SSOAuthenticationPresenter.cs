@@ -79,8 +79,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.SSOAuthentication
                 Output.SetSignInUrl(new SSOUrl { Url = url, State = _state });
                 Output.UncloakPage();
                 _signInTimeout = new CancellationTokenSource();
-                var token = _signInTimeout.Token;
-                _ = Task.Delay(SignInTimeout, token).ContinueWith(task =>
+                _ = Task.Delay(SignInTimeout, _signInTimeout.Token).ContinueWith(task =>
                 {
                     if (!task.IsCanceled)
                     {

@@ -21,7 +21,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
 
         Task<string> EvaluateJavaScriptAsync(string js);
 
-        Task<SecureString> RetrievePasswordAsync(string js);
+        Task<SecureString> RetrievePasswordAsync(string passwordDomElementId);
 
         string GetOnBeforeUnloadScript();
 
@@ -38,7 +38,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
 
         void SetRememberMeOnUi(bool adminEnabled, bool userEnabled);
 
-        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string legalTextViewer);
+        void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string assetsDirectoryUrl);
 
         void ShowTimeOutError();
 

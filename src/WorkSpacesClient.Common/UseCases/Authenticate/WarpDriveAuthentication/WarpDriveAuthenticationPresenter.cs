@@ -232,8 +232,7 @@ namespace WorkSpacesClient.Common.UseCases.Authenticate.WarpDriveAuthentication
         {
             _pageLoad?.Cancel();
             _pageLoad = new CancellationTokenSource();
-            var token = _pageLoad.Token;
-            Task.Delay(PageLoadTimeout, token).ContinueWith(task =>
+            Task.Delay(PageLoadTimeout, _pageLoad.Token).ContinueWith(task =>
             {
                 if (!task.IsCanceled)
                 {

@@ -148,7 +148,7 @@ public class SSOAuthenticationViewModel : WindowsViewModelBase<ISSOAuthenticatio
     {
         SSOVisible = true;
     }
-    public void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string legalTextViewer)
+    public void SetCobrandingAssets(PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string assetsDirectoryUrl)
     {
         if (cobrandingDto?.DeviceTypeWindows != null)
         {

@@ -20,9 +20,9 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         void SetBrowserUrl(Uri url);
         Task<string> GetBrowserHtml();
         void SetRememberMeOnUi(bool adminEnabled, bool userEnabled);
-        void SetLegalText(string legalBannerDescription, bool isCoBranded, string legalTextViewer);
+        void SetLegalText(string legalBannerDescription, bool isCoBranded, string assetsDirectoryUrl);
         Task<string> EvaluateJavaScriptAsync(string js);
-        Task<SecureString> RetrievePasswordAsync(string js);
+        Task<SecureString> RetrievePasswordAsync(string passwordDomElementId);
         string GetOnBeforeUnloadScript();
         SecureString OnCollectUserNamePasswordReturned(string requestId, string encryptedPassword);
         void SetupJSCallback(Action<string> callback);

@@ -66,8 +66,7 @@ public class LegalBannerParser
 
     private string GetLinkItem(string linkText)
     {
-        string formattedLink = Regex.Replace(linkText, LinkItemPattern, "", RegexOptions.Singleline);
-        return formattedLink;
+        return Regex.Replace(linkText, LinkItemPattern, "", RegexOptions.Singleline);
     }
 
     public string GetHref(string linkText)

@@ -18,7 +18,6 @@ using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.UseCases.CommonGateways.HttpClientWorker;
 using WorkSpacesClient.Windows.Infrastructure;
 using WorkSpacesClient.Windows.UI.WebControl;
-using WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication;
 using WorkSpacesClient.Windows.ipc.model;
 
 namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
@@ -119,19 +118,19 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             }
         }
 
-        public void SetLegalText(string legalBannerDescription, bool isCoBranded, string legalTextViewer)
+        public void SetLegalText(string legalBannerDescription, bool isCoBranded, string assetsDirectoryUrl)
         {
             if (LegalTextViewer.IsInitialized)
             {
-                var htmlString = CreateLegalBannerHtmlString(legalBannerDescription, isCoBranded, legalTextViewer);
+                var htmlString = CreateLegalBannerHtmlString(legalBannerDescription, isCoBranded, assetsDirectoryUrl);
                 LegalTextViewer.NavigateToString(htmlString);
             }
         }
 
-        private static string CreateLegalBannerHtmlString(string content, bool isCoBranded, string legalTextViewer)
+        private static string CreateLegalBannerHtmlString(string content, bool isCoBranded, string assetsDirectoryUrl)
         {
             const string format = "<html><head><meta charset='UTF-8'><link href='{0}' rel='stylesheet' type='text/css'></head><body><div class='Main'><div class='{1}'><div class='LegalText'>{2}</div></div></div></div></body></html>";
-            var css = string.Format(CultureInfo.InvariantCulture, "{0}legalTextStyles.css", legalTextViewer);
+            var css = string.Format(CultureInfo.InvariantCulture, "{0}legalTextStyles.css", assetsDirectoryUrl);
             string cssClass = isCoBranded ? "BottomAlign" : "TopAlign";
 
             return string.Format(CultureInfo.InvariantCulture, format, css, cssClass, content);
@@ -147,7 +146,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             return string.Empty;
         }
 
-        public async Task<SecureString> RetrievePasswordAsync(string js)
+        public async Task<SecureString> RetrievePasswordAsync(string passwordDomElementId)
         {
             return await _webView2PasswordRetriever.RetrievePasswordAsync(WarpDrivePagePasswordElementId).ConfigureAwait(true);
         }

@@ -235,11 +235,11 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
             return string.Empty;
         }
 
-        public async Task<SecureString> RetrievePasswordAsync(string js)
+        public async Task<SecureString> RetrievePasswordAsync(string passwordDomElementId)
         {
-            if (!string.IsNullOrEmpty(js) && _view != null)
+            if (!string.IsNullOrEmpty(passwordDomElementId) && _view != null)
             {
-                return await _view.RetrievePasswordAsync(js).ConfigureAwait(true);
+                return await _view.RetrievePasswordAsync(passwordDomElementId).ConfigureAwait(true);
             }
             return null;
         }
@@ -285,7 +285,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         }
 
         public void SetCobrandingAssets(
-            PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string legalTextViewer)
+            PlatformWsAssetsDto platformWsAssets, ClientBrandingDto cobrandingDto, string assetsDirectoryUrl)
         {
             if (cobrandingDto?.DeviceTypeWindows != null)
             {
@@ -300,11 +300,11 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
 
                 if (!string.IsNullOrEmpty(loginMessage))
                 {
-                    _view?.SetLegalText(loginMessage, true, legalTextViewer);
+                    _view?.SetLegalText(loginMessage, true, assetsDirectoryUrl);
                 }
                 else
                 {
-                    _view?.SetLegalText(DEFAULT_MESSAGE, false, legalTextViewer);
+                    _view?.SetLegalText(DEFAULT_MESSAGE, false, assetsDirectoryUrl);
                 }
 
             }
@@ -317,7 +317,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
                 TopLogoPath = platformWsAssets?.WorkSpaceBrandedUrlFullPath;
                 _view?.SetLegalText(platformWsAssets?.BannerDescription,
                     platformWsAssets?.IsCoBranded == true,
-                    legalTextViewer);
+                    assetsDirectoryUrl);
             }
         }
 
@@ -372,8 +372,7 @@ namespace WorkSpacesClient.Windows.UseCases.Authenticate.WarpDriveAuthentication
         {
             if (_view != null)
             {
-                var cookies = await _view.GetCookies(_loginUri).ConfigureAwait(true);
-                _cookies = cookies;
+                _cookies = await _view.GetCookies(_loginUri).ConfigureAwait(true);
             }
         }
         
