@@ -59,9 +59,9 @@ namespace WorkSpacesServices
             {
                 var workspace = action switch
                 {
-                    ResourceAction.REBOOT => Allowed(session, "Reboot", AVAILABLE, IMPAIRED, UNHEALTHY),
-                    ResourceAction.REBUILD => Allowed(session, "Rebuild", AVAILABLE, IMPAIRED, UNHEALTHY, ERROR, STOPPED),
-                    _ => Allowed(session, null, AVAILABLE),
+                    ResourceAction.REBOOT => AllowedWorkspace(session, "Reboot", AVAILABLE, IMPAIRED, UNHEALTHY),
+                    ResourceAction.REBUILD => AllowedWorkspace(session, "Rebuild", AVAILABLE, IMPAIRED, UNHEALTHY, ERROR, STOPPED),
+                    _ => AllowedWorkspace(session, null, AVAILABLE),
                 };
                 if (action == ResourceAction.TERMINATE && (workspace.ResourceType != ResourceType.WORKSPACE_POOL || workspace.SessionId == null))
                 {
@@ -80,7 +80,7 @@ namespace WorkSpacesServices
         {
             lock (_lock)
             {
-                var workspace = Allowed(session, "SwitchRunningMode", AVAILABLE, STOPPED);
+                var workspace = AllowedWorkspace(session, "SwitchRunningMode", AVAILABLE, STOPPED);
                 workspace.RunningMode = runningMode.ToString();
                 BeginTransition(workspace, UPDATING, Enum.Parse<WorkspaceState>(workspace.State));
                 return Task.CompletedTask;
@@ -91,7 +91,7 @@ namespace WorkSpacesServices
         {
             lock (_lock)
             {
-                var workspace = Allowed(session, "IncreaseVolumeSize", AVAILABLE, STOPPED);
+                var workspace = AllowedWorkspace(session, "IncreaseVolumeSize", AVAILABLE, STOPPED);
                 if (NextVolumeStep(workspace) != (drive, newSizeGib))
                 {
                     throw Refusal(workspace, $"{drive}: {newSizeGib} GiB is not the next volume step");
@@ -124,7 +124,7 @@ namespace WorkSpacesServices
         {
             lock (_lock)
             {
-                var workspace = Allowed(session, "ChangeComputeType", AVAILABLE, STOPPED);
+                var workspace = AllowedWorkspace(session, "ChangeComputeType", AVAILABLE, STOPPED);
                 if (computeType == workspace.ComputeType || OfferedComputeTypes(workspace).All(type => type.Name != computeType))
                 {
                     throw Refusal(workspace, $"{computeType} is not offered");
@@ -148,7 +148,7 @@ namespace WorkSpacesServices
             ComputeTypes.Any(type => type.Name == workspace.ComputeType) ? ComputeTypes : Enumerable.Empty<(string, string, string)>();
 
         /// <summary>The session user's workspace, when the directory allows the action and the workspace's state accepts it.</summary>
-        private WorkspaceRecord Allowed(Session session, string permission, params WorkspaceState[] states)
+        private WorkspaceRecord AllowedWorkspace(Session session, string permission, params WorkspaceState[] states)
         {
             var workspace = OwnWorkspace(session, FindWorkspace(session)?.WorkspaceId, ErrorCode.SelfServiceActionRefused);
             if (permission != null && !workspace.SelfServicePermissions.Contains(permission))

@@ -70,9 +70,9 @@ namespace WorkSpacesClient.Tests
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
             {
-                var result = type.GetGenericArguments()[0];
-                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(result)
-                    .Invoke(null, new[] { result.IsValueType ? Activator.CreateInstance(result) : null });
+                var resultType = type.GetGenericArguments()[0];
+                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(resultType)
+                    .Invoke(null, new[] { resultType.IsValueType ? Activator.CreateInstance(resultType) : null });
             }
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }

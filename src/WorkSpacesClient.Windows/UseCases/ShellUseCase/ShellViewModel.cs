@@ -9,7 +9,7 @@ using WorkSpacesClient.Windows.UI;
 namespace WorkSpacesClient.Windows.UseCases.ShellUseCase
 {
     /// <summary>
-    /// View model for <see cref="ShellWindow"/>
+    /// View model for <see cref="MainWindow"/>
     /// </summary>
     public class ShellViewModel : WindowsViewModelBase<IShellPresenterInput>, IShellPresenterOutput
     {
