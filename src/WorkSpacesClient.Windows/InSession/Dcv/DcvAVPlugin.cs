@@ -87,8 +87,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
 
             try
             {
-                var webcamDevicesList = _webcam.Devices;
-                webcamDevicesList = webcamDevicesList ?? Enumerable.Empty<IStreamingDevice>();
+                var webcamDevicesList = _webcam.Devices ?? Enumerable.Empty<IStreamingDevice>();
                 Log.Debug("Device list:");
                 videoIn = webcamDevicesList.Select((webcamDevice) =>
                 {
@@ -121,11 +120,11 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                     return true;
                 }
 
-                var selectedDevice = _webcam?.Devices
+                var matchingDevices = _webcam?.Devices
                     .Where((device) => device.DeviceID == uint.Parse(deviceId, CultureInfo.InvariantCulture));
-                if (selectedDevice.Any())
+                if (matchingDevices.Any())
                 {
-                    AttachWebcam(selectedDevice.First());
+                    AttachWebcam(matchingDevices.First());
                     return true;
                 }
             }

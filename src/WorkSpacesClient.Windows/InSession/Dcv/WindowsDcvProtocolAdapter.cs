@@ -49,7 +49,6 @@ using WorkSpacesClient.Windows.WindowManager;
 using Log = WorkSpacesClient.Common.Infrastructure.Diagnostics.Log;
 using Monitor = DcvWpf.Monitor;
 using Proxy = DcvWpf.Proxy;
-using Timer = System.Timers.Timer;
 
 
 namespace WorkSpacesClient.Windows.InSession.Dcv
@@ -69,7 +68,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
         internal PreparedDcvResource BrokerResource { private get; set; }
         private readonly IWpfWindowManager _windowManager;
 
-        internal IInSessionMetricTracker _metricTracker { private get; set; }
+        internal IInSessionMetricTracker MetricTracker { private get; set; }
 
         private readonly IToggleFullScreenMenuAction _fullscreenToggler;
         private readonly IToggleFullScreenOnSelectedMonitorsMenuAction _fullscreenOnSelectedMonitorsToggler;
@@ -205,7 +204,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             Log.Debug($"CurrentConnection_Disconnected called (DisconnectionReason: {e.DisconnectionReason})");
 
             _windowManager.DeleteCtrlAltDelHandler();
-            _metricTracker.Stop();
+            MetricTracker.Stop();
 
             if (TriggerAutoReconnect(e))
             {
@@ -242,17 +241,17 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             }
 
             string disconnectionReason = e.DisconnectionReason.ToString();
-            long metricsMetricId = (int) e.DisconnectionReason;
+            long disconnectReasonCode = (int) e.DisconnectionReason;
             if (_failedTopologyMap)
             {
                 reason = DisconnectReason.TopologyMismatch;
-                metricsMetricId = (int)DisconnectReason.TopologyMismatch;
+                disconnectReasonCode = (int)DisconnectReason.TopologyMismatch;
                 disconnectionReason = "Mismatched local and remote display layout.";
 
             }
             _windowManager.CloseInSession(reason, disconnectionReason);
             State = ProtocolState.Closed;
-            Metric.EmitDisconnectMetric(metricsMetricId, GetDcvClientVersion(), Protocols.DCV);
+            Metric.EmitDisconnectMetric(disconnectReasonCode, GetDcvClientVersion(), Protocols.DCV);
         }
 
         private bool TriggerAutoReconnect(DisconnectEventArgs e)
@@ -307,7 +306,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 _settingsInteractor.GetPeripheralDevicesSettings();
 
             bool isMicrophoneEnabled = peripheralSettings.AudioInSettings.Enabled;
-            PeripheralDeviceSettingPersistenceEntity _peripheralDevice = peripheralSettings.VideoInSettings;
+            PeripheralDeviceSettingPersistenceEntity videoInSettings = peripheralSettings.VideoInSettings;
             bool isRememberStateSettings = peripheralSettings.RememberStateSettings;
 
             SetupKeyboardShortcuts();
@@ -319,9 +318,9 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 peripheralDeviceName = _avPlugin._attachedWebcam.DeviceName;
             }
 
-            if (_peripheralDevice?.Enabled == true && peripheralDeviceName == null && isRememberStateSettings)
+            if (videoInSettings?.Enabled == true && peripheralDeviceName == null && isRememberStateSettings)
             {
-                peripheralDeviceName = _peripheralDevice.DeviceName;
+                peripheralDeviceName = videoInSettings.DeviceName;
                 Metric.Emit(Operation.SetSessionPeripheralsStateSettings, MetricName.PeripheralWebcamInitialConfig,
                     1f);
             }
@@ -448,8 +447,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 return;
             }
 
-            var windowHandles = _windowManager.WindowHandles;
-            foreach (var hwnd in windowHandles)
+            foreach (var hwnd in _windowManager.WindowHandles)
             {
                 if (NativeMethods.SetWindowDisplayAffinity(hwnd,
                         enabled ? 1u : 0u) == 0)
@@ -613,7 +611,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
 
         private void SetupKeyboardShortcuts()
         {
-            _currentConnection.Input.KeyboardShortcutEvent += (s, see) => (see.UserData as Action)?.Invoke();
+            _currentConnection.Input.KeyboardShortcutEvent += (s, e) => (e.UserData as Action)?.Invoke();
 
             if (_fullscreenToggler != null)
             {
@@ -857,7 +855,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
 
                     _connectionConfiguration.Transport = TransportType.WebSocket;
                     _connectionConfiguration.Host = BrokerResource.DcvTcpGatewayHost;
-                    _connectionConfiguration.Port = (uint) BrokerResource.TcpPort.Value;
+                    _connectionConfiguration.Port = BrokerResource.TcpPort.Value;
                     _connectionConfiguration.WebUrlPath = BrokerResource.DCVTcpGatewayPath;
                     _wsTokenProvider?.Dispose();
                     _wsTokenProvider = new WAdapter.TokenProvider(_connectionConfiguration.AuthToken);
@@ -1094,7 +1092,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             }
 
             Log.Error($"Unable to connect Dcv Session, Reason: {result.ConnectionFailureReason}");
-            long metricsMetricId;
+            long disconnectReasonCode;
             DisconnectReason disconnectionReason;
             switch (result.ConnectionFailureReason)
             {
@@ -1124,24 +1122,24 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             }
 
             var disconnectionReasonString  = result.ConnectionFailureReason.ToString();
-            metricsMetricId = (long)result.ConnectionFailureReason;
+            disconnectReasonCode = (long)result.ConnectionFailureReason;
 
             if (_failedTopologyMap)
             {
                 disconnectionReason = DisconnectReason.TopologyMismatch;
-                metricsMetricId = (long)DisconnectReason.TopologyMismatch;
+                disconnectReasonCode = (long)DisconnectReason.TopologyMismatch;
                 disconnectionReasonString = "Mismatched local and remote display layout.";
             }
 
             _windowManager.CloseInSession(disconnectionReason, disconnectionReasonString);
             State = ProtocolState.Closed;
-            Metric.EmitDisconnectMetric(metricsMetricId, GetDcvClientVersion(), Protocols.DCV);
+            Metric.EmitDisconnectMetric(disconnectReasonCode, GetDcvClientVersion(), Protocols.DCV);
         }
 
         private void OnSuccessfulConnection(DcvConnectResult result)
         {
             Log.Info("Connected to DCV WorkSpace");
-            _metricTracker.Start();
+            MetricTracker.Start();
 
             _currentConnection = result.Connection;
             _settingsInteractor.ResetInSessionPermissions();
@@ -1151,7 +1149,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 _currentConnection.Info.TimezoneRedirectionFeatureStatus = TimezoneRedirectionFeatureStatus.Enabled;
             }
 
-            GetReconnectInfo(_currentConnection.Info.ServerExtensionData);
+            ApplyReconnectInfo(_currentConnection.Info.ServerExtensionData);
 
             State = ProtocolState.Running;
 
@@ -1169,7 +1167,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             });
         }
 
-        private void GetReconnectInfo(string serverExtensionData)
+        private void ApplyReconnectInfo(string serverExtensionData)
         {
             if (string.IsNullOrEmpty(serverExtensionData))
             {
@@ -1311,8 +1309,8 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
         {
             _connectionConfiguration.Transport = extendedDCVEndpoint.transport.ToUpper(CultureInfo.InvariantCulture) == DcvGatewayType.Tcp.ToString() ? TransportType.WebSocket : TransportType.Quic;
             _connectionConfiguration.Host = extendedDCVEndpoint.hostname;
-            _connectionConfiguration.Port = (uint)extendedDCVEndpoint.port;
-            _connectionConfiguration.WebPort = (uint)(ushort.TryParse(extendedDCVEndpoint.tcpPort, out var parsedPort) ? parsedPort : extendedDCVEndpoint.port);
+            _connectionConfiguration.Port = extendedDCVEndpoint.port;
+            _connectionConfiguration.WebPort = ushort.TryParse(extendedDCVEndpoint.tcpPort, out var parsedPort) ? parsedPort : extendedDCVEndpoint.port;
             _connectionConfiguration.WebUrlPath = extendedDCVEndpoint.additionalEndpointAttributes?.routingPath?.TrimEnd('/') ?? "";
             _connectionConfiguration.ClientExtensionData = extendedDCVEndpoint.gatewayAuthToken;
             _connectionConfiguration.Proxy = GetProxyFromBrokerResource(extendedDCVEndpoint);
@@ -1442,22 +1440,22 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
 
         private List<ExtendedDCVEndpoint> ProbeEndpoints()
         {
-            Dictionary<ProbeEndpoint, List<ExtendedDCVEndpoint>> toSend = new Dictionary<ProbeEndpoint, List<ExtendedDCVEndpoint>>();
+            Dictionary<ProbeEndpoint, List<ExtendedDCVEndpoint>> endpointsByProbe = new Dictionary<ProbeEndpoint, List<ExtendedDCVEndpoint>>();
             List<ProbeEndpoint> probed = new List<ProbeEndpoint>();
 
             foreach (var endpoint in BrokerResource.ExtendedDCVEndpoints)
             {
                 var transport = (endpoint.transport.ToUpper() == DcvGatewayType.Tcp.ToString()) ? TransportType.WebSocket : TransportType.Quic;
-                var newEndpoint = new ProbeEndpoint($"{endpoint.hostname}:{endpoint.port}", transport);
-                probed.Add(newEndpoint);
+                var probeEndpoint = new ProbeEndpoint($"{endpoint.hostname}:{endpoint.port}", transport);
+                probed.Add(probeEndpoint);
 
-                if (toSend.ContainsKey(newEndpoint))
+                if (endpointsByProbe.ContainsKey(probeEndpoint))
                 {
-                    toSend[newEndpoint].Add(endpoint);
+                    endpointsByProbe[probeEndpoint].Add(endpoint);
                 }
                 else
                 {
-                    toSend.Add(newEndpoint, [endpoint]);
+                    endpointsByProbe.Add(probeEndpoint, [endpoint]);
                 }
             }
 
@@ -1473,7 +1471,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             var reachableEndpoints = new List<ExtendedDCVEndpoint>();
             foreach(var reachable in probing.Result.ToList())
             {
-                var sentEndpoint = toSend.ContainsKey(reachable) ? toSend[reachable].FirstOrDefault() : null;
+                var sentEndpoint = endpointsByProbe.ContainsKey(reachable) ? endpointsByProbe[reachable].FirstOrDefault() : null;
                 if (sentEndpoint == null)
                 {
                     Log.Warning("Probe {Target}:{Transport} does not exist in the client list", reachable.Target, reachable.Transport);
@@ -1481,7 +1479,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
                 }
 
                 reachableEndpoints.Add(sentEndpoint);
-                toSend[reachable].Remove(sentEndpoint);
+                endpointsByProbe[reachable].Remove(sentEndpoint);
             }
 
             Log.Debug("Reachable endpoints after probing:");
@@ -1555,9 +1553,9 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             State = State == ProtocolState.Streaming ?
                         ProtocolState.WaitingForNewLayout :
                         ProtocolState.Running;
-            List<Topology> _protocolTopologies = _windowManager.GetProtocolTopologies();
+            List<Topology> protocolTopologies = _windowManager.GetProtocolTopologies();
 
-            if (_protocolTopologies == null || _protocolTopologies.Count == 0)
+            if (protocolTopologies == null || protocolTopologies.Count == 0)
             {
                 Log.Debug($"DCV Connection could not be established as there are no local displays. Cannot connect.");
                 _windowManager.CloseInSession(DisconnectReason.WindowLayoutParseError, "No local displays found");
@@ -1569,9 +1567,9 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
 
             List<DcvWpf.Monitor> monitors = new List<DcvWpf.Monitor>();
 
-            for (var i = 0; i < _protocolTopologies.Count; i++)
+            for (var i = 0; i < protocolTopologies.Count; i++)
             {
-                Topology topology = _protocolTopologies[i];
+                Topology topology = protocolTopologies[i];
 
                 Monitor monitor = new Monitor(i.ToString(),
                                             (uint)topology.ScreenArea.Width,
@@ -1588,8 +1586,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             _currentConnection.Display.ImageScaling = imageScaling;
             Log.Debug($"Set scaling to {imageScaling.Mode}");
 
-            MonitorsLayout newLayout = new MonitorsLayout(monitors.ToArray());
-             _currentConnection.Display.RequestNewLayoutAsync(newLayout);
+            _currentConnection.Display.RequestNewLayoutAsync(new MonitorsLayout(monitors.ToArray()));
         }
 
         /// <summary>
@@ -1696,7 +1693,7 @@ namespace WorkSpacesClient.Windows.InSession.Dcv
             return;
         }
 
-        void IMouseEventProtocolAdapter.SendMouseMoveEvent(int x, int y, Rectangle Frame, MouseButtonPressedState currentState)
+        void IMouseEventProtocolAdapter.SendMouseMoveEvent(int x, int y, Rectangle agentPerceivedRect, MouseButtonPressedState mouseButtonPressedState)
         {
             // Nothing is handling mouse events here, do nothing
             return;

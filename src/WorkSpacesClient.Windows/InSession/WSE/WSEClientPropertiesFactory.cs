@@ -4,9 +4,25 @@ using WorkSpacesClient.Common.Protocol;
 
 namespace InSession.WSE
 {
-    public interface IWSEClientPropertiesFactory
+    public class WSEClientPropertiesFactory : IWSEClientPropertiesFactory
     {
-        WSEClientProperties CreateProperties(IntPtr[] windowHandles);
-        WSEClientUIProperties CreateUIProperties(IntPtr[] windowHandles);
+        public WSEClientProperties CreateProperties(IntPtr[] windowHandles)
+        {
+            var handles = CopyHandles(windowHandles);
+            Log.Debug($"WSE client properties created for {handles.Length} window(s)");
+            return new WSEClientProperties { WindowHandles = handles };
+        }
+
+        public WSEClientUIProperties CreateUIProperties(IntPtr[] windowHandles)
+        {
+            var handles = CopyHandles(windowHandles);
+            Log.Debug($"WSE client UI properties created for {handles.Length} window(s)");
+            return new WSEClientUIProperties { WindowHandles = handles };
+        }
+
+        private static IntPtr[] CopyHandles(IntPtr[] windowHandles)
+        {
+            return windowHandles == null ? Array.Empty<IntPtr>() : (IntPtr[])windowHandles.Clone();
+        }
     }
 }
