@@ -25,8 +25,6 @@ using WorkSpacesClient.Common.UseCases.DesktopDeviceRedirectionUseCase;
 using WorkSpacesClient.Windows.InSession.Keyboard;
 using WorkSpacesClient.Windows.InSession.Mouse;
 using WorkSpacesClient.Windows.WindowManager;
-using IAppState = WorkSpacesClient.Common.InSession.IAppState;
-using IWindowManager = WorkSpacesClient.Common.InSession.IWindowManager;
 
 namespace WorkSpacesClient.Windows.InSession.Pcoip
 {
@@ -58,7 +56,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
             connectionStateCallback = PcoipClientConnectionStateCallback;
             topologyCallback = TopologyCallback;
-            displayBufferUpdate = TestCsCallback_pcoip_client_display_buffer_set;
+            displayBufferUpdate = DisplayBufferSetCallback;
             _cursorCallback = CursorCallback;
             _keyboardStateCallback = KeyboardStateCallback;
             _usbDeviceCallback = UsbDeviceCallback;
@@ -143,8 +141,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
             var pcoipKeyboardState = PcoipKeyboardStateMapper.MapFrom(kbd_state);
             if (pcoipKeyboardState.locks_is_valid == 1 && _updateWorkspaceLockKeyStatesAction != null)
             {
-                LockKeyStates newlockKeyStates = PcoipKeyboardStateMapper.MapFrom(pcoipKeyboardState);
-                _updateWorkspaceLockKeyStatesAction(newlockKeyStates);
+                _updateWorkspaceLockKeyStatesAction(PcoipKeyboardStateMapper.MapFrom(pcoipKeyboardState));
             }
         }
 
@@ -173,8 +170,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
             PcoipCoreWrapper.pcoip_client_connection_state_callback_register(connectionStateCallback, IntPtr.Zero);
             PcoipCoreWrapper.pcoip_client_display_topology_callback_register(topologyCallback, IntPtr.Zero);
             _keyboardGCHandle = GCHandle.Alloc(new object());
-            var keyboardGCHandleAsIntPtr = (IntPtr)_keyboardGCHandle;
-            PcoipCoreWrapper.pcoip_client_keyboard_state_callback_register(_keyboardStateCallback, keyboardGCHandleAsIntPtr);
+            PcoipCoreWrapper.pcoip_client_keyboard_state_callback_register(_keyboardStateCallback, (IntPtr)_keyboardGCHandle);
             PcoipCoreWrapper.pcoip_client_cursor_callback_register(_cursorCallback, IntPtr.Zero);
             PcoipCoreWrapper.pcoip_client_usb_device_callback_register(_usbDeviceCallback, IntPtr.Zero);
 
@@ -235,7 +231,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                 return;
             }
 
-            var topologies = ((IWindowManager)_windowManager).GetProtocolTopologies();
+            var topologies = _windowManager.GetProtocolTopologies();
 
             foreach (var topoValue in topologies)
             {
@@ -275,7 +271,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
         {
             // Send logoff request and quit application
             PcoipCoreWrapper.pcoip_client_exit();
-            ((IAppState)_windowManager).UpdateAppState(WorkspaceAppState.Logoff, true);
+            _windowManager.UpdateAppState(WorkspaceAppState.Logoff, true);
         }
 
         public void ScanCodeDown(uint scancode, bool isExtended)
@@ -387,12 +383,12 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
             if (state == PCoIPClientConnectState.PCOIP_CLIENT_CONNECTED)
             {
                 _isConnected = true;
-                ((IMainThread)_windowManager).ExecuteOnMainThread(RequestTopology);
+                _windowManager.ExecuteOnMainThread(RequestTopology);
             }
             else if (state == PCoIPClientConnectState.PCOIP_CLIENT_DISCONNECTED)
             {
                 _isConnected = false;
-                ((IMainThread)_windowManager).ExecuteOnMainThread(() =>
+                _windowManager.ExecuteOnMainThread(() =>
                 {
                     _windowManager.CloseInSession(cause.ToDisconnectReson(), cause.ToString());
                     Metric.EmitDisconnectMetric((int) cause, "2.1", Protocols.PCoIP);
@@ -412,7 +408,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                 if (!_isReconnecting)
                 {
                     _isReconnecting = true;
-                    ((IMainThread)_windowManager).ExecuteOnMainThread(() =>
+                    _windowManager.ExecuteOnMainThread(() =>
                     {
                         _windowManager.BeginReconnectSession();
                     });
@@ -423,7 +419,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                 if (_isReconnecting)
                 {
                     _isReconnecting = false;
-                    ((IMainThread)_windowManager).ExecuteOnMainThread(() =>
+                    _windowManager.ExecuteOnMainThread(() =>
                     {
                         _windowManager.EndReconnectSession();
                     });
@@ -455,7 +451,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
                 }
             }
 
-            ((IMainThread)_windowManager).ExecuteOnMainThread(() =>
+            _windowManager.ExecuteOnMainThread(() =>
             {
                 _windowManager.RealignWindowOrderBasedOnRetrievedTopologies(topologies);
                 for (var i = 0; i < _windowManager.GetInsessionWindowCount() && i < topologies.Count; i++)
@@ -564,7 +560,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
             _windowManager.UpdateCursor(createdCursor);
         }
 
-        private void TestCsCallback_pcoip_client_display_buffer_set(int display_id, int x, int y, int w,
+        private void DisplayBufferSetCallback(int display_id, int x, int y, int w,
             int h, IntPtr user_arg)
         {
             if (!_isInitialized)
@@ -581,8 +577,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
             }
 
             metricHelper.NewFrameRefresh(display_id);
-            var refreshRect = new Rectangle(x, y, w, h);
-            _windowManager.RefreshScreen(display_id, refreshRect);
+            _windowManager.RefreshScreen(display_id, new Rectangle(x, y, w, h));
         }
 
         private void SetupPcoipLogging()
@@ -665,8 +660,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
         public bool IsStreaming(out long latency)
         {
-            var retrieved =  RetrievePcoipMetric(PCoIPClientStatU32DataEnum.PCOIP_ClientStatU32_Streaming_Successful, out latency);
-            return retrieved;
+            return RetrievePcoipMetric(PCoIPClientStatU32DataEnum.PCOIP_ClientStatU32_Streaming_Successful, out latency);
         }
 
         public long RoundTripTimeLatency()
@@ -694,8 +688,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
 
             if (result)
             {
-                var metric = Marshal.PtrToStructure<uint>((IntPtr)SWIGTYPE_p_unsigned_int.getCPtr(metricPointer));
-                latency = metric;
+                latency = Marshal.PtrToStructure<uint>((IntPtr)SWIGTYPE_p_unsigned_int.getCPtr(metricPointer));
             }
 
             PcoipCoreWrapper.delete_unsigned_intp(metricPointer);
@@ -778,8 +771,7 @@ namespace WorkSpacesClient.Windows.InSession.Pcoip
         {
             if (!_canInstallUsbDriver.HasValue)
             {
-                bool result = PcoipCoreWrapper.pcoip_client_usb_is_available() < 1;
-                _canInstallUsbDriver = result;
+                _canInstallUsbDriver = PcoipCoreWrapper.pcoip_client_usb_is_available() < 1;
             }
 
             return _canInstallUsbDriver.Value;
