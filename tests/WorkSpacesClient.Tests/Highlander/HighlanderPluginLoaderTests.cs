@@ -1,5 +1,4 @@
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
-using WorkSpacesClient.Common.InSession.Highlander.Message;
 using WorkSpacesClient.Common.InSession.Plugins;
 using WorkSpacesClient.Windows.InSession.Highlander;
 using Xunit;

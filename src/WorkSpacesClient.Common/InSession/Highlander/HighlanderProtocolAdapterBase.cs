@@ -343,15 +343,15 @@ namespace WorkSpacesClient.Common.InSession.Highlander
             _windowManager.ExecuteOnMainThread(() => _windowManager.CloseInSession(reason, $"WSP disconnection code {reasonCode}"));
         }
 
-        protected virtual void HostStateCallback(int reasonCode)
+        protected virtual void HostStateCallback(int hostState)
         {
-            Log.Info($"WSP host state {reasonCode}");
+            Log.Info($"WSP host state {hostState}");
             if (_state.Current is ProtocolState.Disconnecting or ProtocolState.Closed)
             {
                 return;
             }
 
-            if (reasonCode != _highlanderWrapper.HOST_STATE_CODE_READY)
+            if (hostState != _highlanderWrapper.HOST_STATE_CODE_READY)
             {
                 if (_state.Current == ProtocolState.Streaming)
                 {
@@ -439,8 +439,7 @@ namespace WorkSpacesClient.Common.InSession.Highlander
                 return;
             }
 
-            var dirtyRect = GetFinalRect(dirtyRectangles, numberOfRectangles);
-            UpdateDisplayInDirtyRect(index, data, dirtyRect);
+            UpdateDisplayInDirtyRect(index, data, GetFinalRect(dirtyRectangles, numberOfRectangles));
         }
 
         private void SetState(ProtocolState state)

@@ -8,7 +8,6 @@ using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.InSession.Highlander.Message;
 using WorkSpacesClient.Common.Infrastructure.ExceptionHandler;
 using WorkSpacesClient.Utils;
-using WorkSpacesClient.Windows.InSession.Highlander;
 
 namespace WorkSpacesClient.Windows.InSession.Highlander
 {
@@ -75,20 +74,20 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
                     continue;
                 }
 
-                if (channelIndex == 13 && !Environment.Is64BitOperatingSystem)
+                if (channelIndex == (int)PluginType.SmartCard && !Environment.Is64BitOperatingSystem)
                 {
                     Log.Warning("Stopped loading the SmartCard plugin due to being on a 32 bit OS");
                     continue;
                 }
 
-                if (channelIndex == 11 & audioInIsViaProtocol)
+                if (channelIndex == (int)PluginType.AudioIn & audioInIsViaProtocol)
                 {
                     Log.Warning("Loading Audio In Plugin via Protocol");
                     var audioInPlugin = new AudioInProtocolPlugin(_mainThread);
                     this.AvailablePlugins.Add(audioInPlugin);
                     audioInPlugin.Start();
                 }
-                else if (channelIndex == 6 & videoInIsViaProtocol)
+                else if (channelIndex == (int)PluginType.VideoIn & videoInIsViaProtocol)
                 {
                     var osVersion = Environment.OSVersion.Version;
 
@@ -104,14 +103,14 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
                 }
                 else
                 {
-                    var ps = new PluginSummary(
+                    var pluginSummary = new PluginSummary(
                         channelIndex,
                         pluginName,
                         !ShouldPluginAutoStart.Contains(pluginName));
-                    var pd = ps.ConstructDetails();
-                    if (pd.SetupPlugin(false))
+                    var pluginDetails = pluginSummary.ConstructDetails();
+                    if (pluginDetails.SetupPlugin(false))
                     {
-                        this.AvailablePlugins.Add(pd);
+                        this.AvailablePlugins.Add(pluginDetails);
                     }
                 }
             }
@@ -135,15 +134,15 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
             Log.Debug("Loading SmartCard plugin");
             var pluginName =
                 GetPluginNameFromPolicyName(MessageConstant.SMARTCARD_POLICY_NAME);
-            var ps = new PluginSummary(
+            var pluginSummary = new PluginSummary(
                 (int)PluginType.SmartCard,
                 pluginName,
                 !ShouldPluginAutoStart.Contains(pluginName));
-            var pd = ps.ConstructDetails();
-            if (pd.SetupPlugin(true))
+            var pluginDetails = pluginSummary.ConstructDetails();
+            if (pluginDetails.SetupPlugin(true))
             {
-                this.AvailablePlugins.Add(pd);
-                pd.LoadedInControlChannel = true;
+                this.AvailablePlugins.Add(pluginDetails);
+                pluginDetails.LoadedInControlChannel = true;
                 return;
             }
 

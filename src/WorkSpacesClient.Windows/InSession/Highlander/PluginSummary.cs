@@ -1,3 +1,5 @@
+using WorkSpacesClient.Common.InSession.Plugins;
+
 namespace WorkSpacesClient.Windows.InSession.Highlander
 {
 	public class PluginSummary
@@ -20,7 +22,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander
         /// </summary>
         public PluginDetails ConstructDetails()
         {
-            return ChannelId == 7 ? new UsbPlugin(this) : new PluginDetails(this);
+            return ChannelId == (int)PluginType.Usb ? new UsbPlugin(this) : new PluginDetails(this);
         }
     }
 }

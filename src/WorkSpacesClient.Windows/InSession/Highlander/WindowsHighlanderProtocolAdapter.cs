@@ -24,7 +24,6 @@ using WorkSpacesClient.Common.Protocol;
 using WorkSpacesClient.Common.Protocol.ProtocolAdapter;
 using WorkSpacesClient.Common.Utils;
 using WorkSpacesClient.Windows.WindowManager;
-using MouseAdapterType = WorkSpacesClient.Common.Protocol.ProtocolAdapter.MouseAdapter;
 using WindowsInputKeyboardMap = WorkSpacesClient.Windows.InSession.Keyboard.KeyboardMap;
 using WindowsMouseCursorManager = WorkSpacesClient.Windows.InSession.Mouse.CursorManager;
 
@@ -266,9 +265,9 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
             base.DisconnectionCallback(reasonCode);
         }
 
-        protected override void HostStateCallback(int reasonCode) {
-            base.HostStateCallback(reasonCode);
-            if (reasonCode == 1) {
+        protected override void HostStateCallback(int hostState) {
+            base.HostStateCallback(hostState);
+            if (hostState == HighlanderWrapper.HOST_STATE_CODE_READY) {
                 _highlanderPluginLoader.StopSmartCardPlugin();
                 _hostConnectedEvent.RaiseHostConnected();
             }
@@ -297,8 +296,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
                     _windowManager.UpdateWindowViewSize(i, topology.ScreenArea);
                     _windowManager.SetAgentPerceivedWindowDimension(i, topology.ScreenArea);
                     _windowManager.ResetImageSource(i);
-                    IntPtr buff = _windowManager.GetImageBuffer(i);
-                    buffers[i].buffer = buff;
+                    buffers[i].buffer = _windowManager.GetImageBuffer(i);
                     buffers[i].stride = topology.ScreenArea.Width * 4;
                 }
             });
@@ -423,8 +421,7 @@ namespace WorkSpacesClient.Windows.InSession.Highlander {
         }
 
         protected override Rectangle GetFinalRect(IntPtr dirtyRectanglesPtr, int numberOfRectangles) {
-            Rectangle[] rectangles = HighlanderMappers.DirtyRectanglesFromHighlander(dirtyRectanglesPtr, numberOfRectangles);
-            return HighlanderMappers.GetCompleteDirtyRectangle(rectangles);
+            return HighlanderMappers.GetCompleteDirtyRectangle(HighlanderMappers.DirtyRectanglesFromHighlander(dirtyRectanglesPtr, numberOfRectangles));
         }
 
         protected override void UpdateDisplayInDirtyRect(int index, IntPtr data, Rectangle? dirtyRect) {
