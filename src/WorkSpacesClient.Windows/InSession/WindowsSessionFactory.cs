@@ -145,17 +145,15 @@ namespace WorkSpacesClient.Windows.InSession
                 metricTracker.SetAdapter(protocolAdapter);
 
                 // Add performace counters
-                var performanceCounter = _lifetimeScope.Resolve<IPerformanceCounter>();
-                metricTracker.SetPerformaceCounter(performanceCounter);
+                metricTracker.SetPerformaceCounter(_lifetimeScope.Resolve<IPerformanceCounter>());
 
                 protocolAdapter.SetMetricsTracker(metricTracker);
 
                 // Setup the protocol.
                 _protocolManager.SetProtocol(protocolAdapter);
 
-                var osType = resource.OsType;
                 var keyboardHandler = new WindowsKeyboardSyncHandler(new WindowsScanCodeKeyboardHandler(protocolAdapter),
-                                                                     protocolAdapter, _mainThread, _focusEvent, _windowManager, osType);
+                                                                     protocolAdapter, _mainThread, _focusEvent, _windowManager, resource.OsType);
 
                 // Create the mouse handler.
                 var mouseHandler = new WindowsMouseEventHandler(protocolAdapter);
@@ -185,10 +183,9 @@ namespace WorkSpacesClient.Windows.InSession
                 metricTracker.SetAdapter(protocolAdapter);
 
                 // Add performace counters
-                var performanceCounter = _lifetimeScope.Resolve<IPerformanceCounter>();
-                metricTracker.SetPerformaceCounter(performanceCounter);
+                metricTracker.SetPerformaceCounter(_lifetimeScope.Resolve<IPerformanceCounter>());
 
-                protocolAdapter._metricTracker = metricTracker;
+                protocolAdapter.MetricTracker = metricTracker;
 
                 // Setup the protocol.
                 _protocolManager.SetProtocol(protocolAdapter);

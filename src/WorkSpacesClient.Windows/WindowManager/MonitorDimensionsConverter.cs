@@ -9,19 +9,19 @@ namespace WorkSpacesClient.Windows.WindowManager
         public object Convert(object[] values, Type targetType, object parameter,
                               CultureInfo culture)
         {
-            double paramValue = System.Convert.ToDouble((uint)values[0]);
+            double monitorValue = System.Convert.ToDouble((uint)values[0]);
             double actualWidth = (double)values[1];
             double actualHeight = (double)values[2];
-            double actualValueW = (double)values[3];
-            double actualValueH = (double)values[4];
+            double virtualWidth = (double)values[3];
+            double virtualHeight = (double)values[4];
 
-            double aspectRatio = actualValueW / actualValueH;
+            double aspectRatio = virtualWidth / virtualHeight;
             double mainCanvasWidth = actualWidth;
             double mainCanvasHeight = actualHeight;
             double canvasLength = 0;
             double canvasOffset = 0;
             double border = 20;
-            string myParam = (string)parameter;
+            string dimension = (string)parameter;
 
             if (aspectRatio < (actualWidth / actualHeight))
             {
@@ -32,25 +32,25 @@ namespace WorkSpacesClient.Windows.WindowManager
                 mainCanvasHeight = actualWidth / aspectRatio;
             }
 
-            if (Equals(myParam, "w") || Equals(myParam, "x"))
+            if (Equals(dimension, "w") || Equals(dimension, "x"))
             { //width
-                paramValue /= actualValueW;
+                monitorValue /= virtualWidth;
                 canvasLength = mainCanvasWidth;
-                if(Equals(myParam, "x"))//margining for left border
+                if(Equals(dimension, "x"))//margining for left border
                 {
                     canvasOffset = (actualWidth - (canvasLength - 2 * border)) / 2;
                 }
             }
-            else if (Equals(myParam, "h") || Equals(myParam, "y"))
+            else if (Equals(dimension, "h") || Equals(dimension, "y"))
             { //height
-                paramValue /= actualValueH;
+                monitorValue /= virtualHeight;
                 canvasLength = mainCanvasHeight;
-                if (Equals(myParam, "y"))//margining for top border
+                if (Equals(dimension, "y"))//margining for top border
                 {
                     canvasOffset = (actualHeight - (canvasLength - 2 * border)) / 2;
                 }
             }
-            return canvasOffset + (paramValue * (canvasLength - 2 * border));
+            return canvasOffset + (monitorValue * (canvasLength - 2 * border));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter,

@@ -32,7 +32,6 @@ using WorkSpacesClient.Windows.InSession.Mouse;
 using WorkSpacesClient.Windows.Infrastructure.Dialog;
 using WorkSpacesClient.Windows.UseCases.ErrorDialogUseCase;
 using WorkSpacesClient.Windows.UseCases.MenuUseCase;
-using DragEventHandler = System.Windows.DragEventHandler;
 using Screen = System.Windows.Forms.Screen;
 
 namespace WorkSpacesClient.Windows.WindowManager
@@ -166,8 +165,7 @@ namespace WorkSpacesClient.Windows.WindowManager
 
         public ContentControl GetContentControlAt(int index)
         {
-            var sessionWindow = _sessionWindows[index];
-            return sessionWindow.GetContentControl();
+            return _sessionWindows[index].GetContentControl();
         }
 
         public HwndSource WindowSource => (HwndSource)PresentationSource.FromVisual(_sessionWindows[0]);
@@ -191,17 +189,17 @@ namespace WorkSpacesClient.Windows.WindowManager
             // so check for that case and ignore.
             if (_previousScreens != null && _previousScreens.Length == Screen.AllScreens.Length)
             {
-                var screensEqual = false;
+                var screensChanged = false;
                 for (var i = 0; i < Screen.AllScreens.Length; ++i)
                 {
                     if (_previousScreens[i].Bounds != Screen.AllScreens[i].Bounds)
                     {
-                        screensEqual = true;
+                        screensChanged = true;
                         break;
                     }
                 }
 
-                if (!screensEqual)
+                if (!screensChanged)
                 {
                     return;
                 }
@@ -808,16 +806,14 @@ namespace WorkSpacesClient.Windows.WindowManager
             {
                 list.Add($"{monitor.Monitor.X},{monitor.Monitor.Y},{monitor.Monitor.Width},{monitor.Monitor.Height}");
             }
-            var osDesktopLayout = string.Join(" ", list);
-            _settingsInteractor.SaveLatestOSDesktopLayout(osDesktopLayout);
+            _settingsInteractor.SaveLatestOSDesktopLayout(string.Join(" ", list));
 
             list.Clear();
             foreach (var monitor in selectedMonitors)
             {
                 list.Add($"{monitor.Monitor.X},{monitor.Monitor.Y},{monitor.Monitor.Width},{monitor.Monitor.Height}");
             }
-            var monitorConfig = string.Join(" ", list);
-            _settingsInteractor.SaveSelectedMonitors(monitorConfig);
+            _settingsInteractor.SaveSelectedMonitors(string.Join(" ", list));
         }
 
         private void PrepareFullScreenOnSelectedMonitors()
@@ -828,8 +824,7 @@ namespace WorkSpacesClient.Windows.WindowManager
 
                 monitorsWindow!.Close();
 
-                var screens = GetSelectedScreens();
-                EnterFullScreenGivenSelectedMonitors(screens);
+                EnterFullScreenGivenSelectedMonitors(GetSelectedScreens());
             }
             catch (Exception e)
             {

@@ -6,9 +6,9 @@ namespace WorkSpacesClient.Common.UseCases.HighlanderHomerunUseCase
     public interface IHighlanderHomerunRouter
     {
         void NavigateToRegisterUseCase();
-        void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResourceResource);
+        void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResource);
         void NavigateToHighlanderStreaming(HighlanderResourceSummary highlanderResourceSummary);
-        void NavigateToDcvStreamingUseCase(PreparedDcvResource dcvResourceResource);
+        void NavigateToDcvStreamingUseCase(PreparedDcvResource dcvResource);
         void NavigateToDcvStreaming(DcvResourceSummary dcvResourceSummary);
         void NavigateToErrorUseCase(ErrorContextDto context);
     }

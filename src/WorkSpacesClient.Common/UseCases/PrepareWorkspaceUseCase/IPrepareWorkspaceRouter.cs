@@ -11,7 +11,7 @@ namespace WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase
         void NavigateToBeginPreSessionUseCase();
         void NavigateToRegisterUseCase();
         void NavigateToPcoipSessionProvisionUseCase(PcoipAllocatedResource pcoipAllocatedResource);
-        void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResourceResource);
+        void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResource);
         void NavigateToErrorUseCase(ErrorContextDto context);
         void NavigateToSessionEndedUseCase();
         void NavigateToSmartCardPinUseCase(BrokerAllocateResourceResponseDto brokerAllocateResource);

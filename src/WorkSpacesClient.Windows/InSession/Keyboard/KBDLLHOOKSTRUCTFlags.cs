@@ -1,9 +1,4 @@
 using System;
-using System.Security.Permissions;
-using System.Windows.Input;
-
-using WorkSpacesClient.Common.Infrastructure.Diagnostics;
-using Log = WorkSpacesClient.Common.Infrastructure.Diagnostics.Log;
 
 namespace WorkSpacesClient.Windows.InSession.Keyboard
 {

@@ -1,9 +1,4 @@
-using System.Drawing.Imaging;
-using WorkSpacesClient.Common.InSession;
-using WorkSpacesClient.Common.InSession.Plugins.Clipboard;
-using WorkSpacesClient.Common.Protocol.ProtocolAdapter;
 using WorkSpacesClient.WindowsCommon;
-using Cursors = System.Windows.Input.Cursors;
 
 namespace WorkSpacesClient.Windows.InSession.Mouse
 {

@@ -28,9 +28,9 @@ namespace WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase
             _navigationService.NavigateTo<RegistrationViewModel, RegistrationPresenter, IRegistrationPresenterInput, IRegistrationPresenterOutput>();
         }
 
-        public void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResourceResource)
+        public void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResource)
         {
-            _windowsSessionFactory.ConstructHighlanderSession(highlanderResourceResource);
+            _windowsSessionFactory.ConstructHighlanderSession(highlanderResource);
         }
 
         public void NavigateToHighlanderStreaming(HighlanderResourceSummary highlanderResourceSummary)
@@ -38,9 +38,9 @@ namespace WorkSpacesClient.Windows.UseCases.HighlanderHomerunUseCase
             _windowsSessionFactory.ConstructHighlanderSession(highlanderResourceSummary);
         }
 
-        public void NavigateToDcvStreamingUseCase(PreparedDcvResource dcvResourceResource)
+        public void NavigateToDcvStreamingUseCase(PreparedDcvResource dcvResource)
         {
-            _windowsSessionFactory.ConstructDcvSession(dcvResourceResource);
+            _windowsSessionFactory.ConstructDcvSession(dcvResource);
         }
 
         public void NavigateToDcvStreaming(DcvResourceSummary dcvResourceSummary)

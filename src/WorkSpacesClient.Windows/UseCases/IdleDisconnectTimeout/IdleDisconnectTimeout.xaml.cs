@@ -28,7 +28,7 @@ namespace WorkSpacesClient.Windows.UseCases.IdleDisconnectTimeout
             {
                 if (disposing)
                 {
-                    (viewModel as IDisposable)?.Dispose();
+                    viewModel?.Dispose();
                 }
                 _disposed = true;
             }

@@ -72,9 +72,9 @@ public class PrepareWorkspaceRouter : IPrepareWorkspaceRouter
         >((view, presenter) => { presenter.Initialise(pcoipAllocatedResource); });
     }
 
-    public void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResourceResource)
+    public void NavigateToHighlanderStreamingUseCase(PreparedHighlanderResource highlanderResource)
     {
-        _sessionFactory.ConstructHighlanderSession(highlanderResourceResource);
+        _sessionFactory.ConstructHighlanderSession(highlanderResource);
     }
 
     public void NavigateToErrorUseCase(ErrorContextDto context)
