@@ -9,7 +9,7 @@ using Xunit;
 namespace WorkSpacesClient.Tests.DcvStreaming
 {
     /// <summary>
-    /// File transfer between a local folder and the in-process workspace's disk through the first commit's
+    /// File transfer between a local folder and the in-process workspace's disk through
     /// FileTransferOperator and NotificationManager. Off Windows the Downloads folder lookup (shell32) and the
     /// WPF collection synchronisation in NotificationManager's constructor cannot run, so the Downloads folder is
     /// preset and the manager is built without that constructor, its list and lock set as the constructor sets them.

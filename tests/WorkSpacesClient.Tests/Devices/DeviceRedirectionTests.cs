@@ -60,8 +60,8 @@ public sealed class DeviceRedirectionTests : IDisposable
 
             await Save(d => d.DeviceType == RedirectedDeviceType.VideoDevice, true);
             Assert.Equal(new[] { "VideoDevice Front camera Remote", "VideoDevice USB camera Local", "AudioIn Microphone Local" }, Shown);
-            var r = Settings.For(_device).GetPeripheralDevicesSettings();
-            Assert.Equal((true, true, "Front camera", false), (r.RememberStateSettings, r.VideoInSettings.Enabled, r.VideoInSettings.DeviceName, r.AudioInSettings.Enabled));
+            var saved = Settings.For(_device).GetPeripheralDevicesSettings();
+            Assert.Equal((true, true, "Front camera", false), (saved.RememberStateSettings, saved.VideoInSettings.Enabled, saved.VideoInSettings.DeviceName, saved.AudioInSettings.Enabled));
 
             presenter.Dispose();
             Assert.Equal(new[] { "Start()", "Stop()" }, _watcher.Calls.Select(c => c.ToString()).Where(c => c.EndsWith("()")));

@@ -152,14 +152,14 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
                 return;
             }
 
-            var isVideoOn = deviceList.FirstOrDefault(device => device.DeviceRedirectToRemote && device.DeviceType == RedirectedDeviceType.VideoDevice);
+            var redirectedVideoDevice = deviceList.FirstOrDefault(device => device.DeviceRedirectToRemote && device.DeviceType == RedirectedDeviceType.VideoDevice);
 
-            avPlugin.SetVideoDevice(isVideoOn?.DeviceUniqueID);
+            avPlugin.SetVideoDevice(redirectedVideoDevice?.DeviceUniqueID);
 
-            if (isVideoOn != null && _persistedPeripheralSettings.RememberStateSettings)
+            if (redirectedVideoDevice != null && _persistedPeripheralSettings.RememberStateSettings)
             {
                 _persistedPeripheralSettings.VideoInSettings.Enabled = true;
-                _persistedPeripheralSettings.VideoInSettings.DeviceName = isVideoOn.DeviceFriendlyName;
+                _persistedPeripheralSettings.VideoInSettings.DeviceName = redirectedVideoDevice.DeviceFriendlyName;
             }
             else
             {
@@ -179,11 +179,11 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
                 }
             }
 
-            var isAudioInOn = deviceList.Where(c => c.DeviceType == RedirectedDeviceType.AudioIn).FirstOrDefault();
+            var audioInDevice = deviceList.Where(c => c.DeviceType == RedirectedDeviceType.AudioIn).FirstOrDefault();
 
-            if (isAudioInOn != null)
+            if (audioInDevice != null)
             {
-                if (isAudioInOn.DeviceRedirectToRemote)
+                if (audioInDevice.DeviceRedirectToRemote)
                 {
                     avPlugin.EnableAudioIn();
                 }
@@ -192,8 +192,8 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
                     avPlugin.DisableAudioIn();
                 }
 
-                _persistedPeripheralSettings.AudioInSettings.Enabled = isAudioInOn.DeviceRedirectToRemote;
-                _persistedPeripheralSettings.AudioInSettings.DeviceName = isAudioInOn.DeviceFriendlyName;
+                _persistedPeripheralSettings.AudioInSettings.Enabled = audioInDevice.DeviceRedirectToRemote;
+                _persistedPeripheralSettings.AudioInSettings.DeviceName = audioInDevice.DeviceFriendlyName;
             }
             UpdatePeripheralDevicesSettings(_persistedPeripheralSettings);
         }

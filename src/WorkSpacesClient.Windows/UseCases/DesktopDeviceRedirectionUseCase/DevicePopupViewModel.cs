@@ -74,11 +74,11 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
             // Test whether any property has changed
             foreach (DeviceViewModel vm in DisplayedDevices)
             {
-                var rawVm = _rawDeviceList.FirstOrDefault(p => p.DeviceFriendlyName == vm.Name &&
+                var rawDevice = _rawDeviceList.FirstOrDefault(p => p.DeviceFriendlyName == vm.Name &&
                                                             p.DeviceUniqueID == vm.DeviceId);
-                if (rawVm != null)
+                if (rawDevice != null)
                 {
-                    if ((rawVm.DeviceRedirectToRemote ? DeviceLocation.Remote : DeviceLocation.Local) != vm.Location)
+                    if ((rawDevice.DeviceRedirectToRemote ? DeviceLocation.Remote : DeviceLocation.Local) != vm.Location)
                         return true;
                 }
             }
@@ -277,8 +277,8 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
             {
                 return;
             }
-            var video = DisplayedDevices.Where(d => d.Type == type && d.DeviceId != deviceId);
-            foreach (DeviceViewModel deviceViewModel in video)
+            var otherDevicesOfType = DisplayedDevices.Where(d => d.Type == type && d.DeviceId != deviceId);
+            foreach (DeviceViewModel deviceViewModel in otherDevicesOfType)
             {
                 deviceViewModel.Location = DeviceLocation.Local;
             }
@@ -363,13 +363,13 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopDeviceRedirectionUseCase
         #endregion
 
         #region Device Type
-        private RedirectedDeviceType _deviceTypeId;
+        private RedirectedDeviceType _deviceType;
         public RedirectedDeviceType Type
         {
-            get { return _deviceTypeId; }
+            get { return _deviceType; }
             set
             {
-                SetProperty(ref _deviceTypeId, value);
+                SetProperty(ref _deviceType, value);
             }
         }
         #endregion

@@ -133,17 +133,17 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 
             string folderAndFnameNoExt = folder != null ? folder + @"\" + fnameNoExt : fnameNoExt;
 
-            string candidatePath2;
+            string numberedPath;
             uint i = 0;
             do
             {
                 ++i;
-                candidatePath2 = $"{folderAndFnameNoExt}({i}){ext}";
-            } while (System.IO.File.Exists(candidatePath2) && i < 1000);
+                numberedPath = $"{folderAndFnameNoExt}({i}){ext}";
+            } while (System.IO.File.Exists(numberedPath) && i < 1000);
 
-            Log.Verbose("Generated local path {0}", candidatePath2);
+            Log.Verbose("Generated local path {0}", numberedPath);
 
-            return candidatePath2;
+            return numberedPath;
         }
 
         public void Download(IStorageObject obj)

@@ -163,9 +163,8 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
         public string CurrentDirName
         {
             get {
-                string d = CurrentDirPath.Split('/').Last();
-                d = string.IsNullOrEmpty(d) ? LocalizedStrings.FILE_TRANSFER_STORAGE_ROOT_NAME : d;
-                return d;
+                string dirName = CurrentDirPath.Split('/').Last();
+                return string.IsNullOrEmpty(dirName) ? LocalizedStrings.FILE_TRANSFER_STORAGE_ROOT_NAME : dirName;
             }
         }
 
@@ -187,7 +186,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
                 _currentNotifications = value;
                 OnPropertyChanged("CurrentNotifications");
 
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     if (_currentNotifications.Count == 0)
                     {
@@ -196,7 +195,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
                     {
                         this.notificationList.Visibility = Visibility.Visible;
                     }
-                }));
+                });
             }
         }
 
@@ -208,35 +207,35 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
             foreach (IStorageObject item in content)
             {
                 FileTransferViewItem itm = null;
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     itm = new FileTransferViewItem(item, _isUserDownloadAllowed, dir);
-                }));
+                });
                 RegisterItemCommands(itm);
                 items.Add(itm);
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 CurrentItems = new ObservableCollection<FileTransferViewItem>(items);
-            }));
+            });
         }
 
         private void CreateCurrentNotifications(Notification[] notifications)
         {
-            List<FileTransferNotificationListItem> notifs = new List<FileTransferNotificationListItem>();
+            List<FileTransferNotificationListItem> listItems = new List<FileTransferNotificationListItem>();
             foreach (Notification notification in notifications) { 
                 FileTransferNotificationListItem itm = null;
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     itm = new FileTransferNotificationListItem(notification);
-                }));
+                });
                 RegisterNotificationCommands(itm);
-                notifs.Add(itm);
+                listItems.Add(itm);
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
-                CurrentNotifications = new ObservableCollection<FileTransferNotificationListItem>(notifs);
-            }));
+                CurrentNotifications = new ObservableCollection<FileTransferNotificationListItem>(listItems);
+            });
         }
 
         private void RegisterNotificationCommands(FileTransferNotificationListItem itm)
@@ -252,10 +251,10 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 
         private void CancelFTOperation(object sender, Notification notification)
         {
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 notification.Cancel();
-            }));
+            });
         }
 
         void RegisterItemCommands(FileTransferViewItem itm)
@@ -314,7 +313,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
             fileTransferOperator.Download(item);
         }
 
-        bool creatingFolderGoing = false;
+        bool isCreatingFolder = false;
         private void GotoDir(string path)
         {
             try {
@@ -323,7 +322,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
                     // is being refreshed.
                     return;
                 }
-                creatingFolderGoing = false;
+                isCreatingFolder = false;
                 Refreshing = true;
                 fileStorage.ListItemsAsync(path, default)
                     .ContinueWith(t =>
@@ -349,7 +348,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
                         Metric.Emit(Operation.FT_OPEN_FOLDER, MetricResult.SUCCESS);
                         CurrentDirPath = path;
                         CreateCurrentItems(t.Result, CurrentDirPath);
-                        this.Dispatcher.InvokeAsync((Action)(() =>
+                        this.Dispatcher.InvokeAsync(() =>
                         {
                             if (this.folderPath.Visibility == Visibility.Visible)
                             {
@@ -383,7 +382,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
                             }
 
                             Refreshing = false;
-                        }));
+                        });
                     });
                     } catch (FeatureUnavailableException)
                     {
@@ -438,11 +437,11 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
 
         private void createNewFolderButton_Click(object sender, RoutedEventArgs e)
         {
-            if (creatingFolderGoing)
+            if (isCreatingFolder)
             {
                 return;
             }
-            creatingFolderGoing = true;
+            isCreatingFolder = true;
 
             FileTransferViewItem itm = new FileTransferViewItem(null, _isUserDownloadAllowed, CurrentDirPath);
             itm.edit.IsEditingMode = true;
@@ -481,7 +480,7 @@ namespace WorkSpacesClient.Windows.UseCases.FileTransferUseCase
             itm.OnCreateFolderCancel += () =>
             {
                 CurrentItems.Remove(itm);
-                creatingFolderGoing = false;
+                isCreatingFolder = false;
             };
 
             CurrentItems.Add(itm);

@@ -285,7 +285,6 @@ public partial class FileTransferViewItem : UserControl, INotifyPropertyChanged
         else if (e.RightButton == MouseButtonState.Pressed)
         {
             contextMenu.IsOpen = true;
-            var p = e.GetPosition((IInputElement) sender);
             contextMenu.Placement = PlacementMode.MousePoint;
             contextMenuPointer.Visibility = Visibility.Collapsed;
         }

@@ -16,8 +16,7 @@ public static class SpecialFolders
 
     private static string GetDownloads()
     {
-        var osVersion = Environment.OSVersion;
-        if (osVersion.Version.Major < 6)
+        if (Environment.OSVersion.Version.Major < 6)
         {
             throw new NotSupportedException();
         }
