@@ -17,12 +17,12 @@ namespace WorkSpacesClient.Windows.UseCases.CommonInteractors
 
         public string GetVendorName()
         {
-            return _wmiInteractor.GetPropertyFromWmiClass("Win32_ComputerSystemProduct", "Vendor");
+            return _wmiInteractor.GetPropertyFromWmiClass(WmiConstants.ComputerSystemProduct, WmiConstants.VendorProperty);
         }
 
         public string GetModelNumber()
         {
-            return _wmiInteractor.GetPropertyFromWmiClass("Win32_ComputerSystemProduct", "Name");
+            return _wmiInteractor.GetPropertyFromWmiClass(WmiConstants.ComputerSystemProduct, WmiConstants.ModelNumberProperty);
         }
 
         private readonly IWmiInteractor _wmiInteractor;

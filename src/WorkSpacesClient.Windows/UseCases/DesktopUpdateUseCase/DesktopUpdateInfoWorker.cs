@@ -50,7 +50,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopUpdateUseCase
                 var updatedReg = args?.UpdatedCurrentRegistration;
                 if (updatedReg != null)
                 {
-                    var registrationCodeFile = new WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase.RegistrationCodePersistenceEntity()
+                    var currentRegistration = new WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase.RegistrationCodePersistenceEntity()
                     {
                         RegistrationCode = updatedReg.RegistrationCode,
                         RegionKey = updatedReg.RegionCode,
@@ -58,7 +58,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopUpdateUseCase
                     };
                     var content = new WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase.UserSettingsPersistenceEntity()
                     {
-                        CurrentRegistration = registrationCodeFile
+                        CurrentRegistration = currentRegistration
                     };
                     Save(content);
                 }
@@ -100,8 +100,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopUpdateUseCase
             {
                 if (Directory.Exists(Path.GetDirectoryName(_registrationFilePath)))
                 {
-                    var toBeSpitt = JsonConvert.SerializeObject(content, Formatting.Indented);
-                    _fileWorker.SaveFile(_registrationFilePath, toBeSpitt);
+                    _fileWorker.SaveFile(_registrationFilePath, JsonConvert.SerializeObject(content, Formatting.Indented));
                     return true;
                 }
             }
@@ -118,8 +117,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopUpdateUseCase
             {
                 if (Directory.Exists(Path.GetDirectoryName(_registrationListFilePath)))
                 {
-                    var toBeSpitt = JsonConvert.SerializeObject(content, Formatting.Indented);
-                    _fileWorker.SaveFile(_registrationListFilePath, toBeSpitt);
+                    _fileWorker.SaveFile(_registrationListFilePath, JsonConvert.SerializeObject(content, Formatting.Indented));
                     return true;
                 }
             }
@@ -136,7 +134,7 @@ namespace WorkSpacesClient.Windows.UseCases.DesktopUpdateUseCase
         private readonly WorkSpacesClient.Common.UseCases.SettingUseCase.SettingPersistenceUseCase.ISettingPersistenceInteractor _settingPersistenceInteractor;
 
         /// <summary>
-        /// A reference to the IFileWorker class to write and read from files.
+        /// A reference to the IFile worker to write files.
         /// </summary>
         private readonly WorkSpacesClient.Common.Services.Storage.IFile _fileWorker;
 
