@@ -30,7 +30,7 @@ public class NavigationService : INavigationService
         where TPresenterInput : class, IPresenterInputBase
         where TPresenterOutput : class, IPresenterOutputBase
     {
-        this.InternalNavigateToAsync<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(null);
+        this.InternalNavigateTo<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(null);
     }
 
     public void NavigateTo<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(
@@ -40,10 +40,10 @@ public class NavigationService : INavigationService
         where TPresenterInput : class, IPresenterInputBase
         where TPresenterOutput : class, IPresenterOutputBase
     {
-        this.InternalNavigateToAsync<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(action);
+        this.InternalNavigateTo<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(action);
     }
 
-    private void InternalNavigateToAsync<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(
+    private void InternalNavigateTo<TViewModel, TPresenter, TPresenterInput, TPresenterOutput>(
         Action<TViewModel, TPresenter> action)
         where TViewModel : WindowsViewModelBase<TPresenterInput>, TPresenterOutput
         where TPresenter : PresenterBase<TPresenterOutput>, TPresenterInput
@@ -51,7 +51,7 @@ public class NavigationService : INavigationService
         where TPresenterOutput : class, IPresenterOutputBase
     {
         var presenter       = _lifetimeScope.Resolve<TPresenter>();
-        var currentPresenter = _currentPresenter;
+        var previousPresenter = _currentPresenter;
 
         var viewModelType = typeof(TViewModel);
         var viewType      = _viewToViewModelMapper.GetPageTypeForViewModel(viewModelType);
@@ -88,6 +88,6 @@ public class NavigationService : INavigationService
             }
         };
 
-        currentPresenter?.Dispose();
+        previousPresenter?.Dispose();
     }
 }

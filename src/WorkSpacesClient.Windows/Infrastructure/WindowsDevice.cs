@@ -268,8 +268,7 @@ namespace WorkSpacesClient.Windows.Infrastructure
                     proxy.BypassOnLocal = bypassOnLocal;
                     proxy.BypassList = exceptions;
 
-                    var autoProxy = (string) Registry.GetValue(REGISTRY_PROXY_KEY, AUTO_CONFIG_URL, null);
-                    proxy.AutoConfigURL = autoProxy;
+                    proxy.AutoConfigURL = (string) Registry.GetValue(REGISTRY_PROXY_KEY, AUTO_CONFIG_URL, null);
 
                     return proxy;
                 } catch (Exception ex) {

@@ -4,8 +4,8 @@ using WorkSpacesClient.Windows.UseCases.CommonInteractors;
 namespace WorkSpacesClient.Windows.Infrastructure
 {
     /// <summary>
-    /// The hardware components of the device id that DeviceId 6 keeps in a package that is not served here,
-    /// read through the client's own WMI interactor.
+    /// The hardware components of the device id that DeviceId 6 keeps in its Windows WMI package, which the build
+    /// does not reference, read through the client's own WMI interactor.
     /// </summary>
     public static class WmiDeviceIdExtensions
     {

@@ -29,10 +29,10 @@ namespace WorkSpacesClient.Windows.Infrastructure.Dialog
             // a view model shown again (a single instance) follows the language again
             LocalizedStrings.LocalizationManager.PropertyChanged -= OnLanguageChanged;
             LocalizedStrings.LocalizationManager.PropertyChanged += OnLanguageChanged;
-            if (window is DialogWindow extendedWindow)
+            if (window is DialogWindow dialogWindow)
             {
-                (extendedWindow).Closed -= DialogWindow_Closed;
-                (extendedWindow).Closed += new EventHandler(DialogWindow_Closed);
+                dialogWindow.Closed -= DialogWindow_Closed;
+                dialogWindow.Closed += new EventHandler(DialogWindow_Closed);
             }
         }
 
