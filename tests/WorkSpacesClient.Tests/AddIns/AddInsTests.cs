@@ -22,10 +22,10 @@ public class AddInsTests
     public async Task AnAddInOpensInTheDefaultBrowserAmongItsSupportedOnesOrFails()
     {
         // Its constructor's WPF-typed table cannot load here.
-        var windows = (AddInsWindowManager)RuntimeHelpers.GetUninitializedObject(typeof(AddInsWindowManager));
+        var windowManager = (AddInsWindowManager)RuntimeHelpers.GetUninitializedObject(typeof(AddInsWindowManager));
         var installed = new List<BrowserInfo> { new BrowserInfo("Mozilla Firefox", "ff", "1"), new BrowserInfo("Microsoft Edge", "edge", "2") };
         BrowserType? defaultBrowser = BrowserType.MicrosoftEdge;
-        typeof(AddInsWindowManager).GetField("_webBrowser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(windows, Recorder.Create<IBrowser>((n, a) => n switch
+        typeof(AddInsWindowManager).GetField("_webBrowser", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(windowManager, Recorder.Create<IBrowser>((n, a) => n switch
         {
             "GetAvailableBrowsers" => installed,
             "GetDefaultBrowser" => defaultBrowser,
@@ -33,11 +33,11 @@ public class AddInsTests
             _ => null
         }).Proxy);
         var addIn = new AddInInfo { URL = "https://helpdesk.example/", SupportedBrowsers = { BrowserType.Chrome, BrowserType.Firefox, BrowserType.MicrosoftEdge } };
-        async Task<ErrorCode> Refusal() => (await Assert.ThrowsAsync<WorkspacesClientException>(() => windows.ShowAddInWindow(addIn, false))).ErrorCode;
+        async Task<ErrorCode> Refusal() => (await Assert.ThrowsAsync<WorkspacesClientException>(() => windowManager.ShowAddInWindow(addIn, false))).ErrorCode;
 
-        Assert.Equal("edge", (await windows.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
+        Assert.Equal("edge", (await windowManager.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
         defaultBrowser = BrowserType.Chrome;
-        Assert.Equal("ff", (await windows.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
+        Assert.Equal("ff", (await windowManager.ShowAddInWindow(addIn, false)).BrowserInfo.Path);
         installed.Clear();
         Assert.Equal(ErrorCode.RCU_ADDIN_NO_BROWSER, await Refusal());
         addIn.UseEmbeddedBrowser = true;
@@ -54,7 +54,7 @@ public class AddInsTests
             { RegistrationCode = new RegistrationCode { Code = "SLiad+QWE456" }, CachedUsername = "bob", CachedAuthCode = response.AuthCode } };
         var calls = new List<string>();
         var window = Recorder.Create<IWindowIdentity>().Proxy;
-        var windows = Recorder.Create<IAddInsWindowManager>((n, a) =>
+        var windowManager = Recorder.Create<IAddInsWindowManager>((n, a) =>
         {
             if (n != "IsOpen") calls.Add($"{n} {(a[0] as AddInInfo)?.AddInId}");
             return n == "IsOpen" ? a[0] == window : n != "ShowAddInWindow" ? null : ((AddInInfo)a[0]).UseEmbeddedBrowser
@@ -63,7 +63,7 @@ public class AddInsTests
         }).Proxy;
         var router = Recorder.Create<IAddInRouter>().Recorder;
         var state = new StateManager();
-        _ = new AddInsManager(windows, (IAddInRouter)(object)router, state, sessions, services,
+        _ = new AddInsManager(windowManager, (IAddInRouter)router, state, sessions, services,
             new Lazy<IMainThread>(Recorder.Create<IMainThread>((_, a) => { ((Action)a[0])(); return null; }).Proxy));
 
         state.UpdateAppState(WorkspaceAppState.InSession, true);

@@ -94,7 +94,7 @@ namespace WorkSpacesClient.Windows.UseCases.AddInsUseCase
             else
             {
                 availableBrowsers = _webBrowser.GetAvailableBrowsers();
-                var browserType = GetOrderedSupportedBrowsers(addIn)
+                _ = GetOrderedSupportedBrowsers(addIn)
                     .Select(supportedBrowser => selectedBrowser = availableBrowsers.FirstOrDefault(b => b.Type == supportedBrowser)).FirstOrDefault(b => b != null);
 
                 if (selectedBrowser == null)

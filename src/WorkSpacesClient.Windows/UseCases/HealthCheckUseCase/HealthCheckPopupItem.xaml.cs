@@ -30,7 +30,7 @@ namespace WorkSpacesClient.Windows.UseCases.HealthCheckUseCase
             var message = ViewModel?.MessagingDescription;
             if (!string.IsNullOrEmpty(message) && ViewModel.IsAuthenticated)
             {
-                var css = ViewModel.TextViewerEndpoint;
+                var css = ViewModel.CssEndpoint;
                 var head = string.IsNullOrEmpty(css) ? string.Empty : $"<link rel=\"stylesheet\" href=\"{WebUtility.HtmlEncode(css)}\">";
                 MessageViewer.NavigateToString($"<html><head>{head}</head><body>{message}</body></html>");
                 MessageViewer.Visibility = Visibility.Visible;

@@ -99,7 +99,7 @@ namespace WorkSpacesClient.Windows.UseCases.HealthCheckUseCase
 
         public string RoundTripTime { get; set; }
 
-        public string TextViewerEndpoint { get; private set; }
+        public string CssEndpoint { get; private set; }
 
         public string MessagingDescription { get; private set; }
 
@@ -488,7 +488,7 @@ namespace WorkSpacesClient.Windows.UseCases.HealthCheckUseCase
 
         public void SetMessagingAssets(string messagingDescription, string cssEndpoint)
         {
-            TextViewerEndpoint = cssEndpoint;
+            CssEndpoint = cssEndpoint;
             MessagingDescription = messagingDescription;
         }
 

@@ -26,14 +26,14 @@ public class MenuCoordinator : IMenuPresenterOutput
         _mainWindow = mainWindow;
     }
 
-    public void RegisterWindow(Window window, bool intMenuRendering)
+    public void RegisterWindow(Window window, bool initMenuRendering)
     {
         lock (syncObject)
         {
             _windows.Add(window);
         }
 
-        if (intMenuRendering)
+        if (initMenuRendering)
         {
             _menuPresenterInput.InitMenuRendering();
         }
@@ -167,24 +167,24 @@ public class MenuCoordinator : IMenuPresenterOutput
         return menuItem;
     }
 
-    private MenuItem? CreateMenuItem(MenuDto menuItemObj)
+    private MenuItem? CreateMenuItem(MenuDto menuDto)
     {
         MenuItem? menuItem = null;
-        if (menuItemObj.Visible == EnhancedBool.True)
+        if (menuDto.Visible == EnhancedBool.True)
         {
-            menuItem = new MenuItem { Header = menuItemObj.Text ?? menuItemObj.TextId };
-            menuItem.SetValue(AutomationProperties.AutomationIdProperty, menuItemObj.MenuId.ToString());
+            menuItem = new MenuItem { Header = menuDto.Text ?? menuDto.TextId };
+            menuItem.SetValue(AutomationProperties.AutomationIdProperty, menuDto.MenuId.ToString());
             menuItem.Style = CreateMenuItemStyle();
-            if (menuItemObj.IsRightAligned)
+            if (menuDto.IsRightAligned)
             {
                 DockPanel.SetDock(menuItem, Dock.Right);
             }
 
-            if (!string.IsNullOrEmpty(menuItemObj.Icon))
+            if (!string.IsNullOrEmpty(menuDto.Icon))
             {
                 try
                 {
-                    var uri = new Uri(menuItemObj.Icon, UriKind.RelativeOrAbsolute);
+                    var uri = new Uri(menuDto.Icon, UriKind.RelativeOrAbsolute);
                     var bitmapImage = new BitmapImage();
                     bitmapImage.BeginInit();
                     bitmapImage.UriSource = uri;
@@ -203,20 +203,20 @@ public class MenuCoordinator : IMenuPresenterOutput
                 }
             }
 
-            if (menuItemObj.ActionHandler != null)
+            if (menuDto.ActionHandler != null)
             {
                 menuItem.Click += (sender, e) =>
                 {
                     ActionContext context = new ActionContext
                     {
-                        ActionName = menuItemObj.ActionName,
-                        ActionHandler = menuItemObj.ActionHandler
+                        ActionName = menuDto.ActionName,
+                        ActionHandler = menuDto.ActionHandler
                     };
                     _menuPresenterInput.OnMenuItemClick(context);
                 };
             }
 
-            menuItem.IsEnabled = menuItemObj.Enabled == EnhancedBool.True;
+            menuItem.IsEnabled = menuDto.Enabled == EnhancedBool.True;
         }
 
         return menuItem;

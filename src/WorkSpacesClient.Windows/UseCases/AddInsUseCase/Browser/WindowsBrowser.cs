@@ -99,10 +99,10 @@ public class WindowsBrowser : BrowserBase
             //https://learn.microsoft.com/en-us/windows/win32/shell/launch#unsafe-protocols
             using var userChoiceKey = Registry.CurrentUser
                 .OpenSubKey(MICROSOFT_WINDOWS_CURRENTVERSION_EXPLORER_REGISTRY_KEY);
-            var fileExtsKey = userChoiceKey.GetValue(PROG_ID) ?? "";
+            var progId = userChoiceKey.GetValue(PROG_ID) ?? "";
            
             browserKey = Registry.ClassesRoot.OpenSubKey(
-                $@"{fileExtsKey}\{BROWSER_KEY_PATH}");
+                $@"{progId}\{BROWSER_KEY_PATH}");
 
             var value = browserKey?.GetValue(null).ToString().ToLowerInvariant().Replace("\"","", StringComparison.InvariantCulture) ?? ""; 
             if(value.Contains(MSEDGE_PROCESS_NAME, StringComparison.InvariantCulture))
