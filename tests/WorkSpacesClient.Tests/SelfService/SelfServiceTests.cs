@@ -19,7 +19,6 @@ using WorkSpacesClient.Common.UseCases.SelfServiceUseCase.SwitchRunningModeUseCa
 using WorkSpacesClient.Common.UseCases.SelfServiceUseCase.TerminateUseCase;
 using WorkSpacesClient.Common.UseCases.SelfServiceUseCase.WorkspaceInfoUseCase;
 using WorkSpacesClient.Common.Utils;
-using WorkSpacesClient.Tests.Registration;
 using WorkSpacesServices;
 using Xunit;
 
@@ -42,8 +41,8 @@ namespace WorkSpacesClient.Tests.SelfService
         private async Task SignIn(string user)
         {
             var code = user == "bob" ? "SLiad+QWE456" : "WSdub+ZXC789";
-            var r = await _services.AuthenticateAsync(new BrokerAuthenticateRequestDto { RegistrationCode = code, UserName = user, Password = StringUtils.ToSecureString("Passw0rd!") });
-            _sessions.CurrentSession = new Session { RegistrationCode = new RegistrationCode { Code = code, Region = new Region(r.Region) }, CachedUsername = user, CachedAuthCode = r.AuthCode };
+            var response = await _services.AuthenticateAsync(new BrokerAuthenticateRequestDto { RegistrationCode = code, UserName = user, Password = StringUtils.ToSecureString("Passw0rd!") });
+            _sessions.CurrentSession = new Session { RegistrationCode = new RegistrationCode { Code = code, Region = new Region(response.Region) }, CachedUsername = user, CachedAuthCode = response.AuthCode };
         }
 
         private TP Recorded<TP, TOut>(TP presenter) where TP : PresenterBase<TOut> where TOut : class, IPresenterOutputBase

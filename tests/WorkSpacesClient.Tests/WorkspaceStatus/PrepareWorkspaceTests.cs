@@ -13,7 +13,6 @@ using WorkSpacesClient.Common.UseCases.MenuUseCase;
 using WorkSpacesClient.Common.UseCases.PrepareWorkspaceUseCase;
 using WorkSpacesClient.Common.UseCases.SessionProvisionUseCase;
 using WorkSpacesClient.Common.Utils;
-using WorkSpacesClient.Tests.Registration;
 using WorkSpacesServices;
 using Xunit;
 

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Application = System.Windows.Application;
-using Image = System.Drawing.Image;
 using WorkSpacesClient.Common.Infrastructure.Diagnostics;
 using WorkSpacesClient.Common.Services.Localization;
 using WorkSpacesClient.Common.Services.Metrics;
@@ -433,8 +432,7 @@ namespace WorkSpacesClient.Windows.UseCases.BaseWorkspaceStatusUseCase
                 } 
                 else
                 {
-                    var path = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets"), DEFAULT_LOGO_NAME);
-                    TopLogoPath = path;
+                    TopLogoPath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets"), DEFAULT_LOGO_NAME);
                 }
             } 
             else 

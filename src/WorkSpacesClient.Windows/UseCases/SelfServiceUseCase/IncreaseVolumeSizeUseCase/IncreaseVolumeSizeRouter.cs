@@ -15,9 +15,9 @@ internal class IncreaseVolumeSizeRouter : IIncreaseVolumeSizeRouter
 
     public void ShowConfirmationPage(IncreaseVolumeSizePresenter.DriveToIncrease driveToIncrease, string oldVolumeSizeInGib, string newVolumeSizeInGib)
     {
-        _dialogService.ShowDialog<ConfirmationPageViewModel, ConfirmationPagePresenter, IConfirmationPagePresenterInput, IConfirmationPagePresenterOutput>(false, (vc, p) =>
+        _dialogService.ShowDialog<ConfirmationPageViewModel, ConfirmationPagePresenter, IConfirmationPagePresenterInput, IConfirmationPagePresenterOutput>(false, (vm, p) =>
         {
-            vc.SetData(driveToIncrease, oldVolumeSizeInGib, newVolumeSizeInGib);
+            vm.SetData(driveToIncrease, oldVolumeSizeInGib, newVolumeSizeInGib);
         }, false);
     }
 }

@@ -21,9 +21,9 @@ namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.SwitchRunningMode
                 SwitchRunningModeTransitionPresenter,
                 ISwitchRunningModeTransitionPresenterInput,
                 ISwitchRunningModeTransitionPresenterOutput>(false,
-                (vc, p) =>
+                (vm, p) =>
                 {
-                    vc.SetNewRunningMode(newRunningMode);
+                    vm.SetNewRunningMode(newRunningMode);
                     p.SetNewRunningMode(newRunningMode);
                 }, false);
         }

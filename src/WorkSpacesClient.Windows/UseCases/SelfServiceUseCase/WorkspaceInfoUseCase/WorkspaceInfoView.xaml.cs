@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.WorkspaceInfoUseCase;
 
 namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.WorkspaceInfoUseCase
 {

@@ -220,7 +220,7 @@ namespace WorkSpacesClient.Windows.UseCases.SelfServiceUseCase.WorkspaceInfoUseC
 
         private void UpdateNetworkStatus(HealthCheckResultType healthCheckResultType, int rtt, string gatewayType)
         {
-            ((DispatcherObject)Application.Current).Dispatcher.Invoke(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 string pathToImage;
                 string message;
